@@ -1,0 +1,9 @@
+namespace Selmevex.Core.Component.Cad.Implementation.Formats
+{
+    /// <summary>
+    /// PNG export preferences
+    /// </summary>
+    public class PngExportPreferences : ImageExportPreferences
+    {
+    }
+}

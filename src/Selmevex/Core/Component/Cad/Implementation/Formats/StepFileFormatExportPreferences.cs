@@ -1,0 +1,11 @@
+namespace Selmevex.Core.Component.Cad.Implementation.Formats
+{
+    using Selmevex.Core.Framework.Interfaces.Utility;
+
+    /// <summary>
+    /// STEP file format Export Preferences
+    /// </summary>
+    public class StepFileFormatExportPreferences : CadFileFormatExportPreferences
+    {
+    }
+}
