@@ -46,7 +46,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 			// one bad file does not stop the others.
 			if ( MultiFilenameHelpers.IsMultiFileEncodedString( fileName ) )
 			{
-				string[] fileList = MultiFilenameHelpers.DecodeMultipleFilenames( fileName );
+				var fileList = MultiFilenameHelpers.DecodeMultipleFilenames( fileName );
 				foreach ( string file in fileList )
 				{
 					AddFile( file, cadDocument, importActionId, status );

@@ -244,13 +244,13 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             // Any other angle value leaves the image unrotated.
             switch (imageImportPreferences.RotateAngle)
             {
-                case ImageImportRotationAngle.Ninty:
+                case RotationAngleSetting.Ninty:
                     return RotateFlipType.Rotate90FlipNone;
 
-                case ImageImportRotationAngle.OneEighty:
+                case RotationAngleSetting.OneEighty:
                     return RotateFlipType.Rotate180FlipNone;
 
-                case ImageImportRotationAngle.TwoSeventy:
+                case RotationAngleSetting.TwoSeventy:
                     return RotateFlipType.Rotate270FlipNone;
 
                 default:

@@ -1,14 +1,11 @@
-namespace Selmevex.Core.Component.Cad.Implementation.Formats
+namespace Selmevex.Core.Framework.Utility
 {
-    using Selmevex.Core.Framework.Implementation.Utility;
-    using Selmevex.Core.Framework.Interfaces.Preferences;
-    using Selmevex.Core.Framework.Interfaces.Utility;
     using System.ComponentModel;
 
     /// <summary>
     /// Image import rotation angle options
     /// </summary>
-    public enum ImageImportRotationAngle
+    public enum RotationAngleSetting
     {
         /// <summary>
         /// No rotation

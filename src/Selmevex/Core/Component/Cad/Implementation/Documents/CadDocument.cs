@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using Selmevex.Core.Framework.Documents;
+
+namespace Selmevex.Core.Component.Cad.Implementation.Documents
+{
+    /// <summary>
+    /// The document that the factory creates: files and 2D documents, each entity with an id of
+    /// its own.
+    /// </summary>
+    public class CadDocument : ICadDocument
+    {
+        private readonly List<ICadDocFile> files = new List<ICadDocFile>();
+        private readonly List<ICadDocDocument> documents = new List<ICadDocDocument>();
+        private int lastId;
+
+        public int AllocateNewId() => ++lastId;
+
+        public void AddFile(ICadDocFile file) => files.Add(file);
+
+        public void AddDocument(ICadDocDocument document) => documents.Add(document);
+
+        public IEnumerable<ICadDocFile> Files => files;
+
+        public IEnumerable<ICadDocDocument> DocumentsNotDeleted => documents;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Selmevex.Core.Framework.CommandSets
+{
+    /// <summary>
+    /// The recipe action that owns a handler's settings when a recipe visitor walks them.
+    /// </summary>
+    public class ActionInfo
+    {
+    }
+}

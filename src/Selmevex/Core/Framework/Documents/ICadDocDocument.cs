@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace Selmevex.Core.Framework.Documents
+{
+    /// <summary>
+    /// A 2D document: named pages from one or more imported files.
+    /// </summary>
+    public interface ICadDocDocument : ICadEntity
+    {
+        string Name { get; }
+
+        IList<ICadDocDocumentPage> Pages { get; }
+    }
+}

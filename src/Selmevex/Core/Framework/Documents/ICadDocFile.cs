@@ -1,0 +1,10 @@
+namespace Selmevex.Core.Framework.Documents
+{
+    /// <summary>
+    /// A file attached to a document as it is.
+    /// </summary>
+    public interface ICadDocFile : ICadEntity
+    {
+        string FilePath { get; }
+    }
+}

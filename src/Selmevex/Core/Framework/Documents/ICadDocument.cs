@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace Selmevex.Core.Framework.Documents
+{
+    /// <summary>
+    /// One document that the handlers read into and write from.
+    /// </summary>
+    public interface ICadDocument
+    {
+        int AllocateNewId();
+
+        void AddFile(ICadDocFile file);
+
+        void AddDocument(ICadDocDocument document);
+
+        IEnumerable<ICadDocFile> Files { get; }
+
+        IEnumerable<ICadDocDocument> DocumentsNotDeleted { get; }
+    }
+}

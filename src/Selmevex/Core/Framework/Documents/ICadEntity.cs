@@ -1,0 +1,12 @@
+namespace Selmevex.Core.Framework.Documents
+{
+    /// <summary>
+    /// An entity of a document: its id and the import action that made it.
+    /// </summary>
+    public interface ICadEntity
+    {
+        int EntityId { get; }
+
+        int ActionId { get; }
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Selmevex.Core.Component.Cad.Implementation.Documents;
+using Selmevex.Core.Framework.Formats;
+
+namespace Selmevex.Core.Framework.Factory
+{
+    /// <summary>
+    /// Creates documents and finds the file-format handlers: every non-abstract CadFileFormat
+    /// without [NoAutoLoad]; those with [AutoLoadWithEnvironmentVariableOnly] only while their
+    /// variable is set.
+    /// </summary>
+    public class CoreToolkitFactory
+    {
+        public static CoreToolkitFactory Instance { get; } = new CoreToolkitFactory();
+
+        public object GetDocument(EFactoryTypes type)
+        {
+            switch (type)
+            {
+                case EFactoryTypes.CadDocument:
+                    return new CadDocument();
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(type));
+            }
+        }
+
+        /// <summary>
+        /// A new instance of every handler that loads now.
+        /// </summary>
+        public IList<CadFileFormat> GetFileFormats()
+        {
+            return typeof(CadFileFormat).Assembly.GetTypes()
+                .Where(t => typeof(CadFileFormat).IsAssignableFrom(t) && !t.IsAbstract && IsAutoLoaded(t))
+                .OrderBy(t => t.FullName, StringComparer.Ordinal)
+                .Select(t => (CadFileFormat)Activator.CreateInstance(t))
+                .ToList();
+        }
+
+        /// <summary>
+        /// The ready handlers that take the file, best first: the wildcard ".*" handler comes last.
+        /// </summary>
+        public IList<CadFileFormat> GetImportFormats(string fileName)
+        {
+            return GetFileFormats()
+                .Where(f => f.IsReadyForUse() && f.CanHandleImportFile(fileName))
+                .OrderBy(f => f.GetImportSupportedFileExtensions().Contains(CadFileFormat.AnyExtension) ? 1 : 0)
+                .ToList();
+        }
+
+        public CadFileFormat GetImportFormat(string fileName) => GetImportFormats(fileName).FirstOrDefault();
+
+        /// <summary>
+        /// The ready handler that writes the file's extension, or null.
+        /// </summary>
+        public CadFileFormat GetExportFormat(string fileName)
+        {
+            return GetFileFormats().FirstOrDefault(f => f.IsReadyForUse() && f.CanHandleExportFile(fileName));
+        }
+
+        public CadFileFormat GetFormatByPopularName(string popularName)
+        {
+            return GetFileFormats().FirstOrDefault(f => string.Equals(f.GetPopularName(), popularName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static bool IsAutoLoaded(Type type)
+        {
+            if (type.GetCustomAttribute<NoAutoLoadAttribute>() != null)
+            {
+                return false;
+            }
+            var variable = type.GetCustomAttribute<AutoLoadWithEnvironmentVariableOnlyAttribute>();
+            return variable == null || Environment.GetEnvironmentVariable(variable.VariableName) != null;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Selmevex.Core.Framework.Factory
+{
+    /// <summary>
+    /// What the factory can create.
+    /// </summary>
+    public enum EFactoryTypes
+    {
+        CadDocument,
+    }
+}
