@@ -6,7 +6,7 @@ namespace Selmevex.Core.Framework.Documents
     {
         public CadDocDocument(ICadDocument cadDocument, int actionId, int importIndex, List<ICadDocDocumentPage> pages, string name, int pageUnitCount = 1)
         {
-            EntityId = cadDocument.AllocateNewId();
+            Id = cadDocument.AllocateNewId();
             ActionId = actionId;
             ImportIndex = importIndex;
             Pages = pages;
@@ -14,7 +14,7 @@ namespace Selmevex.Core.Framework.Documents
             PageUnitCount = pageUnitCount;
         }
 
-        public int EntityId { get; }
+        public int Id { get; }
 
         public int ActionId { get; }
 

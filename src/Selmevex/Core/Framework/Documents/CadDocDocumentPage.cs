@@ -21,7 +21,7 @@ namespace Selmevex.Core.Framework.Documents
         public CadDocDocumentPage(ICadDocument cadDocument, int actionId, int importIndex, int pageNumber, byte[] pageImageBytes,
                                   List<ITextRegion> textRegions)
         {
-            EntityId = cadDocument.AllocateNewId();
+            Id = cadDocument.AllocateNewId();
             ActionId = actionId;
             ImportIndex = importIndex;
             PageNumber = pageNumber;
@@ -30,7 +30,7 @@ namespace Selmevex.Core.Framework.Documents
             ImageReadSucceeded = true;
         }
 
-        public int EntityId { get; }
+        public int Id { get; }
 
         public int ActionId { get; }
 

@@ -5,7 +5,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A 2D document: named pages from one or more imported files.
     /// </summary>
-    public interface ICadDocDocument : ICadEntity
+    public interface ICadDocDocument
     {
         string Name { get; }
 

@@ -5,7 +5,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A page of a 2D document, stored as encoded image bytes.
     /// </summary>
-    public interface ICadDocDocumentPage : ICadEntity
+    public interface ICadDocDocumentPage
     {
         byte[] PageImageBytes { get; }
 

@@ -16,5 +16,12 @@ namespace Selmevex.Core.Framework.Documents
         IEnumerable<ICadDocFile> Files { get; }
 
         IEnumerable<ICadDocDocument> DocumentsNotDeleted { get; }
+
+        ICadProduct GetProduct();
+
+        /// <summary>
+        /// The product's workspace, which holds the imported tables.
+        /// </summary>
+        Workspace Workspace { get; }
     }
 }

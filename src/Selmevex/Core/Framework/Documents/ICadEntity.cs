@@ -1,12 +1,14 @@
+using Selmevex.Core.Framework.DynamicObjectModel;
+
 namespace Selmevex.Core.Framework.Documents
 {
     /// <summary>
     /// An entity of a document: its id and the import action that made it.
     /// </summary>
-    public interface ICadEntity
+    public interface ICadEntity : IDynamicObject
     {
-        int EntityId { get; }
+        int Id { get; }
 
-        int ActionId { get; }
+        int ActionId { get; set; }
     }
 }

@@ -5,5 +5,18 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
     /// </summary>
     public interface IDynamicObject
     {
+        IDynamicObjectType ObjectType { get; }
+
+        /// <summary>
+        /// The value, or null where the object has none.
+        /// </summary>
+        object GetAttributeValue(DynamicAttributeId attributeId);
+
+        /// <summary>
+        /// The value as invariant text; empty where the object has none.
+        /// </summary>
+        string GetAttributeValueAsText(DynamicAttributeId attributeId);
+
+        bool IsAttributeDeleted(DynamicAttributeId attributeId);
     }
 }

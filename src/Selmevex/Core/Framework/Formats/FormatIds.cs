@@ -7,5 +7,6 @@ namespace Selmevex.Core.Framework.Formats
     {
         public static readonly FormatId GenericFileImportFileFormat = new FormatId(nameof(GenericFileImportFileFormat));
         public static readonly FormatId ImageImportFileFormat = new FormatId(nameof(ImageImportFileFormat));
+        public static readonly FormatId CsvFileFormat = new FormatId(nameof(CsvFileFormat));
     }
 }

@@ -4,7 +4,7 @@ using Selmevex.Core.Framework.Documents;
 namespace Selmevex.Core.Component.Cad.Implementation.Documents
 {
     /// <summary>
-    /// The document that the factory creates: files and 2D documents, each entity with an id of
+    /// The document that the factory creates: files, 2D documents and the product, each entity with an id of
     /// its own.
     /// </summary>
     public class CadDocument : ICadDocument
@@ -12,6 +12,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         private readonly List<ICadDocFile> files = new List<ICadDocFile>();
         private readonly List<ICadDocDocument> documents = new List<ICadDocDocument>();
         private int lastId;
+        private CadProduct product;
 
         public int AllocateNewId() => ++lastId;
 
@@ -22,5 +23,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public IEnumerable<ICadDocFile> Files => files;
 
         public IEnumerable<ICadDocDocument> DocumentsNotDeleted => documents;
+
+        public ICadProduct GetProduct() => product ?? (product = new CadProduct(AllocateNewId));
+
+        public Workspace Workspace => GetProduct().Workspace;
     }
 }

@@ -41,7 +41,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             {
                 CsvImportPreferences qualifiedPreferences = (CsvImportPreferences)importPreferences;
 
-                char delimiter = qualifiedPreferences.Delimiter;
+                char delimiter = (char)qualifiedPreferences.Delimiter;
                 bool firstRowContainsColumnNames = qualifiedPreferences.FirstRowContainsColumnNames;
                 // The skip count from the preferences is narrowed to int before it is passed to
                 // the reader.

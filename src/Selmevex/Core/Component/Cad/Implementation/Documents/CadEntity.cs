@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.DynamicObjectModel;
+
+namespace Selmevex.Core.Component.Cad.Implementation.Documents
+{
+    /// <summary>
+    /// An entity of a product, registered with it under a new id; its attribute values are kept
+    /// by attribute id.
+    /// </summary>
+    public abstract class CadEntity : ICadEntity
+    {
+        private readonly Dictionary<DynamicAttributeId, object> values = new Dictionary<DynamicAttributeId, object>();
+        private readonly HashSet<DynamicAttributeId> deletedAttributes = new HashSet<DynamicAttributeId>();
+
+        protected CadEntity(CadProduct product, DynamicObjectType objectType)
+        {
+            Product = product;
+            ObjectType = objectType;
+            Id = product.Register(this);
+        }
+
+        public CadProduct Product { get; }
+
+        public int Id { get; }
+
+        public int ActionId { get; set; }
+
+        public IDynamicObjectType ObjectType { get; }
+
+        public virtual object GetAttributeValue(DynamicAttributeId attributeId)
+        {
+            return values.TryGetValue(attributeId, out object value) ? value : null;
+        }
+
+        public string GetAttributeValueAsText(DynamicAttributeId attributeId)
+        {
+            return Convert.ToString(GetAttributeValue(attributeId), CultureInfo.InvariantCulture) ?? "";
+        }
+
+        public bool IsAttributeDeleted(DynamicAttributeId attributeId) => deletedAttributes.Contains(attributeId);
+
+        public void SetAttributeValue(DynamicAttributeId attributeId, object value)
+        {
+            values[attributeId] = value;
+            deletedAttributes.Remove(attributeId);
+        }
+
+        public void DeleteAttribute(DynamicAttributeId attributeId) => deletedAttributes.Add(attributeId);
+
+        /// <summary>
+        /// Sets the attribute of that name, adding it to the entity's type the first time, with
+        /// the entity's import action as its creator.
+        /// </summary>
+        public void AddImportedAttributeValue(string name, object value) => AddImportedAttributeValue(name, value, ActionId);
+
+        public void AddImportedAttributeValue(string name, object value, int actionId)
+        {
+            var attribute = ((DynamicObjectType)ObjectType).GetOrAddAttribute(name, value?.GetType() ?? typeof(string), actionId);
+            SetAttributeValue(attribute.Id, value);
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Selmevex.Core.Framework.Documents;
+
+namespace Selmevex.Core.Component.Cad.Implementation.Documents
+{
+    public class CadProduct : ICadProduct
+    {
+        private readonly Func<int> allocateId;
+        private readonly Dictionary<int, ICadEntity> entities = new Dictionary<int, ICadEntity>();
+        private readonly List<ICadOccurrence> occurrences = new List<ICadOccurrence>();
+
+        /// <summary>
+        /// Entity ids come from the document, so they are unique across it.
+        /// </summary>
+        public CadProduct(Func<int> allocateId)
+        {
+            this.allocateId = allocateId;
+            Workspace = new Workspace(this);
+        }
+
+        public Workspace Workspace { get; }
+
+        public ICadAssembly RootAssembly { get; private set; }
+
+        public ICadAssemblyOccurrence RootOccurrence { get; private set; }
+
+        public IEnumerable<ICadOccurrence> AllOccurrencesExceptRoot => occurrences.Where(o => o != RootOccurrence);
+
+        public IList<QueryInfo> Queries { get; } = new List<QueryInfo>();
+
+        public int Register(ICadEntity entity)
+        {
+            int id = allocateId();
+            entities[id] = entity;
+            return id;
+        }
+
+        public ICadEntity EntityById(int id) => entities.TryGetValue(id, out ICadEntity entity) ? entity : null;
+
+        public ICadAssembly CreateRootAssembly()
+        {
+            RootAssembly = CreateCadAssembly();
+            RootAssembly.Name = "My Assembly";
+            return RootAssembly;
+        }
+
+        public ICadAssembly CreateCadAssembly() => new CadAssembly(this);
+
+        public ICadPart CreateCadPart() => new CadPart(this);
+
+        public ICadInstance CreateCadInstance() => new CadInstance(this);
+
+        public void RebuildOccurrenceTree()
+        {
+            foreach (var occurrence in occurrences)
+            {
+                entities.Remove(occurrence.Id);
+            }
+            occurrences.Clear();
+            RootOccurrence = RootAssembly == null ? null : (ICadAssemblyOccurrence)AddOccurrence(null, null, RootAssembly);
+        }
+
+        private CadComponentOccurrence AddOccurrence(CadAssemblyOccurrence parent, ICadInstance instance, ICadDagComponent component)
+        {
+            if (!(component is ICadAssembly assembly))
+            {
+                var partOccurrence = new CadPartOccurrence(this, parent, instance, (ICadPart)component);
+                occurrences.Add(partOccurrence);
+                return partOccurrence;
+            }
+            var assemblyOccurrence = new CadAssemblyOccurrence(this, parent, instance, assembly);
+            occurrences.Add(assemblyOccurrence);
+            foreach (var child in assembly.Instances)
+            {
+                AddOccurrence(assemblyOccurrence, child, child.ReferencedEntity);
+            }
+            return assemblyOccurrence;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Selmevex.Core.Framework.Documents
+{
+    public interface ICadAssemblyOccurrence : ICadComponentOccurrence
+    {
+    }
+}

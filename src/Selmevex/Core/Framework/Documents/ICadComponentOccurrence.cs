@@ -1,0 +1,29 @@
+using Selmevex.Core.Framework.Utility.Math;
+
+namespace Selmevex.Core.Framework.Documents
+{
+    /// <summary>
+    /// One use of a component in the tree, reached through a chain of instances.
+    /// </summary>
+    public interface ICadComponentOccurrence : ICadOccurrence
+    {
+        /// <summary>
+        /// The ids of the instances from the root down, joined by "/"; empty for the root.
+        /// </summary>
+        string SourceCadIdTrail { get; }
+
+        CadDocBreadCrumbPath BreadCrumbPath { get; }
+
+        ICadDagComponent DagComponent { get; }
+
+        /// <summary>
+        /// The instance that places the component; null for the root.
+        /// </summary>
+        ICadInstance Instance { get; }
+
+        /// <summary>
+        /// The placement relative to the root: the instance transforms of the chain combined.
+        /// </summary>
+        Matrix4x4 GetFullyResolvedTransform();
+    }
+}
