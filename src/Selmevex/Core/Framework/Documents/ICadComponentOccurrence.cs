@@ -25,5 +25,10 @@ namespace Selmevex.Core.Framework.Documents
         /// The placement relative to the root: the instance transforms of the chain combined.
         /// </summary>
         Matrix4x4 GetFullyResolvedTransform();
+
+        /// <summary>
+        /// The colour this occurrence is shown in instead of its component's, or null.
+        /// </summary>
+        Color4f OverrideColor { get; set; }
     }
 }

@@ -23,5 +23,15 @@ namespace Selmevex.Core.Framework.Documents
         /// The product's workspace, which holds the imported tables.
         /// </summary>
         Workspace Workspace { get; }
+
+        /// <summary>
+        /// Keeps data that one step of an import hands to the next.
+        /// </summary>
+        void ShelveTemporaryData(object data);
+
+        /// <summary>
+        /// The shelved data, or null; the shelf is empty afterwards.
+        /// </summary>
+        object UnshelveTemporaryData();
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Framework.Documents
 {
@@ -30,6 +31,11 @@ namespace Selmevex.Core.Framework.Documents
         IEnumerable<ICadOccurrence> AllOccurrencesExceptRoot { get; }
 
         IList<QueryInfo> Queries { get; }
+
+        /// <summary>
+        /// Gives each occurrence whose path is in the map that override colour.
+        /// </summary>
+        void ApplyOccurrenceOverrideColorMap(Dictionary<CadDocBreadCrumbPath, Color4f> colorMap);
 
         /// <summary>
         /// The entity of that id, or null.

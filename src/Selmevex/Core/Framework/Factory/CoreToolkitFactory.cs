@@ -41,13 +41,26 @@ namespace Selmevex.Core.Framework.Factory
 
         /// <summary>
         /// The ready handlers that take the file, best first: the wildcard ".*" handler comes last.
+        /// A handler that cannot look into the file (it is missing, say) does not take it.
         /// </summary>
         public IList<CadFileFormat> GetImportFormats(string fileName)
         {
             return GetFileFormats()
-                .Where(f => f.IsReadyForUse() && f.CanHandleImportFile(fileName))
+                .Where(f => f.IsReadyForUse() && TakesFile(f, fileName))
                 .OrderBy(f => f.GetImportSupportedFileExtensions().Contains(CadFileFormat.AnyExtension) ? 1 : 0)
                 .ToList();
+        }
+
+        private static bool TakesFile(CadFileFormat format, string fileName)
+        {
+            try
+            {
+                return format.CanHandleImportFile(fileName);
+            }
+            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
+            {
+                return false;
+            }
         }
 
         public CadFileFormat GetImportFormat(string fileName) => GetImportFormats(fileName).FirstOrDefault();

@@ -3,10 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using CadTranslation;
 using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Kernel;
 using Selmevex.Core.Framework.Licensing;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Utility;
+using Selmevex.Core.Framework.Utility.Math;
+using Selmevex.Core.Component.Cad.Implementation.Formats;
 
 namespace Selmevex.Core.Framework.Formats
 {
@@ -22,6 +26,7 @@ namespace Selmevex.Core.Framework.Formats
 
         private ICoreApplicationSettings importPreferences;
         private ICoreApplicationSettings exportPreferences;
+        private ImportOptions importOptions;
 
         /// <summary>
         /// The named options (KEY=VALUE) of the current read or write.
@@ -85,6 +90,7 @@ namespace Selmevex.Core.Framework.Formats
                                         IDictionary<string, string> options = null, ProgressTracker progressTracker = null)
         {
             namedOptions = options;
+            importOptions = null;
             var preferences = ImportPreferences;
             var failed = ApplyOptions(preferences);
             return failed ?? OnReadDocument(fileName, cadDocument, importActionId, preferences, progressTracker ?? new ProgressTracker());
@@ -121,6 +127,80 @@ namespace Selmevex.Core.Framework.Formats
         {
             documentId = null;
             return new CoreOutputArgs { Success = false, ErrorMessage = GetPopularName() + " does not write files." };
+        }
+
+        /// <summary>
+        /// The options of the current read through the translation library, made once per read
+        /// from the import settings' tessellation; a handler may change them before it reads.
+        /// </summary>
+        protected ImportOptions GetImportOptions()
+        {
+            if (importOptions == null)
+            {
+                importOptions = new ImportOptions();
+                (ImportPreferences as HoopsTessellationPreferences)?.TransferTessellationToImportOptions(importOptions);
+            }
+            return importOptions;
+        }
+
+        /// <summary>
+        /// Reads a CAD file through the translation library with the import options, and adds its
+        /// model under the product's root assembly (made if there is none): each node becomes an
+        /// assembly or part placed by an instance of the same name. Override colours that the
+        /// library hands back are shelved on the document by occurrence path.
+        /// </summary>
+        protected IOutputArgs ReadHoopsFile(string fileName, EInteropFormats format, ICadDocument cadDocument, int importActionId)
+        {
+            var options = GetImportOptions();
+            var model = ModelReader.Read(fileName, format.ToString(),
+                typeof(ImportOptions).GetProperties().ToDictionary(p => p.Name, p => p.GetValue(options)), out string error);
+            if (model == null)
+            {
+                return new CoreOutputArgs { Success = false, ErrorMessage = error };
+            }
+
+            var product = cadDocument.GetProduct();
+            var root = product.RootAssembly;
+            if (root == null)
+            {
+                root = product.CreateRootAssembly();
+                root.ActionId = importActionId;
+            }
+            var colours = new Dictionary<CadDocBreadCrumbPath, Color4f>();
+            foreach (var node in model.Children)
+            {
+                AddModelNode(product, root, node, importActionId, new[] { product.Workspace.Id }, colours);
+            }
+            product.RebuildOccurrenceTree();
+            if (colours.Count > 0)
+            {
+                cadDocument.ShelveTemporaryData(colours);
+            }
+            return new CoreOutputArgs { Success = true };
+        }
+
+        private static void AddModelNode(ICadProduct product, ICadAssembly owner, ModelNode node, int importActionId,
+                                         int[] ownerPath, Dictionary<CadDocBreadCrumbPath, Color4f> colours)
+        {
+            ICadDagComponent component = node.Children.Count > 0 ? (ICadDagComponent)product.CreateCadAssembly() : product.CreateCadPart();
+            component.Name = node.Name;
+            component.ActionId = importActionId;
+            var instance = product.CreateCadInstance();
+            instance.ReferencedEntity = component;
+            instance.Name = node.Name;
+            instance.ActionId = importActionId;
+            instance.SetTransform(node.Transform == null ? new Matrix4x4() : Matrix4x4.FromArray(node.Transform));
+            owner.AddInstance(instance);
+
+            var path = ownerPath.Concat(new[] { component.Id }).ToArray();
+            if (node.Color != null)
+            {
+                colours[new CadDocBreadCrumbPath(path)] = new Color4f(node.Color[0], node.Color[1], node.Color[2], node.Color[3]);
+            }
+            foreach (var child in node.Children)
+            {
+                AddModelNode(product, (ICadAssembly)component, child, importActionId, path, colours);
+            }
         }
 
         private IOutputArgs ApplyOptions(ICoreApplicationSettings preferences)

@@ -8,5 +8,14 @@ namespace Selmevex.Core.Framework.Formats
         public static readonly FormatId GenericFileImportFileFormat = new FormatId(nameof(GenericFileImportFileFormat));
         public static readonly FormatId ImageImportFileFormat = new FormatId(nameof(ImageImportFileFormat));
         public static readonly FormatId CsvFileFormat = new FormatId(nameof(CsvFileFormat));
+        public static readonly FormatId StepFileFormat = new FormatId(nameof(StepFileFormat));
+        public static readonly FormatId IgesFileFormat = new FormatId(nameof(IgesFileFormat));
+        public static readonly FormatId VdaFileFormat = new FormatId(nameof(VdaFileFormat));
+        public static readonly FormatId CatiaV4FileFormat = new FormatId(nameof(CatiaV4FileFormat));
+        public static readonly FormatId CatiaV5FileFormat = new FormatId(nameof(CatiaV5FileFormat));
+        public static readonly FormatId UnigraphicsFileFormat = new FormatId(nameof(UnigraphicsFileFormat));
+        public static readonly FormatId ProEngineerFileFormat = new FormatId(nameof(ProEngineerFileFormat));
+        public static readonly FormatId SolidWorksFileFormat = new FormatId(nameof(SolidWorksFileFormat));
+        public static readonly FormatId InventorFileFormat = new FormatId(nameof(InventorFileFormat));
     }
 }

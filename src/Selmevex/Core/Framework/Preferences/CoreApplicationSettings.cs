@@ -1,4 +1,6 @@
+using System.ComponentModel;
 using System.Configuration;
+using System.Reflection;
 using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Formats;
 
@@ -14,6 +16,20 @@ namespace Selmevex.Core.Framework.Preferences
         /// </summary>
         public virtual void AcceptVisitor(ActionInfo owningActionInfo, FormatId formatId, IRecipeVisitor visitor)
         {
+        }
+
+        /// <summary>
+        /// Shows or hides a setting in the settings grid, by changing the [Browsable] that the
+        /// grid reads for the property. A property without its own [Browsable] keeps the shared
+        /// default, which is not changed.
+        /// </summary>
+        protected void ChangeBrowsableState(string propertyName, bool browsable)
+        {
+            var attribute = TypeDescriptor.GetProperties(GetType())[propertyName]?.Attributes[typeof(BrowsableAttribute)];
+            if (attribute != null && !ReferenceEquals(attribute, BrowsableAttribute.Yes) && !ReferenceEquals(attribute, BrowsableAttribute.No))
+            {
+                typeof(BrowsableAttribute).GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(attribute, browsable);
+            }
         }
     }
 }

@@ -29,6 +29,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public string Name => Instance?.PublishedName ?? DagComponent.PublishedName;
 
+        public Color4f OverrideColor { get; set; }
+
         public string SourceCadIdTrail => string.Join("/", Chain().Where(o => o.Instance != null).Select(o => o.Instance.Id));
 
         public CadDocBreadCrumbPath BreadCrumbPath =>

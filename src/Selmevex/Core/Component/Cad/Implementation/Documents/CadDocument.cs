@@ -13,6 +13,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         private readonly List<ICadDocDocument> documents = new List<ICadDocDocument>();
         private int lastId;
         private CadProduct product;
+        private object temporaryData;
 
         public int AllocateNewId() => ++lastId;
 
@@ -27,5 +28,14 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public ICadProduct GetProduct() => product ?? (product = new CadProduct(AllocateNewId));
 
         public Workspace Workspace => GetProduct().Workspace;
+
+        public void ShelveTemporaryData(object data) => temporaryData = data;
+
+        public object UnshelveTemporaryData()
+        {
+            var data = temporaryData;
+            temporaryData = null;
+            return data;
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Documents
 {
@@ -60,6 +61,17 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
             }
             occurrences.Clear();
             RootOccurrence = RootAssembly == null ? null : (ICadAssemblyOccurrence)AddOccurrence(null, null, RootAssembly);
+        }
+
+        public void ApplyOccurrenceOverrideColorMap(Dictionary<CadDocBreadCrumbPath, Color4f> colorMap)
+        {
+            foreach (var occurrence in occurrences.OfType<ICadComponentOccurrence>())
+            {
+                if (colorMap.TryGetValue(occurrence.BreadCrumbPath, out Color4f colour))
+                {
+                    occurrence.OverrideColor = colour;
+                }
+            }
         }
 
         private CadComponentOccurrence AddOccurrence(CadAssemblyOccurrence parent, ICadInstance instance, ICadDagComponent component)

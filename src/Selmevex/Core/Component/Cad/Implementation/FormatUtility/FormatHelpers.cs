@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Selmevex.Core.Component.Cad.Implementation.Documents;
 using Selmevex.Core.Framework.Documents;
@@ -53,6 +54,31 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
             }
             target.RebuildOccurrenceTree();
             return copy;
+        }
+
+        /// <summary>
+        /// Creo saves each version as name.prt.N: of the file's versions beside it, the one with
+        /// the highest N (the file itself where it has no number and no numbered sibling). A name
+        /// that none of the extension patterns fits is returned as it is.
+        /// </summary>
+        public static string GetLatestProEVersion(string fileName, string[] extensionPatterns)
+        {
+            string withoutVersion = int.TryParse(Path.GetExtension(fileName).TrimStart('.'), out _)
+                ? Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName))
+                : fileName;
+            string extension = Path.GetExtension(withoutVersion).ToLowerInvariant();
+            string directory = Path.GetDirectoryName(Path.GetFullPath(withoutVersion));
+            if (!extensionPatterns.Any(p => p.TrimEnd('*').ToLowerInvariant() == extension) || !Directory.Exists(directory))
+            {
+                return fileName;
+            }
+            string prefix = Path.GetFileName(withoutVersion) + ".";
+            var latest = Directory.GetFiles(directory, prefix + "*")
+                .Select(f => (File: f, Version: int.TryParse(Path.GetFileName(f).Substring(prefix.Length), out int n) ? n : -1))
+                .Where(v => v.Version >= 0)
+                .OrderByDescending(v => v.Version)
+                .FirstOrDefault();
+            return latest.File ?? fileName;
         }
 
         private static ICadPart CopyPart(ICadProduct target, ICadDagComponent original)

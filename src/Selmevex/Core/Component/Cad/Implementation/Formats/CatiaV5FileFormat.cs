@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
-using Selmevex.Core.Framework.Attributes;
 using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Kernel;
-using Selmevex.Core.Framework.Logging;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
@@ -88,7 +86,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             //
             // Prepare occurrence tree for access
             //
-            cadDocument.GetProduct().RefreshOccurrenceTree();
+            cadDocument.GetProduct().RebuildOccurrenceTree();
 
             // A null result means no overrides were shelved, and nothing is applied. Non-null data
             // of another type throws InvalidCastException.

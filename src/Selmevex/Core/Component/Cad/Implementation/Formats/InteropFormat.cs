@@ -1,5 +1,5 @@
 using Selmevex.Core.Framework.Factory;
-using Selmevex.Core.Framework.Services;
+using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Licensing;
 using Selmevex.Core.Framework.Preferences;
 

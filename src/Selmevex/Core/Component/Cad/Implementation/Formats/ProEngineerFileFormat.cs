@@ -1,6 +1,5 @@
 using Selmevex.Core.Component.Cad.Implementation.FormatUtility;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Exceptions;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Utility;

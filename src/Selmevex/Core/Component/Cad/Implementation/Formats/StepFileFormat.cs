@@ -2,7 +2,6 @@ using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Utility;
-using Selmevex.Core.Component.Cad.Implementation.CadUtilities;
 using Selmevex.Core.Framework.Kernel;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Formats

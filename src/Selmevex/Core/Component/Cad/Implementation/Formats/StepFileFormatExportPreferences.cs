@@ -1,6 +1,6 @@
 namespace Selmevex.Core.Component.Cad.Implementation.Formats
 {
-    using Selmevex.Core.Framework.Interfaces.Utility;
+    using Selmevex.Core.Framework.Utility;
 
     /// <summary>
     /// STEP file format Export Preferences

@@ -1,5 +1,4 @@
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Exceptions;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Utility;
