@@ -32,6 +32,17 @@ namespace Selmevex.Core.Framework.Documents
 
         IList<QueryInfo> Queries { get; }
 
+        IList<INamedView> Views { get; }
+
+        /// <summary>
+        /// Makes a named view of the component and adds it to the product's views.
+        /// </summary>
+        INamedView CreateNamedView(string name, RenderMode renderMode, int actionId, ICadDagComponent component);
+
+        IList<IEvaluatedAnimationSequence> Animations { get; }
+
+        int AnimationCount { get; }
+
         /// <summary>
         /// Gives each occurrence whose path is in the map that override colour.
         /// </summary>

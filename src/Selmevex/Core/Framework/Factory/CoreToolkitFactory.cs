@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Selmevex.Core.Component.Cad.Implementation.Documents;
+using Selmevex.Core.Component.Cad.Implementation.Formats;
 using Selmevex.Core.Framework.Formats;
 
 namespace Selmevex.Core.Framework.Factory
@@ -40,14 +41,16 @@ namespace Selmevex.Core.Framework.Factory
         }
 
         /// <summary>
-        /// The ready handlers that take the file, best first: the wildcard ".*" handler comes last.
-        /// A handler that cannot look into the file (it is missing, say) does not take it.
+        /// The ready handlers that take the file, best first: the wildcard ".*" handler comes last,
+        /// and a handler of the older version after the newer one. A handler that cannot look
+        /// into the file (it is missing, say) does not take it.
         /// </summary>
         public IList<CadFileFormat> GetImportFormats(string fileName)
         {
             return GetFileFormats()
                 .Where(f => f.IsReadyForUse() && TakesFile(f, fileName))
                 .OrderBy(f => f.GetImportSupportedFileExtensions().Contains(CadFileFormat.AnyExtension) ? 1 : 0)
+                .ThenBy(IsOlderVersion)
                 .ToList();
         }
 
@@ -66,12 +69,17 @@ namespace Selmevex.Core.Framework.Factory
         public CadFileFormat GetImportFormat(string fileName) => GetImportFormats(fileName).FirstOrDefault();
 
         /// <summary>
-        /// The ready handler that writes the file's extension, or null.
+        /// The ready handler that writes the file's extension, the newer version's first; or null.
         /// </summary>
         public CadFileFormat GetExportFormat(string fileName)
         {
-            return GetFileFormats().FirstOrDefault(f => f.IsReadyForUse() && f.CanHandleExportFile(fileName));
+            return GetFileFormats().OrderBy(IsOlderVersion).FirstOrDefault(f => f.IsReadyForUse() && f.CanHandleExportFile(fileName));
         }
+
+        /// <summary>
+        /// The image handlers of the older version stay registered behind the newer ones.
+        /// </summary>
+        private static bool IsOlderVersion(CadFileFormat format) => format is ImageImportExportFormat;
 
         public CadFileFormat GetFormatByPopularName(string popularName)
         {

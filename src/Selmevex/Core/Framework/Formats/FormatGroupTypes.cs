@@ -6,5 +6,7 @@ namespace Selmevex.Core.Framework.Formats
     public enum FormatGroupTypes : uint
     {
         Frame = 16,
+
+        Image = 16,
     }
 }

@@ -17,5 +17,15 @@ namespace Selmevex.Core.Framework.Formats
         public static readonly FormatId ProEngineerFileFormat = new FormatId(nameof(ProEngineerFileFormat));
         public static readonly FormatId SolidWorksFileFormat = new FormatId(nameof(SolidWorksFileFormat));
         public static readonly FormatId InventorFileFormat = new FormatId(nameof(InventorFileFormat));
+        public static readonly FormatId BmpExportFileFormat = new FormatId(nameof(BmpExportFileFormat));
+        public static readonly FormatId GifExportFileFormat = new FormatId(nameof(GifExportFileFormat));
+        public static readonly FormatId JpegExportFileFormat = new FormatId(nameof(JpegExportFileFormat));
+        public static readonly FormatId PngExportFileFormat = new FormatId(nameof(PngExportFileFormat));
+        public static readonly FormatId TiffExportFileFormat = new FormatId(nameof(TiffExportFileFormat));
+        public static readonly FormatId BmpImageFileFormat = new FormatId(nameof(BmpImageFileFormat));
+        public static readonly FormatId JpegImageFileFormat = new FormatId(nameof(JpegImageFileFormat));
+        public static readonly FormatId PngImageFileFormat = new FormatId(nameof(PngImageFileFormat));
+        public static readonly FormatId TiffImageFileFormat = new FormatId(nameof(TiffImageFileFormat));
+        public static readonly FormatId WmvFileFormat = new FormatId(nameof(WmvFileFormat));
     }
 }

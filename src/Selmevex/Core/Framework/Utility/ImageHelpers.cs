@@ -38,6 +38,28 @@ namespace Selmevex.Core.Framework.Utility
             return new Bitmap(1, 1);
         }
 
+        /// <summary>
+        /// Reads an image; a file that cannot be read throws.
+        /// </summary>
+        public static Image ReadImageFromFile(string fileName)
+        {
+            using (var original = Image.FromStream(new MemoryStream(File.ReadAllBytes(fileName))))
+            {
+                return new Bitmap(original);
+            }
+        }
+
+        /// <summary>
+        /// A copy scaled so that its longer side is maxSize, keeping its proportions.
+        /// </summary>
+        public static Image Resize(Image image, int maxSize)
+        {
+            double scale = (double)maxSize / System.Math.Max(image.Width, image.Height);
+            return new Bitmap(image, System.Math.Max(1, (int)System.Math.Round(image.Width * scale)), System.Math.Max(1, (int)System.Math.Round(image.Height * scale)));
+        }
+
+        public static byte[] GetPngBytes(Image image) => GetBytes(image, ImageFormat.Png);
+
         public static byte[] GetBytes(Image image, ImageFormat format)
         {
             using (var stream = new MemoryStream())

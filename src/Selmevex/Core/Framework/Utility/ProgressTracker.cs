@@ -5,13 +5,13 @@ namespace Selmevex.Core.Framework.Utility
     /// </summary>
     public class ProgressTracker
     {
-        public int ItemCount { get; private set; }
+        public long ItemCount { get; private set; }
 
-        public int FinishedItems { get; private set; }
+        public long FinishedItems { get; private set; }
 
         public string Status { get; private set; }
 
-        public void Init(int itemCount)
+        public void Init(long itemCount)
         {
             ItemCount = itemCount;
             FinishedItems = 0;

@@ -31,6 +31,19 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public IList<QueryInfo> Queries { get; } = new List<QueryInfo>();
 
+        public IList<INamedView> Views { get; } = new List<INamedView>();
+
+        public IList<IEvaluatedAnimationSequence> Animations { get; } = new List<IEvaluatedAnimationSequence>();
+
+        public int AnimationCount => Animations.Count;
+
+        public INamedView CreateNamedView(string name, RenderMode renderMode, int actionId, ICadDagComponent component)
+        {
+            var view = new CadNamedView(this, name, renderMode, component) { ActionId = actionId };
+            Views.Add(view);
+            return view;
+        }
+
         public int Register(ICadEntity entity)
         {
             int id = allocateId();

@@ -1,12 +1,11 @@
-using Selmevex.Core.Component.Cad.UserInterface.Commands;
-using Selmevex.Core.Framework.Implementation.Utility;
-using Selmevex.Core.Framework.Interfaces.Formats;
-using Selmevex.Core.Framework.Interfaces.Preferences;
+using Selmevex.Core.Framework.Utility;
+using Selmevex.Core.Framework.Formats;
+using Selmevex.Core.Framework.Preferences;
 using System.Drawing.Imaging;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Formats
 {
-    using FormatId = Selmevex.Core.Framework.Interfaces.Formats.FormatId;
+    using FormatId = Selmevex.Core.Framework.Formats.FormatId;
 
     public class BmpFileFormat : ImageImportExportFormat
     {

@@ -8,6 +8,7 @@ using System.Linq;
 using Selmevex.Core.Component.Render.Implementation.Toolkits;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Factory;
+using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Utility;
 

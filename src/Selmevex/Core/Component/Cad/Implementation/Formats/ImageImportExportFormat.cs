@@ -1,12 +1,10 @@
 using Selmevex.Core.Component.Cad.Implementation.Documents;
-using Selmevex.Core.Component.Cad.Interfaces.Documents;
 using Selmevex.Core.Component.Render.Implementation.Toolkits;
-using Selmevex.Core.Framework.Implementation.Factory;
-using Selmevex.Core.Framework.Implementation.Utility;
-using Selmevex.Core.Framework.Interfaces.Documents;
-using Selmevex.Core.Framework.Interfaces.Factory;
-using Selmevex.Core.Framework.Interfaces.Preferences;
-using Selmevex.Core.Framework.Interfaces.Utility;
+using Selmevex.Core.Framework.Factory;
+using Selmevex.Core.Framework.Utility;
+using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Formats;
+using Selmevex.Core.Framework.Preferences;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -20,7 +18,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     /// <summary>
     /// Abstract base; each concrete format supplies its ImageFormat.
     /// </summary>
-    [Selmevex.Core.Framework.Interfaces.Factory.NoAutoLoadAttribute]
+    [Selmevex.Core.Framework.Factory.NoAutoLoadAttribute]
     public abstract class ImageImportExportFormat : CadFileFormat
     {
         /// <summary>
@@ -32,7 +30,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         /// Reads image data from the specified file.
         /// </summary>
         protected override IOutputArgs OnReadDocument(string inFileName,
-                                                        ref ICadDocument cadDocument,
+                                                        ICadDocument cadDocument,
                                                         int importActionId,
                                                         ICoreApplicationSettings importPreferences,
                                                         ProgressTracker progressTracker)
@@ -229,7 +227,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
         public override uint GetFormatGroupType()
         {
-            return (uint)EFormatGroups.Image;
+            return (uint)FormatGroupTypes.Image;
         }
 
         protected ImageCodecInfo GetCodecInfoForMimeType(string mimeType)

@@ -44,6 +44,18 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             set { this["GroupImages"] = value; }
         }
 
+        [PreferenceKey("MaxSize")]
+        [Category("Image Settings")]
+        [DisplayName("Maximum image size")]
+        [Description("Images whose width or height is larger than this many pixels are scaled down to fit.")]
+        [DefaultSettingValue("4096")]
+        [UserScopedSetting()]
+        public int MaxSize
+        {
+            get { return (int)this["MaxSize"]; }
+            set { this["MaxSize"] = value; }
+        }
+
         /// <summary>
         /// Registers GroupImages with the recipe visitor; the callback writes a recipe value back
         /// into this setting.

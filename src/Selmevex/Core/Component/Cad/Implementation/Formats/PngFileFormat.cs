@@ -1,8 +1,8 @@
 namespace Selmevex.Core.Component.Cad.Implementation.Formats
 {
-    using Selmevex.Core.Framework.Implementation.Utility;
-    using Selmevex.Core.Framework.Interfaces.Formats;
-    using Selmevex.Core.Framework.Interfaces.Preferences;
+    using Selmevex.Core.Framework.Utility;
+    using Selmevex.Core.Framework.Formats;
+    using Selmevex.Core.Framework.Preferences;
 
     /// <summary>
     /// Represents PNG file format

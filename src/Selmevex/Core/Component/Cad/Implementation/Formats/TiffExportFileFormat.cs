@@ -2,7 +2,6 @@ using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Utility;
 using System.Drawing.Imaging;
-using Selmevex.Core.Component.Cad.Implementation.CadUtilities;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Formats
 {
