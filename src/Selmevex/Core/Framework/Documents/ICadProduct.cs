@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Framework.Documents
@@ -47,6 +48,12 @@ namespace Selmevex.Core.Framework.Documents
         /// Gives each occurrence whose path is in the map that override colour.
         /// </summary>
         void ApplyOccurrenceOverrideColorMap(Dictionary<CadDocBreadCrumbPath, Color4f> colorMap);
+
+        /// <summary>
+        /// The objects of a type that an export writes: occurrences (the root left out), the
+        /// components and instances they use, views, or the workspace.
+        /// </summary>
+        IEnumerable<IDynamicObject> GetDynamicObjectCollectionForExport(DynamicObjectTypeId objectTypeId);
 
         /// <summary>
         /// The entity of that id, or null.

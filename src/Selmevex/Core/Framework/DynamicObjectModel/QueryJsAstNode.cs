@@ -61,6 +61,21 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
         public override string ToString() => TypeName + "." + AttributeName;
     }
 
+    /// <summary>
+    /// A name of the interpreter's record state: RecordNumber or RecordCount.
+    /// </summary>
+    public class QueryJsIdentifierNode : QueryJsAstNode
+    {
+        public QueryJsIdentifierNode(string name, int sourceIndex) : base(sourceIndex)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public override string ToString() => Name;
+    }
+
     public class QueryJsUnaryNode : QueryJsAstNode
     {
         public QueryJsUnaryNode(string op, QueryJsAstNode operand, int sourceIndex) : base(sourceIndex)

@@ -21,12 +21,61 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
             this.product = product;
         }
 
+        private Type[] allowedReturnTypes;
+
         public object ObjectContext { get; set; }
 
+        /// <summary>
+        /// The objects a template group is filled from, while it is filled.
+        /// </summary>
+        public object[] Records { get; set; }
+
+        public int RecordCount { get; set; }
+
+        /// <summary>
+        /// The 1-based number of the record in ObjectContext.
+        /// </summary>
+        public int RecordNumber { get; set; }
+
+        /// <summary>
+        /// The types an expression may give; null allows any.
+        /// </summary>
+        public void SetAllowedReturnTypes(Type[] types) => allowedReturnTypes = types;
+
+        /// <summary>
+        /// Starts the rows of the current record over. The language has no nested tables, so a
+        /// record fills one row.
+        /// </summary>
+        public void ResetTableData()
+        {
+        }
+
+        /// <summary>
+        /// Moves to the next row of the current record; false when the record has no more.
+        /// </summary>
+        public bool NextTableRecord() => false;
+
+        /// <summary>
+        /// The value of the expression; one of a type that is not allowed throws.
+        /// </summary>
         public object Interpret(QueryJsAstNode node)
+        {
+            object value = Evaluate(node);
+            if (value != null && allowedReturnTypes != null && !allowedReturnTypes.Contains(value.GetType()))
+            {
+                throw new QueryJsException("The value of '" + node + "' is a " + value.GetType().Name + ", which is not allowed here", node.SourceIndex);
+            }
+            return value;
+        }
+
+        private object Evaluate(QueryJsAstNode node)
         {
             switch (node)
             {
+                case QueryJsIdentifierNode identifier:
+                    return identifier.Name == nameof(RecordNumber) ? RecordNumber
+                         : identifier.Name == nameof(RecordCount) ? (object)RecordCount
+                         : throw new QueryJsException("Unknown name '" + identifier.Name + "'", node.SourceIndex);
                 case QueryJsLiteralNode literal:
                     return literal.Value;
                 case QueryJsAttributeNode attribute:
@@ -75,7 +124,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 
         private object Unary(QueryJsUnaryNode node)
         {
-            object value = Interpret(node.Operand);
+            object value = Evaluate(node.Operand);
             return node.Operator == "!" ? (object)!AsBool(value, node) : -AsNumber(value, node);
         }
 
@@ -84,11 +133,11 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
             switch (node.Operator)
             {
                 case "||":
-                    return AsBool(Interpret(node.Left), node) || AsBool(Interpret(node.Right), node);
+                    return AsBool(Evaluate(node.Left), node) || AsBool(Evaluate(node.Right), node);
                 case "&&":
-                    return AsBool(Interpret(node.Left), node) && AsBool(Interpret(node.Right), node);
+                    return AsBool(Evaluate(node.Left), node) && AsBool(Evaluate(node.Right), node);
             }
-            object left = Interpret(node.Left), right = Interpret(node.Right);
+            object left = Evaluate(node.Left), right = Evaluate(node.Right);
             switch (node.Operator)
             {
                 case "==":

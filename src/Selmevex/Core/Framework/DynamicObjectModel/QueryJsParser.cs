@@ -7,11 +7,19 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
     /// <summary>
     /// Parses attribute expressions such as Occurrence.Name == "Bolt" &amp;&amp; !(Component.Layer == "A").
     /// Operators, loosest first: ||, &amp;&amp;, == != &lt; &lt;= &gt; &gt;=, + -, then ! and unary -.
-    /// Operands: "strings" (or 'strings'), numbers, true, false, null, Type.Attribute and
-    /// parentheses.
+    /// Operands: "strings" (or 'strings'), numbers, true, false, null, Type.Attribute, the names
+    /// RecordNumber and RecordCount, and parentheses.
     /// </summary>
     public class QueryJsParser
     {
+        /// <summary>
+        /// The expression with a caret under the character at the index.
+        /// </summary>
+        public static string FormatErrorAtSourceIndex(string source, int sourceIndex)
+        {
+            return source + "\n" + new string(' ', System.Math.Max(0, sourceIndex)) + "^";
+        }
+
         private static readonly string[][] BinaryLevels =
         {
             new[] { "||" },
@@ -130,7 +138,11 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
                         return new QueryJsLiteralNode(null, start);
                 }
                 SkipSpace();
-                Expect('.');
+                if (Peek() != '.')
+                {
+                    return new QueryJsIdentifierNode(name, start);
+                }
+                position++;
                 SkipSpace();
                 if (!IsIdentifierStart(Peek()))
                 {

@@ -27,9 +27,14 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 
         public static readonly DynamicObjectType WorkspaceType = new DynamicObjectType(new DynamicObjectTypeId(8), "Workspace", null);
 
+        public static readonly DynamicObjectType InspectionCharacteristicType = NamedType(9, "InspectionCharacteristic");
+
+        public static readonly DynamicObjectType ProcessStepType = NamedType(10, "ProcessStep");
+
         public static readonly DynamicObjectType[] All =
         {
             OccurrenceType, ComponentOccurrenceType, ComponentType, InstanceType, GdtType, SupplementalGeometryType, ViewType, WorkspaceType,
+            InspectionCharacteristicType, ProcessStepType,
         };
 
         public static DynamicObjectType TypeById(DynamicObjectTypeId id) => All.FirstOrDefault(t => t.Id == id);

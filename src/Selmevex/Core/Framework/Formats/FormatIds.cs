@@ -8,6 +8,7 @@ namespace Selmevex.Core.Framework.Formats
         public static readonly FormatId GenericFileImportFileFormat = new FormatId(nameof(GenericFileImportFileFormat));
         public static readonly FormatId ImageImportFileFormat = new FormatId(nameof(ImageImportFileFormat));
         public static readonly FormatId CsvFileFormat = new FormatId(nameof(CsvFileFormat));
+        public static readonly FormatId ExcelFormat = new FormatId(nameof(ExcelFormat));
         public static readonly FormatId StepFileFormat = new FormatId(nameof(StepFileFormat));
         public static readonly FormatId IgesFileFormat = new FormatId(nameof(IgesFileFormat));
         public static readonly FormatId VdaFileFormat = new FormatId(nameof(VdaFileFormat));

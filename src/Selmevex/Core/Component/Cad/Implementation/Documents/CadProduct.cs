@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Documents
@@ -74,6 +75,36 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
             }
             occurrences.Clear();
             RootOccurrence = RootAssembly == null ? null : (ICadAssemblyOccurrence)AddOccurrence(null, null, RootAssembly);
+        }
+
+        public IEnumerable<IDynamicObject> GetDynamicObjectCollectionForExport(DynamicObjectTypeId objectTypeId)
+        {
+            var used = AllOccurrencesExceptRoot.OfType<ICadComponentOccurrence>().ToList();
+            if (objectTypeId == StandardDynamicObjectTypes.OccurrenceType.Id)
+            {
+                return AllOccurrencesExceptRoot.ToList();
+            }
+            if (objectTypeId == StandardDynamicObjectTypes.ComponentOccurrenceType.Id)
+            {
+                return used;
+            }
+            if (objectTypeId == StandardDynamicObjectTypes.ComponentType.Id)
+            {
+                return used.Select(o => o.DagComponent).Distinct().ToList();
+            }
+            if (objectTypeId == StandardDynamicObjectTypes.InstanceType.Id)
+            {
+                return used.Select(o => o.Instance).Distinct().ToList();
+            }
+            if (objectTypeId == StandardDynamicObjectTypes.ViewType.Id)
+            {
+                return Views.ToList();
+            }
+            if (objectTypeId == StandardDynamicObjectTypes.WorkspaceType.Id)
+            {
+                return new IDynamicObject[] { Workspace };
+            }
+            return new IDynamicObject[0];
         }
 
         public void ApplyOccurrenceOverrideColorMap(Dictionary<CadDocBreadCrumbPath, Color4f> colorMap)

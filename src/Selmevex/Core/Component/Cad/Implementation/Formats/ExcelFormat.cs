@@ -71,6 +71,36 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
         readonly QueryJsExpressionValueParser itemsParser = new QueryJsExpressionValueParser( "ITEMS" );
 
+        /// <summary>
+        /// Fills a copy of the template workbook: the templated cells of each worksheet, limited
+        /// to the entities of the named query, if any.
+        /// </summary>
+        protected override IOutputArgs OnWriteDocument( string fileName, ICadDocument cadDocument, ICoreApplicationSettings exportPreferences, int exportActionId, ProgressTracker progressTracker, out string documentId )
+        {
+            documentId = null;
+            var prefs = (ExcelExportPreferences)exportPreferences;
+            try
+            {
+                ICadProduct product = cadDocument.GetProduct();
+                QueryInfo query = string.IsNullOrEmpty( prefs.QueryName ) ? null
+                    : product.Queries.FirstOrDefault( q => q.Name == prefs.QueryName ) ?? throw new Exception( $"Query '{prefs.QueryName}' not found." );
+                var interpreter = new QueryJsInterpreter( product );
+                SetNormalInterpreterReturnTypes( interpreter );
+                var workbook = ExcelClientHelpers.OpenWorkbook( prefs.TemplateFile );
+                foreach ( var worksheet in ExcelClientHelpers.GetWorksheets( workbook ) )
+                {
+                    var templatedCells = worksheet.TextCells.Select( c => FindTemplatedCells( c.Value, c.Row, c.Column ) ).Where( c => c != null ).ToList();
+                    UpdateTemplatedWorksheet( templatedCells, new QueryJsParser(), product, interpreter, worksheet, progressTracker, BuildAllowedIdsFromQuery( query, cadDocument ) );
+                }
+                ExcelClientHelpers.SaveWorkbook( workbook, fileName );
+                return new CoreOutputArgs { Success = true };
+            }
+            catch ( Exception ex )
+            {
+                return new CoreOutputArgs { Success = false, ErrorMessage = ex.Message };
+            }
+        }
+
         public override string[] GetImportSupportedFileExtensions()
 		{
 			return new string[] { ".xlsx", ".xlsm", ".xls" };
