@@ -8,6 +8,27 @@ namespace Selmevex.Core.Framework.Documents
     public interface ICadComponentOccurrence : ICadOccurrence
     {
         /// <summary>
+        /// The instance's published name; the component's for the root.
+        /// </summary>
+        string Name { get; }
+
+        /// <summary>
+        /// The parent occurrence; null for the root.
+        /// </summary>
+        ICadComponentOccurrence Parent { get; }
+
+        /// <summary>
+        /// The placement relative to the parent occurrence; the identity for the root.
+        /// </summary>
+        Matrix4x4 InstanceTransform { get; }
+
+        System.Collections.Generic.IEnumerable<ICadGdtOccurrence> GdtNodes { get; }
+
+        System.Collections.Generic.IEnumerable<ICadSupplementalGeometryOccurrence> SupplementalGeometryNodes { get; }
+
+        System.Collections.Generic.IEnumerable<ICadOverlayTextBoxOccurrence> OverlayTextBoxNodes { get; }
+
+        /// <summary>
         /// The ids of the instances from the root down, joined by "/"; empty for the root.
         /// </summary>
         string SourceCadIdTrail { get; }

@@ -1,9 +1,22 @@
+using System.Collections.Generic;
+
 namespace Selmevex.Core.Framework.Documents
 {
     /// <summary>
-    /// An assembly or a part.
+    /// An assembly or a part, with its GD&amp;T and supplemental geometry.
     /// </summary>
     public interface ICadDagComponent : ICadDagBase
     {
+        IEnumerable<ICadGdtAnnotation> GdtAnnotations { get; }
+
+        IEnumerable<ICadSupplementalGeometry> SupplementalGeometry { get; }
+
+        ICadGdtAnnotation CreateCadGdtAnnotation(string persistentId, GdtType gdtType);
+
+        void AddGdt(ICadGdtAnnotation gdt);
+
+        ICadSupplementalGeometry CreateCadGeometry(string persistentId, SupplementalGeometryType supplementalGeometryType);
+
+        void AddGeometry(ICadSupplementalGeometry supplementalGeometry);
     }
 }

@@ -10,5 +10,9 @@ namespace Selmevex.Core.Framework.Documents
         int Id { get; }
 
         int ActionId { get; set; }
+
+        EntityType TypeOfEntity { get; }
+
+        bool IsDeleted { get; }
     }
 }

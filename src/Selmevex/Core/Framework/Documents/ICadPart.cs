@@ -1,6 +1,47 @@
+using System.Collections.Generic;
+using Selmevex.Core.Framework.Primitives.Mesh;
+using Selmevex.Core.Framework.Utility.Math;
+
 namespace Selmevex.Core.Framework.Documents
 {
+    /// <summary>
+    /// A part: its geometry is held by its bodies.
+    /// </summary>
     public interface ICadPart : ICadDagComponent
     {
+        IEnumerable<ICadBody> Bodies { get; }
+
+        bool HasGeometry { get; }
+
+        /// <summary>
+        /// The meshes of all bodies as one.
+        /// </summary>
+        PartMesh GetMesh();
+
+        /// <summary>
+        /// The mesh that every occurrence of the part shares.
+        /// </summary>
+        PartMesh GetSharableMesh();
+
+        /// <summary>
+        /// The colour most coloured faces have, else the default part colour.
+        /// </summary>
+        Color4f DominantColor { get; }
+
+        /// <summary>
+        /// Adds a body with the mesh as it is (its face ids are not offset).
+        /// </summary>
+        ICadBody AddNamedBodyWithoutFacePidOffsets(PartMesh mesh, string name);
+    }
+
+    public interface ICadBody : ICadEntity
+    {
+        string Name { get; set; }
+
+        string PublishedName { get; }
+
+        ICadPart OwnerPart { get; }
+
+        PartMesh GetMesh();
     }
 }

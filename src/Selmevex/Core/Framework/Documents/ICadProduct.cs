@@ -29,6 +29,16 @@ namespace Selmevex.Core.Framework.Documents
 
         ICadAssemblyOccurrence RootOccurrence { get; }
 
+        /// <summary>
+        /// The occurrence an export starts from: the root occurrence.
+        /// </summary>
+        ICadComponentOccurrence RootOccurrenceForExport { get; }
+
+        /// <summary>
+        /// The component an export starts from: the root assembly.
+        /// </summary>
+        ICadDagComponent RootComponentForExport { get; }
+
         IEnumerable<ICadOccurrence> AllOccurrencesExceptRoot { get; }
 
         IList<QueryInfo> Queries { get; }

@@ -12,5 +12,7 @@ namespace Selmevex.Core.Framework.Documents
         public Workspace(CadProduct product) : base(product, StandardDynamicObjectTypes.WorkspaceType)
         {
         }
+
+        public override EntityType TypeOfEntity => EntityType.Workspace;
     }
 }

@@ -31,10 +31,12 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 
         public static readonly DynamicObjectType ProcessStepType = NamedType(10, "ProcessStep");
 
+        public static readonly DynamicObjectType BodyType = NamedType(11, "Body");
+
         public static readonly DynamicObjectType[] All =
         {
             OccurrenceType, ComponentOccurrenceType, ComponentType, InstanceType, GdtType, SupplementalGeometryType, ViewType, WorkspaceType,
-            InspectionCharacteristicType, ProcessStepType,
+            InspectionCharacteristicType, ProcessStepType, BodyType,
         };
 
         public static DynamicObjectType TypeById(DynamicObjectTypeId id) => All.FirstOrDefault(t => t.Id == id);

@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.DynamicObjectModel;
+using Selmevex.Core.Framework.Primitives.Mesh;
+using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Documents
 {
@@ -27,23 +31,117 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         }
     }
 
-    public class CadAssembly : CadDagBase, ICadAssembly
+    /// <summary>
+    /// An assembly or part with its GD&amp;T and supplemental geometry.
+    /// </summary>
+    public abstract class CadDagComponent : CadDagBase, ICadDagComponent
     {
-        private readonly System.Collections.Generic.List<ICadInstance> instances = new System.Collections.Generic.List<ICadInstance>();
+        private readonly List<ICadGdtAnnotation> gdtAnnotations = new List<ICadGdtAnnotation>();
+        private readonly List<ICadSupplementalGeometry> supplementalGeometry = new List<ICadSupplementalGeometry>();
 
-        public CadAssembly(CadProduct product) : base(product, StandardDynamicObjectTypes.ComponentType)
+        protected CadDagComponent(CadProduct product) : base(product, StandardDynamicObjectTypes.ComponentType)
         {
         }
 
-        public System.Collections.Generic.IEnumerable<ICadInstance> Instances => instances;
+        public IEnumerable<ICadGdtAnnotation> GdtAnnotations => gdtAnnotations;
+
+        public IEnumerable<ICadSupplementalGeometry> SupplementalGeometry => supplementalGeometry;
+
+        public ICadGdtAnnotation CreateCadGdtAnnotation(string persistentId, GdtType gdtType) => new CadGdtAnnotation(Product, this, persistentId, gdtType);
+
+        public void AddGdt(ICadGdtAnnotation gdt) => gdtAnnotations.Add(gdt);
+
+        public ICadSupplementalGeometry CreateCadGeometry(string persistentId, SupplementalGeometryType supplementalGeometryType)
+        {
+            return new CadSupplementalGeometry(Product, this, persistentId, supplementalGeometryType);
+        }
+
+        public void AddGeometry(ICadSupplementalGeometry geometry) => supplementalGeometry.Add(geometry);
+    }
+
+    public class CadAssembly : CadDagComponent, ICadAssembly
+    {
+        private readonly List<ICadInstance> instances = new List<ICadInstance>();
+
+        public CadAssembly(CadProduct product) : base(product)
+        {
+        }
+
+        public override EntityType TypeOfEntity => EntityType.Assembly;
+
+        public IEnumerable<ICadInstance> Instances => instances;
 
         public void AddInstance(ICadInstance instance) => instances.Add(instance);
     }
 
-    public class CadPart : CadDagBase, ICadPart
+    public class CadPart : CadDagComponent, ICadPart
     {
-        public CadPart(CadProduct product) : base(product, StandardDynamicObjectTypes.ComponentType)
+        /// <summary>
+        /// The colour of a part whose faces have none.
+        /// </summary>
+        public static readonly Color4f DefaultColor = new Color4f(0.8f, 0.8f, 0.8f);
+
+        private readonly List<ICadBody> bodies = new List<ICadBody>();
+
+        public CadPart(CadProduct product) : base(product)
         {
+        }
+
+        public override EntityType TypeOfEntity => EntityType.Part;
+
+        public IEnumerable<ICadBody> Bodies => bodies;
+
+        public bool HasGeometry => bodies.Any(b => b.GetMesh().TriStripFaceList.Count > 0 || b.GetMesh().EdgeList.Count > 0);
+
+        public PartMesh GetMesh()
+        {
+            var mesh = new PartMesh();
+            foreach (var body in bodies)
+            {
+                mesh.Append(body.GetMesh());
+            }
+            if (bodies.Count > 0 && bodies.All(b => b.GetMesh().PartMeshType == bodies[0].GetMesh().PartMeshType))
+            {
+                mesh.PartMeshType = bodies[0].GetMesh().PartMeshType;
+            }
+            return mesh;
+        }
+
+        public PartMesh GetSharableMesh() => GetMesh();
+
+        public Color4f DominantColor => GetMesh().DominantFaceColor ?? DefaultColor;
+
+        public ICadBody AddNamedBodyWithoutFacePidOffsets(PartMesh mesh, string name)
+        {
+            var body = new CadBody(Product, this, mesh) { Name = name, ActionId = ActionId };
+            bodies.Add(body);
+            return body;
+        }
+    }
+
+    public class CadBody : CadEntity, ICadBody
+    {
+        private readonly PartMesh mesh;
+
+        public CadBody(CadProduct product, ICadPart ownerPart, PartMesh mesh) : base(product, StandardDynamicObjectTypes.BodyType)
+        {
+            OwnerPart = ownerPart;
+            this.mesh = mesh;
+        }
+
+        public override EntityType TypeOfEntity => EntityType.Body;
+
+        public string Name { get; set; }
+
+        public string PublishedName => Name;
+
+        public ICadPart OwnerPart { get; }
+
+        public PartMesh GetMesh() => mesh;
+
+        public override object GetAttributeValue(DynamicAttributeId attributeId)
+        {
+            return attributeId == StandardAttributeIds.Name ? PublishedName : base.GetAttributeValue(attributeId);
         }
     }
 
@@ -53,10 +151,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         {
         }
 
+        public override EntityType TypeOfEntity => EntityType.Instance;
+
         public ICadDagComponent ReferencedEntity { get; set; }
 
-        public Framework.Utility.Math.Matrix4x4 InstanceTransform { get; private set; } = new Framework.Utility.Math.Matrix4x4();
+        public Matrix4x4 InstanceTransform { get; private set; } = new Matrix4x4();
 
-        public void SetTransform(Framework.Utility.Math.Matrix4x4 transform) => InstanceTransform = transform;
+        public void SetTransform(Matrix4x4 transform) => InstanceTransform = transform;
     }
 }

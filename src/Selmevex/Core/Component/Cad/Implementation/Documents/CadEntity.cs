@@ -30,6 +30,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public IDynamicObjectType ObjectType { get; }
 
+        public abstract EntityType TypeOfEntity { get; }
+
+        public bool IsDeleted { get; set; }
+
         public virtual object GetAttributeValue(DynamicAttributeId attributeId)
         {
             return values.TryGetValue(attributeId, out object value) ? value : null;

@@ -23,6 +23,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public ICadDagComponent Owner { get; }
 
+        public override EntityType TypeOfEntity => EntityType.View;
+
         public void ResetPublishedName(string name) => publishedName = name;
 
         public override object GetAttributeValue(DynamicAttributeId attributeId)

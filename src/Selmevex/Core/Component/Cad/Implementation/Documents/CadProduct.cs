@@ -12,6 +12,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         private readonly Func<int> allocateId;
         private readonly Dictionary<int, ICadEntity> entities = new Dictionary<int, ICadEntity>();
         private readonly List<ICadOccurrence> occurrences = new List<ICadOccurrence>();
+        private readonly List<ICadOccurrence> bodyOccurrences = new List<ICadOccurrence>();
 
         /// <summary>
         /// Entity ids come from the document, so they are unique across it.
@@ -27,6 +28,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public ICadAssembly RootAssembly { get; private set; }
 
         public ICadAssemblyOccurrence RootOccurrence { get; private set; }
+
+        public ICadComponentOccurrence RootOccurrenceForExport => RootOccurrence;
+
+        public ICadDagComponent RootComponentForExport => RootAssembly;
 
         public IEnumerable<ICadOccurrence> AllOccurrencesExceptRoot => occurrences.Where(o => o != RootOccurrence);
 
@@ -69,11 +74,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public void RebuildOccurrenceTree()
         {
-            foreach (var occurrence in occurrences)
+            foreach (var occurrence in occurrences.Concat(bodyOccurrences))
             {
                 entities.Remove(occurrence.Id);
             }
             occurrences.Clear();
+            bodyOccurrences.Clear();
             RootOccurrence = RootAssembly == null ? null : (ICadAssemblyOccurrence)AddOccurrence(null, null, RootAssembly);
         }
 
@@ -95,6 +101,14 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
             if (objectTypeId == StandardDynamicObjectTypes.InstanceType.Id)
             {
                 return used.Select(o => o.Instance).Distinct().ToList();
+            }
+            if (objectTypeId == StandardDynamicObjectTypes.GdtType.Id)
+            {
+                return AllOccurrencesExceptRoot.OfType<ICadGdtOccurrence>().Select(o => o.Gdt).Distinct().ToList();
+            }
+            if (objectTypeId == StandardDynamicObjectTypes.SupplementalGeometryType.Id)
+            {
+                return AllOccurrencesExceptRoot.OfType<ICadSupplementalGeometryOccurrence>().Select(o => o.SupplementalGeometry).Distinct().ToList();
             }
             if (objectTypeId == StandardDynamicObjectTypes.ViewType.Id)
             {
@@ -120,19 +134,39 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         private CadComponentOccurrence AddOccurrence(CadAssemblyOccurrence parent, ICadInstance instance, ICadDagComponent component)
         {
-            if (!(component is ICadAssembly assembly))
+            CadComponentOccurrence occurrence = component is ICadAssembly assembly
+                ? new CadAssemblyOccurrence(this, parent, instance, assembly)
+                : (CadComponentOccurrence)new CadPartOccurrence(this, parent, instance, (ICadPart)component);
+            occurrences.Add(occurrence);
+            parent?.ChildOccurrences.Add(occurrence);
+            foreach (var gdt in component.GdtAnnotations)
             {
-                var partOccurrence = new CadPartOccurrence(this, parent, instance, (ICadPart)component);
-                occurrences.Add(partOccurrence);
-                return partOccurrence;
+                occurrence.GdtOccurrences.Add(AddChild(new CadGdtOccurrence(this, occurrence, gdt)));
             }
-            var assemblyOccurrence = new CadAssemblyOccurrence(this, parent, instance, assembly);
-            occurrences.Add(assemblyOccurrence);
-            foreach (var child in assembly.Instances)
+            foreach (var geometry in component.SupplementalGeometry)
             {
-                AddOccurrence(assemblyOccurrence, child, child.ReferencedEntity);
+                occurrence.SupplementalGeometryOccurrences.Add(AddChild(new CadSupplementalGeometryOccurrence(this, occurrence, geometry)));
             }
-            return assemblyOccurrence;
+            if (occurrence is CadPartOccurrence partOccurrence)
+            {
+                // Body occurrences are reached through their part occurrence only.
+                partOccurrence.BodyOccurrences.AddRange(partOccurrence.ReferencedPart.Bodies.Select(b => new CadBodyOccurrence(this, occurrence, b)));
+                bodyOccurrences.AddRange(partOccurrence.BodyOccurrences);
+            }
+            else
+            {
+                foreach (var child in ((ICadAssembly)component).Instances)
+                {
+                    AddOccurrence((CadAssemblyOccurrence)occurrence, child, child.ReferencedEntity);
+                }
+            }
+            return occurrence;
+        }
+
+        private T AddChild<T>(T occurrence) where T : ICadOccurrence
+        {
+            occurrences.Add(occurrence);
+            return occurrence;
         }
     }
 }

@@ -1,0 +1,52 @@
+namespace Selmevex.Core.Framework.Documents
+{
+    /// <summary>
+    /// What kind of entity an entity is.
+    /// </summary>
+    public enum EntityType
+    {
+        Workspace,
+        Assembly,
+        Part,
+        Instance,
+        Body,
+        AssemblyOccurrence,
+        PartOccurrence,
+        BodyOccurrence,
+        Gdt,
+        GdtOccurrence,
+        SupplementalGeometry,
+        SupplementalGeometryOccurrence,
+        View,
+        ViewOccurrence,
+        OverlayTextBox,
+        OverlayTextBoxOccurrence,
+        Face,
+        EdgeCurve,
+    }
+
+    public enum GdtType
+    {
+        GdtTypeInValid,
+        GdtTypeFeatureControlFrame,
+        GdtTypeLeaderNote,
+        GdtTypeDimension,
+        GdtTypeDatumIndicator,
+        GdtTypeHoleTable,
+        GdtTypeSurfaceTableSymbol,
+    }
+
+    public enum SupplementalGeometryType
+    {
+        SupplementalGeometryDatumPlane,
+        SupplementalGeometryDatumAxis,
+        SupplementalGeometryDatumPoint,
+        SupplementalGeometryReferenceGeometry,
+        SupplementalGeometrySectionCap,
+
+        /// <summary>
+        /// The datum plane under its short name.
+        /// </summary>
+        DatumPlane = SupplementalGeometryDatumPlane,
+    }
+}

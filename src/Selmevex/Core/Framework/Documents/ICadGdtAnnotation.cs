@@ -1,0 +1,53 @@
+using Selmevex.Core.Framework.Primitives;
+
+namespace Selmevex.Core.Framework.Documents
+{
+    /// <summary>
+    /// A GD&amp;T annotation of a component, drawn by its visual representation.
+    /// </summary>
+    public interface ICadGdtAnnotation : ICadEntity
+    {
+        string PersistentId { get; }
+
+        GdtType GdtType { get; }
+
+        string Name { get; set; }
+
+        string PublishedName { get; set; }
+
+        Primitives.Primitives VisualRepresentation { get; set; }
+
+        /// <summary>
+        /// Whether a section cut clips it.
+        /// </summary>
+        bool IsClippable { get; set; }
+
+        ICadDagComponent OwnerComponent { get; }
+    }
+
+    /// <summary>
+    /// Supplemental geometry of a component (datum planes, axes, points, sketches) or a section
+    /// cap.
+    /// </summary>
+    public interface ICadSupplementalGeometry : ICadEntity
+    {
+        string PersistentId { get; }
+
+        SupplementalGeometryType SupplementalGeometryType { get; }
+
+        string Name { get; set; }
+
+        string PublishedName { get; set; }
+
+        Primitives.Primitives VisualRepresentation { get; set; }
+
+        bool IsGeneratedCap { get; }
+
+        /// <summary>
+        /// The part occurrence a generated cap closes.
+        /// </summary>
+        int SectionCapPartOccurrenceId { get; }
+
+        ICadDagComponent OwnerComponent { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Selmevex.Core.Framework.Logging
+{
+    public enum LoggingLevel
+    {
+        DEBUG,
+        INFO,
+        WARNING,
+        ERROR,
+    }
+}
