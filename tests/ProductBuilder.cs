@@ -1,6 +1,8 @@
 using Selmevex.Core.Component.Cad.Implementation.Documents;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Factory;
+using Selmevex.Core.Framework.Primitives;
+using Selmevex.Core.Framework.Primitives.Mesh;
 using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Tests
@@ -29,6 +31,44 @@ namespace Selmevex.Core.Tests
             Place(product, root, nut, "Nut, M8", Translation(0, 0, 1));
             product.RebuildOccurrenceTree();
             return document;
+        }
+
+        /// <summary>
+        /// A 2 mm cube as a solid mesh: 8 positions, one normal per side, 4 vertices and one
+        /// strip of two triangles per side (face ids 1 to 6); the top side (+z) is red.
+        /// </summary>
+        public static PartMesh Cube()
+        {
+            var mesh = new PartMesh { PartMeshType = PartMeshType.Solid };
+            for (int i = 0; i < 8; i++)
+            {
+                mesh.PositionList.Add(new Coords3f((i & 1) * 2, (i >> 1 & 1) * 2, (i >> 2 & 1) * 2));
+            }
+            var sides = new[]
+            {
+                (Normal: new Coords3f(0, 0, -1), Corners: new[] { 0, 2, 1, 3 }),
+                (Normal: new Coords3f(0, 0, 1), Corners: new[] { 4, 5, 6, 7 }),
+                (Normal: new Coords3f(0, -1, 0), Corners: new[] { 0, 1, 4, 5 }),
+                (Normal: new Coords3f(0, 1, 0), Corners: new[] { 2, 6, 3, 7 }),
+                (Normal: new Coords3f(-1, 0, 0), Corners: new[] { 0, 4, 2, 6 }),
+                (Normal: new Coords3f(1, 0, 0), Corners: new[] { 1, 3, 5, 7 }),
+            };
+            foreach (var side in sides)
+            {
+                mesh.NormalList.Add(side.Normal);
+                var face = side.Normal.z > 0 ? new TriStripFace(new Color4f(1, 0, 0)) : new TriStripFace();
+                face.FacePid = mesh.TriStripFaceList.Count + 1;
+                var strip = new TriStrip();
+                foreach (int corner in side.Corners)
+                {
+                    strip.vertexList.Add(mesh.Vertex2PositionMap.Count);
+                    mesh.Vertex2PositionMap.Add(corner);
+                    mesh.Vertex2NormalMap.Add(mesh.NormalList.Count - 1);
+                }
+                face.StripData.Add(strip);
+                mesh.AddFace(face);
+            }
+            return mesh;
         }
 
         public static ICadPart Part(ICadProduct product, string name, string layer)

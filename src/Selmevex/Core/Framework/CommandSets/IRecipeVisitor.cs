@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Selmevex.Core.Framework.Formats;
+using Selmevex.Core.Framework.Preferences;
 
 namespace Selmevex.Core.Framework.CommandSets
 {
@@ -10,10 +11,10 @@ namespace Selmevex.Core.Framework.CommandSets
     /// </summary>
     public interface IRecipeVisitor
     {
-        void VisitSimplePreference<T>(ActionInfo owningActionInfo, FormatId formatId, string key, T value, Action<T> setValue);
+        void VisitSimplePreference<T>(ActionInfo owningActionInfo, FormatId formatId, PreferenceKeyAttribute key, T value, Action<T> setValue);
 
-        void VisitFilenamePreference(ActionInfo owningActionInfo, FormatId formatId, string key, string value, Action<string> setValue);
+        void VisitFilenamePreference(ActionInfo owningActionInfo, FormatId formatId, PreferenceKeyAttribute key, string value, Action<string> setValue);
 
-        void VisitArrayOfFilenamesPreference(ActionInfo owningActionInfo, FormatId formatId, string key, IEnumerable<string> value, Action<IEnumerable<string>> setValue);
+        void VisitArrayOfFilenamesPreference(ActionInfo owningActionInfo, FormatId formatId, PreferenceKeyAttribute key, IEnumerable<string> value, Action<IEnumerable<string>> setValue);
     }
 }

@@ -18,5 +18,10 @@ namespace Selmevex.Core.Framework.Documents
         /// The component the view belongs to.
         /// </summary>
         ICadDagComponent Owner { get; }
+
+        /// <summary>
+        /// The caps that close the view's section cuts.
+        /// </summary>
+        System.Collections.Generic.IList<ICadSupplementalGeometry> SectionCapGeometry { get; }
     }
 }

@@ -17,6 +17,16 @@ namespace Selmevex.Core.Framework.Factory
     {
         public static CoreToolkitFactory Instance { get; } = new CoreToolkitFactory();
 
+        /// <summary>
+        /// The variables that %NAME% in file paths stands for.
+        /// </summary>
+        public Dictionary<string, string> PreprocessorVariables { get; } = new Dictionary<string, string>();
+
+        /// <summary>
+        /// Whether a loaded handler publishes 3D data (part bodies).
+        /// </summary>
+        public bool Is3DDataAvailableForPublishing => GetFileFormats().Any(f => f.CanHandlePartBodies());
+
         public object GetDocument(EFactoryTypes type)
         {
             switch (type)
@@ -33,8 +43,8 @@ namespace Selmevex.Core.Framework.Factory
         /// </summary>
         public IList<CadFileFormat> GetFileFormats()
         {
-            return typeof(CadFileFormat).Assembly.GetTypes()
-                .Where(t => typeof(CadFileFormat).IsAssignableFrom(t) && !t.IsAbstract && IsAutoLoaded(t))
+            return LoadableTypes()
+                .Where(t => IsHandlerType(t) && IsAutoLoaded(t))
                 .OrderBy(t => t.FullName, StringComparer.Ordinal)
                 .Select(t => (CadFileFormat)Activator.CreateInstance(t))
                 .ToList();
@@ -84,6 +94,34 @@ namespace Selmevex.Core.Framework.Factory
         public CadFileFormat GetFormatByPopularName(string popularName)
         {
             return GetFileFormats().FirstOrDefault(f => string.Equals(f.GetPopularName(), popularName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// The library's types that load here; the WPF dialogs' types (and the types that hold
+        /// them) do not load under Mono.
+        /// </summary>
+        private static IEnumerable<Type> LoadableTypes()
+        {
+            try
+            {
+                return typeof(CadFileFormat).Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
+
+        private static bool IsHandlerType(Type type)
+        {
+            try
+            {
+                return typeof(CadFileFormat).IsAssignableFrom(type) && !type.IsAbstract;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
 
         private static bool IsAutoLoaded(Type type)

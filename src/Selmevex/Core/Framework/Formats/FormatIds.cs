@@ -9,6 +9,8 @@ namespace Selmevex.Core.Framework.Formats
         public static readonly FormatId ImageImportFileFormat = new FormatId(nameof(ImageImportFileFormat));
         public static readonly FormatId CsvFileFormat = new FormatId(nameof(CsvFileFormat));
         public static readonly FormatId ExcelFormat = new FormatId(nameof(ExcelFormat));
+        public static readonly FormatId HtmlFormat = new FormatId(nameof(HtmlFormat));
+        public static readonly FormatId MBEWebFormat = new FormatId(nameof(MBEWebFormat));
         public static readonly FormatId StepFileFormat = new FormatId(nameof(StepFileFormat));
         public static readonly FormatId IgesFileFormat = new FormatId(nameof(IgesFileFormat));
         public static readonly FormatId VdaFileFormat = new FormatId(nameof(VdaFileFormat));

@@ -17,6 +17,6 @@ namespace Selmevex.Core.Framework.Preferences
 
         public string Key { get; }
 
-        public string[] DeprecatedKeys { get; }
+        public string[] DeprecatedKeys { get; set; }
     }
 }

@@ -15,9 +15,17 @@ namespace Selmevex.Core.Framework.Preferences
         /// <summary>
         /// The preference key of each keyed setting, by property name.
         /// </summary>
-        public static Dictionary<string, string> GetKeys(object settings)
+        public static Dictionary<string, PreferenceKeyAttribute> GetKeys(object settings)
         {
-            return KeyedProperties(settings).ToDictionary(p => p.Property.Name, p => p.Key.Key);
+            return KeyedProperties(settings).ToDictionary(p => p.Property.Name, p => p.Key);
+        }
+
+        /// <summary>
+        /// Each keyed setting's key and current value.
+        /// </summary>
+        public static IEnumerable<KeyValuePair<string, object>> GetKeyValuePairs(object settings)
+        {
+            return KeyedProperties(settings).Select(p => new KeyValuePair<string, object>(p.Key.Key, p.Property.GetValue(settings))).ToList();
         }
 
         /// <summary>

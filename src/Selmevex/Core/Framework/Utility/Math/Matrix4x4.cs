@@ -33,6 +33,11 @@ namespace Selmevex.Core.Framework.Utility.Math
             return FromArray(r);
         }
 
+        /// <summary>
+        /// Whether every value is within 1e-9 of the identity's.
+        /// </summary>
+        public bool IsIdentity() => ToArray().Zip(new Matrix4x4().ToArray(), (a, b) => System.Math.Abs(a - b) <= 1e-9).All(equal => equal);
+
         public void SetTranslate(double x, double y, double z)
         {
             M41 = x;

@@ -25,6 +25,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public override EntityType TypeOfEntity => EntityType.View;
 
+        public System.Collections.Generic.IList<ICadSupplementalGeometry> SectionCapGeometry { get; } = new System.Collections.Generic.List<ICadSupplementalGeometry>();
+
         public void ResetPublishedName(string name) => publishedName = name;
 
         public override object GetAttributeValue(DynamicAttributeId attributeId)

@@ -1,8 +1,8 @@
 namespace Selmevex.Core.Component.Cad.Implementation.Formats
 {
-    using Selmevex.Core.Framework.Interfaces.Documents;
-    using Selmevex.Core.Framework.Interfaces.Preferences;
-    using Selmevex.Core.Framework.Interfaces.Utility;
+    using Selmevex.Core.Framework.Documents;
+    using Selmevex.Core.Framework.Preferences;
+    using Selmevex.Core.Framework.Utility;
 
     /// <summary>
     /// IMBE web uploader abstraction

@@ -11,8 +11,6 @@ using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Primitives;
 using Selmevex.Core.Framework.Utility;
 using System.Linq;
-using Selmevex.Core.Framework.Utility.Extensions;
-using Selmevex.Core.Framework.Extensions;
 using Selmevex.Core.Framework.Factory;
 using System.Drawing;
 

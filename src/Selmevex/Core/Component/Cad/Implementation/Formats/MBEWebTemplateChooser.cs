@@ -7,10 +7,8 @@ using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Component.UI.Interfaces.DataObjects;
 using System.Collections.ObjectModel;
-using Selmevex.Core.Component.Cad.Interfaces.Formats;
 using System.Windows.Interop;
 using System.Diagnostics;
-using Selmevex.Core.Framework.Server;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Formats
 {

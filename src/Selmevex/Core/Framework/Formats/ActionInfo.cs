@@ -1,4 +1,4 @@
-namespace Selmevex.Core.Framework.CommandSets
+namespace Selmevex.Core.Framework.Formats
 {
     /// <summary>
     /// The recipe action that owns a handler's settings when a recipe visitor walks them.
