@@ -7,28 +7,28 @@ namespace SceneRendering
 {
     public sealed class OffscreenRenderer : IDisposable
     {
-        private readonly Color backgroundColor;
-
         public OffscreenRenderer(int width, int height, Color backgroundColor)
         {
             Width = width;
             Height = height;
-            this.backgroundColor = backgroundColor;
+            BackgroundColor = backgroundColor;
         }
 
         public int Width { get; }
 
         public int Height { get; }
 
+        public Color BackgroundColor { get; }
+
         /// <summary>
-        /// Renders the scene as the named view shows it.
+        /// Renders the scene as the named view shows it (null: the default camera).
         /// </summary>
         public Bitmap Render(string viewName)
         {
             var bitmap = new Bitmap(Width, Height);
             using (var graphics = Graphics.FromImage(bitmap))
             {
-                graphics.Clear(backgroundColor);
+                graphics.Clear(BackgroundColor);
             }
             return bitmap;
         }

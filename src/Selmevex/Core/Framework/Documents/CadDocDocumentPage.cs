@@ -1,27 +1,29 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using Selmevex.Core.Component.Cad.Implementation.Documents;
+using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Utility;
 
 namespace Selmevex.Core.Framework.Documents
 {
-    public class CadDocDocumentPage : ICadDocDocumentPage
+    public class CadDocDocumentPage : CadEntity, ICadDocDocumentPage
     {
         private Image pageImage;
 
         public CadDocDocumentPage(ICadDocument cadDocument, int actionId, int importIndex, int pageNumber, byte[] pageImageBytes,
-                                  string sourceFileName, RotationAngleSetting rotateAngle, bool imageReadSucceeded)
+                                  string pageImageFile, RotationAngleSetting rotateAngle, bool imageReadSucceeded)
             : this(cadDocument, actionId, importIndex, pageNumber, pageImageBytes, new List<ITextRegion>())
         {
-            SourceFileName = sourceFileName;
+            PageImageFile = pageImageFile;
             RotateAngle = rotateAngle;
             ImageReadSucceeded = imageReadSucceeded;
         }
 
         public CadDocDocumentPage(ICadDocument cadDocument, int actionId, int importIndex, int pageNumber, byte[] pageImageBytes,
                                   List<ITextRegion> textRegions)
+            : base((CadProduct)cadDocument.GetProduct(), StandardDynamicObjectTypes.DocumentPageType)
         {
-            Id = cadDocument.AllocateNewId();
             ActionId = actionId;
             ImportIndex = importIndex;
             PageNumber = pageNumber;
@@ -30,19 +32,22 @@ namespace Selmevex.Core.Framework.Documents
             ImageReadSucceeded = true;
         }
 
-        public int Id { get; }
-
-        public int ActionId { get; }
+        public override EntityType TypeOfEntity => EntityType.DocumentPage;
 
         public int ImportIndex { get; }
 
-        public int PageNumber { get; }
+        /// <summary>
+        /// The page's number in its file; its number in the document once it is in one.
+        /// </summary>
+        public int PageNumber { get; private set; }
 
         public byte[] PageImageBytes { get; }
 
         public List<ITextRegion> TextRegions { get; }
 
-        public string SourceFileName { get; }
+        public string PageImageFile { get; }
+
+        public ICadDocDocument ContainingDocument { get; private set; }
 
         /// <summary>
         /// The clockwise turn already applied to the stored image.
@@ -57,6 +62,19 @@ namespace Selmevex.Core.Framework.Documents
         public Image LazyLoadPageImage()
         {
             return pageImage ?? (pageImage = Image.FromStream(new MemoryStream(PageImageBytes)));
+        }
+
+        public void SetContainingDocument(ICadDocDocument document, int pageNumber)
+        {
+            ContainingDocument = document;
+            PageNumber = pageNumber;
+        }
+
+        public override object GetAttributeValue(DynamicAttributeId attributeId)
+        {
+            return attributeId == StandardAttributeIds.DocumentPageDocumentName ? ContainingDocument?.Name
+                 : attributeId == StandardAttributeIds.DocumentPageNumber ? PageNumber
+                 : base.GetAttributeValue(attributeId);
         }
     }
 }

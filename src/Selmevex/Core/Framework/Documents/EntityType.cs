@@ -23,6 +23,11 @@ namespace Selmevex.Core.Framework.Documents
         OverlayTextBoxOccurrence,
         Face,
         EdgeCurve,
+        ComponentOccurrence,
+        ViewDefinition,
+        LegacyStyleBodyOccurrence,
+        Document,
+        DocumentPage,
     }
 
     public enum GdtType
@@ -34,6 +39,7 @@ namespace Selmevex.Core.Framework.Documents
         GdtTypeDatumIndicator,
         GdtTypeHoleTable,
         GdtTypeSurfaceTableSymbol,
+        GdtTypeBalloon,
     }
 
     public enum SupplementalGeometryType

@@ -11,12 +11,17 @@ namespace Selmevex.Core.Framework.Documents
         /// <summary>
         /// The component occurrence the entity is seen in.
         /// </summary>
-        ICadComponentOccurrence OwnerOccurrence { get; }
+        ICadComponentOccurrence Parent { get; }
     }
 
     public interface ICadGdtOccurrence : ICadChildOccurrence
     {
         ICadGdtAnnotation Gdt { get; }
+
+        /// <summary>
+        /// Whether the annotation is an inspection balloon (its name is the characteristic's id).
+        /// </summary>
+        bool IsBalloon { get; }
     }
 
     public interface ICadSupplementalGeometryOccurrence : ICadChildOccurrence
@@ -31,6 +36,7 @@ namespace Selmevex.Core.Framework.Documents
 
     public interface ICadViewOccurrence : ICadChildOccurrence
     {
+        INamedView View { get; }
     }
 
     /// <summary>

@@ -28,6 +28,8 @@ namespace Selmevex.Core.Framework.Documents
 
         System.Collections.Generic.IEnumerable<ICadOverlayTextBoxOccurrence> OverlayTextBoxNodes { get; }
 
+        System.Collections.Generic.IEnumerable<ICadViewOccurrence> ViewNodes { get; }
+
         /// <summary>
         /// The ids of the instances from the root down, joined by "/"; empty for the root.
         /// </summary>

@@ -5,7 +5,7 @@ namespace Selmevex.Core.Framework.Documents
     /// </summary>
     public interface ICadDagBase : ICadEntity
     {
-        string Name { get; set; }
+        new string Name { get; set; }
 
         /// <summary>
         /// The name shown and exported; it starts as the name.

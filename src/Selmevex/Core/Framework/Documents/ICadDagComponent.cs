@@ -9,6 +9,11 @@ namespace Selmevex.Core.Framework.Documents
     {
         IEnumerable<ICadGdtAnnotation> GdtAnnotations { get; }
 
+        /// <summary>
+        /// How many occurrences that are not deleted use the component.
+        /// </summary>
+        int PostDeleteUseCount { get; }
+
         IEnumerable<ICadSupplementalGeometry> SupplementalGeometry { get; }
 
         ICadGdtAnnotation CreateCadGdtAnnotation(string persistentId, GdtType gdtType);

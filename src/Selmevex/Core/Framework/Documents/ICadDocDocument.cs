@@ -3,12 +3,17 @@ using System.Collections.Generic;
 namespace Selmevex.Core.Framework.Documents
 {
     /// <summary>
-    /// A 2D document: named pages from one or more imported files.
+    /// A 2D document: named pages from one or more imported files, or a PDF.
     /// </summary>
-    public interface ICadDocDocument
+    public interface ICadDocDocument : ICadEntity
     {
-        string Name { get; }
-
         IList<ICadDocDocumentPage> Pages { get; }
+
+        /// <summary>
+        /// The PDF the document was read from, or null.
+        /// </summary>
+        string PathToPdfFile { get; }
+
+        int TruePageCount { get; }
     }
 }

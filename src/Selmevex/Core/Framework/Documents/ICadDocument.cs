@@ -20,6 +20,18 @@ namespace Selmevex.Core.Framework.Documents
         ICadProduct GetProduct();
 
         /// <summary>
+        /// Whether the product has a structure.
+        /// </summary>
+        bool Has3DData { get; }
+
+        /// <summary>
+        /// Whether there are 2D documents or attached files.
+        /// </summary>
+        bool HasNon3DData { get; }
+
+        IEnumerable<ICadDocDocumentPage> DocumentPages { get; }
+
+        /// <summary>
         /// The product's workspace, which holds the imported tables.
         /// </summary>
         Workspace Workspace { get; }

@@ -14,5 +14,13 @@ namespace Selmevex.Core.Framework.Documents
         EntityType TypeOfEntity { get; }
 
         bool IsDeleted { get; }
+
+        string Name { get; }
+
+        /// <summary>
+        /// The name an export shows. While existingViewNames is given, view names are made
+        /// unique among the views named so far.
+        /// </summary>
+        string GetEntityName(System.Collections.Generic.Dictionary<string, bool> existingViewNames);
     }
 }

@@ -11,7 +11,7 @@ namespace Selmevex.Core.Framework.Documents
 
         GdtType GdtType { get; }
 
-        string Name { get; set; }
+        new string Name { get; set; }
 
         string PublishedName { get; set; }
 
@@ -23,6 +23,13 @@ namespace Selmevex.Core.Framework.Documents
         bool IsClippable { get; set; }
 
         ICadDagComponent OwnerComponent { get; }
+
+        /// <summary>
+        /// The entities the annotation refers to.
+        /// </summary>
+        System.Collections.Generic.IEnumerable<CoreEntityId> GdtAssociations { get; }
+
+        void AddGdtAssociation(CoreEntityId association);
     }
 
     /// <summary>
@@ -35,7 +42,7 @@ namespace Selmevex.Core.Framework.Documents
 
         SupplementalGeometryType SupplementalGeometryType { get; }
 
-        string Name { get; set; }
+        new string Name { get; set; }
 
         string PublishedName { get; set; }
 

@@ -14,7 +14,7 @@ namespace Selmevex.Core.Framework.Documents
         /// <summary>
         /// The placement relative to the owning assembly.
         /// </summary>
-        Matrix4x4 InstanceTransform { get; }
+        Matrix4x4 Transform { get; }
 
         void SetTransform(Matrix4x4 transform);
     }

@@ -5,5 +5,9 @@ namespace Selmevex.Core.Framework.Documents
     /// </summary>
     public interface ICadOccurrence : ICadEntity
     {
+        /// <summary>
+        /// The occurrences below this one, child occurrences included.
+        /// </summary>
+        System.Collections.Generic.IEnumerable<ICadOccurrence> GetSubtreeOccurrences();
     }
 }

@@ -11,6 +11,20 @@ namespace Selmevex.Core.Framework.Documents
     {
         IEnumerable<ICadBody> Bodies { get; }
 
+        int BodiesCount { get; }
+
+        /// <summary>
+        /// The part's bounding box as imported; empty where the import gave none.
+        /// </summary>
+        BBox BBox { get; set; }
+
+        /// <summary>
+        /// The colour of faces that have none.
+        /// </summary>
+        Color4f DefaultColor { get; }
+
+        IEnumerable<ICadPartOccurrence> Occurrences { get; }
+
         bool HasGeometry { get; }
 
         /// <summary>
@@ -36,7 +50,7 @@ namespace Selmevex.Core.Framework.Documents
 
     public interface ICadBody : ICadEntity
     {
-        string Name { get; set; }
+        new string Name { get; set; }
 
         string PublishedName { get; }
 

@@ -9,5 +9,11 @@ namespace Selmevex.Core.Framework.Documents
         IEnumerable<ICadBodyOccurrence> BodyNodes { get; }
 
         int BodyNodesCount { get; }
+
+        /// <summary>
+        /// For a part without bodies, the id its one implied body occurrence is written under
+        /// (the occurrence id plus 100000000); 0 otherwise.
+        /// </summary>
+        int BodyOccurrenceIdToSupportLegacyStylePartOccurrence { get; }
     }
 }

@@ -23,11 +23,79 @@ namespace Selmevex.Core.Framework.Documents
         ICadInstance CreateCadInstance();
 
         /// <summary>
-        /// Unfolds the structure under the root assembly into a new occurrence tree.
+        /// Unfolds the structure under the root assembly into a new occurrence tree; attribute
+        /// values that were preserved come back on the occurrences at the same paths.
         /// </summary>
         void RebuildOccurrenceTree();
 
+        /// <summary>
+        /// Keeps the attribute values set on component occurrences, by occurrence path, so that
+        /// a rebuilt occurrence tree has them again.
+        /// </summary>
+        void PreserveOccurrenceAttributesIfNeeded();
+
         ICadAssemblyOccurrence RootOccurrence { get; }
+
+        /// <summary>
+        /// Every occurrence, the root and child occurrences included.
+        /// </summary>
+        IEnumerable<ICadOccurrence> Occurrences { get; }
+
+        /// <summary>
+        /// The occurrences of GD&amp;T, supplemental geometry and views.
+        /// </summary>
+        IEnumerable<ICadOccurrence> AllNonComponentOccurrences { get; }
+
+        IEnumerable<ICadDagComponent> ComponentsNotDeleted { get; }
+
+        IEnumerable<ICadInstance> InstancesNotDeleted { get; }
+
+        IEnumerable<ICadGdtAnnotation> GdtAnnotationsNotDeleted { get; }
+
+        IEnumerable<ICadSupplementalGeometry> SupplementalGeometryNotDeleted { get; }
+
+        /// <summary>
+        /// The views authored in Core (they belong to no component).
+        /// </summary>
+        IEnumerable<INamedView> UserDefinedViews { get; }
+
+        /// <summary>
+        /// The default view, or null.
+        /// </summary>
+        INamedView GetDefaultView();
+
+        /// <summary>
+        /// The product's inspection plan, or null.
+        /// </summary>
+        InspectionPlanningInfo InspectionPlanning { get; }
+
+        ProcessPlanningInfo ProcessPlanning { get; }
+
+        /// <summary>
+        /// The component occurrence whose breadcrumb path is the one given, or null.
+        /// </summary>
+        ICadComponentOccurrence OccurrenceByBreadcrumb(IList<int> breadcrumb);
+
+        ICadPart PartById(int id);
+
+        ICadEntity FindEntityByCoreEntityId(CoreEntityId id);
+
+        /// <summary>
+        /// The occurrences of the component (or entity) of that id.
+        /// </summary>
+        IEnumerable<ICadOccurrence> GetOccurrencesForEntity(int entityId);
+
+        /// <summary>
+        /// The child occurrences of the entity of that id (GD&amp;T, geometry, views).
+        /// </summary>
+        IEnumerable<ICadOccurrence> GetChildOccurrencesForEntity(int entityId);
+
+        /// <summary>
+        /// An occurrence of the view in the occurrence given.
+        /// </summary>
+        ICadViewOccurrence CreateViewOccurrence(INamedView view, ICadComponentOccurrence parent);
+
+        IEvaluatedNamedView GenerateEvaluatedNamedView(INamedView view, Dictionary<int, ICadOccurrence[]> occurrenceIdToSubtreeMap);
 
         /// <summary>
         /// The occurrence an export starts from: the root occurrence.

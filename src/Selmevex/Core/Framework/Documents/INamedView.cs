@@ -1,27 +1,62 @@
+using System.Collections.Generic;
+using Selmevex.Core.Framework.Utility.Math;
+
 namespace Selmevex.Core.Framework.Documents
 {
     /// <summary>
-    /// A named view of the product.
+    /// A named view of the product: a camera, the section cuts and what it shows.
     /// </summary>
-    public interface INamedView : ICadEntity
+    public interface INamedView : ICadEntity, ICameraSettings
     {
-        string Name { get; set; }
+        new string Name { get; set; }
 
         /// <summary>
         /// The name shown and exported; it starts as the name.
         /// </summary>
         string PublishedName { get; }
 
+        /// <summary>
+        /// The name as imported, which other views may share.
+        /// </summary>
+        string NonUniqueName { get; }
+
+        NamedViewId ViewId { get; }
+
         RenderMode RenderMode { get; }
 
         /// <summary>
-        /// The component the view belongs to.
+        /// The component the view belongs to; null for a view authored in Core.
         /// </summary>
-        ICadDagComponent Owner { get; }
+        ICadDagComponent OwnerComponent { get; }
+
+        bool IsDefault { get; set; }
 
         /// <summary>
         /// The caps that close the view's section cuts.
         /// </summary>
-        System.Collections.Generic.IList<ICadSupplementalGeometry> SectionCapGeometry { get; }
+        IList<ICadSupplementalGeometry> SectionCapGeometry { get; }
+
+        IEnumerable<Plane3d> ClippingPlanes { get; }
+
+        ClippingPlaneInfo ClippingPlaneInfo { get; }
+
+        void AddClippingPlane(Plane3d plane);
+
+        /// <summary>
+        /// The entities the view shows; empty shows everything.
+        /// </summary>
+        IList<ICadEntity> EntitiesToShow { get; }
+
+        void AddEntityToShow(ICadEntity entity);
+
+        IDictionary<ICadEntity, Color4f> ColorOverrides { get; }
+
+        void AddColorOverride(ICadEntity entity, Color4f color);
+
+        /// <summary>
+        /// The view as seen from the owner component's occurrence: its camera placed by the
+        /// occurrence's transform.
+        /// </summary>
+        INamedView TransformWithRespectToOwnerOccurrence(ICadComponentOccurrence parent, ICadProduct product);
     }
 }

@@ -7,12 +7,19 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
     {
         private readonly SortedSet<int> creatingActionIds = new SortedSet<int>();
 
-        public DynamicAttributeType(DynamicAttributeId id, string displayName, Type dataType)
+        public DynamicAttributeType(DynamicAttributeId id, string displayName, Type dataType, DataConnector dataConnector = null)
         {
             Id = id;
             DisplayName = displayName;
             DataType = dataType;
+            DataConnector = dataConnector ?? DataConnector.System;
         }
+
+        public string ShortDisplayName => DisplayName;
+
+        public bool IsSystemAttribute => DataConnector == DataConnector.System;
+
+        public DataConnector DataConnector { get; }
 
         public DynamicAttributeId Id { get; }
 

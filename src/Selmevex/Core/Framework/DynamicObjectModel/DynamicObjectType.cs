@@ -51,7 +51,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
                 var attribute = Attributes.OfType<DynamicAttributeType>().FirstOrDefault(a => a.DisplayName == displayName);
                 if (attribute == null)
                 {
-                    attribute = new DynamicAttributeType(new DynamicAttributeId(System.Threading.Interlocked.Increment(ref lastImportedAttributeId)), displayName, dataType);
+                    attribute = new DynamicAttributeType(new DynamicAttributeId(System.Threading.Interlocked.Increment(ref lastImportedAttributeId)), displayName, dataType, DataConnector.Import);
                     ownAttributes.Add(attribute);
                 }
                 attribute.AddCreatingActionId(creatingActionId);

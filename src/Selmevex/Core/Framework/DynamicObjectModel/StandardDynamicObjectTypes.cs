@@ -33,10 +33,18 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 
         public static readonly DynamicObjectType BodyType = NamedType(11, "Body");
 
+        public static readonly DynamicObjectType DocumentType = new DynamicObjectType(new DynamicObjectTypeId(12), "Document", null,
+            new DynamicAttributeType(StandardAttributeIds.DocumentName, "Name", typeof(string)),
+            new DynamicAttributeType(StandardAttributeIds.DocumentPageCount, "PageCount", typeof(int)));
+
+        public static readonly DynamicObjectType DocumentPageType = new DynamicObjectType(new DynamicObjectTypeId(13), "DocumentPage", null,
+            new DynamicAttributeType(StandardAttributeIds.DocumentPageDocumentName, "DocumentName", typeof(string)),
+            new DynamicAttributeType(StandardAttributeIds.DocumentPageNumber, "PageNumber", typeof(int)));
+
         public static readonly DynamicObjectType[] All =
         {
             OccurrenceType, ComponentOccurrenceType, ComponentType, InstanceType, GdtType, SupplementalGeometryType, ViewType, WorkspaceType,
-            InspectionCharacteristicType, ProcessStepType, BodyType,
+            InspectionCharacteristicType, ProcessStepType, BodyType, DocumentType, DocumentPageType,
         };
 
         public static DynamicObjectType TypeById(DynamicObjectTypeId id) => All.FirstOrDefault(t => t.Id == id);

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Selmevex.Core.Framework.Primitives
 {
     /// <summary>
@@ -5,16 +7,51 @@ namespace Selmevex.Core.Framework.Primitives
     /// </summary>
     public class Hyperlink
     {
-        public Hyperlink(string address, string text)
+        public Hyperlink(string link, string text)
         {
-            Address = address;
+            Link = link;
             Text = text;
         }
 
-        public string Address { get; }
+        public string Link { get; }
 
         public string Text { get; }
 
         public override string ToString() => Text;
+    }
+
+    public class HyperlinkList
+    {
+        public List<Hyperlink> Components { get; } = new List<Hyperlink>();
+    }
+
+    /// <summary>
+    /// Text that may be a link: its one component is a string, a Hyperlink or a HyperlinkList.
+    /// </summary>
+    public class LinkingText
+    {
+        public LinkingText(object component)
+        {
+            Components.Add(component);
+        }
+
+        public List<object> Components { get; } = new List<object>();
+    }
+
+    /// <summary>
+    /// A tree of named values.
+    /// </summary>
+    public class SimpleTree
+    {
+        public SimpleTreeNode Root { get; set; }
+    }
+
+    public class SimpleTreeNode
+    {
+        public string Name { get; set; }
+
+        public LinkingText Value { get; set; }
+
+        public List<SimpleTreeNode> Nodes { get; } = new List<SimpleTreeNode>();
     }
 }

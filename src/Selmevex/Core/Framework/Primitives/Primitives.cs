@@ -9,9 +9,9 @@ namespace Selmevex.Core.Framework.Primitives
     /// </summary>
     public class Primitives
     {
-        public List<Vector3d> Vertices { get; } = new List<Vector3d>();
+        public List<ImmutablePrimitiveCoord> Vertices { get; } = new List<ImmutablePrimitiveCoord>();
 
-        public List<Vector3d> Normals { get; } = new List<Vector3d>();
+        public List<ImmutablePrimitiveCoord> Normals { get; } = new List<ImmutablePrimitiveCoord>();
 
         public List<PrimitiveGroup> PrimitiveGroups { get; } = new List<PrimitiveGroup>();
 
@@ -36,7 +36,7 @@ namespace Selmevex.Core.Framework.Primitives
         /// </summary>
         public int AddVertex(Coords3f vertex)
         {
-            Vertices.Add(new Vector3d(vertex.x, vertex.y, vertex.z));
+            Vertices.Add(new ImmutablePrimitiveCoord(vertex.x, vertex.y, vertex.z));
             return Vertices.Count - 1;
         }
 

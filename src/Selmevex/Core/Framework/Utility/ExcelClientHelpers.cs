@@ -246,7 +246,7 @@ namespace Selmevex.Core.Framework.Utility
                     case Hyperlink link:
                         cell.SetCellValue(link.Text);
                         var hyperlink = sheet.Workbook.GetCreationHelper().CreateHyperlink(HyperlinkType.Url);
-                        hyperlink.Address = link.Address;
+                        hyperlink.Address = link.Link;
                         cell.Hyperlink = hyperlink;
                         break;
                     default:

@@ -27,6 +27,13 @@ namespace Selmevex.Core.Framework.Utility
             list.Add(value);
         }
 
+        public bool ContainsKey(TKey key) => lists.ContainsKey(key);
+
+        /// <summary>
+        /// The values of the key; empty for a key never added.
+        /// </summary>
+        public List<TValue> GetList(TKey key) => lists.TryGetValue(key, out List<TValue> list) ? list : new List<TValue>();
+
         public IEnumerator<KeyValuePair<TKey, List<TValue>>> GetEnumerator()
         {
             foreach (var key in keys)

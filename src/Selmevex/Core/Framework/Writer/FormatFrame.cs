@@ -1,23 +1,17 @@
 namespace Selmevex.Core.Framework.Writer
 {
-    public enum FrameType
-    {
-        Object,
-        List,
-    }
-
     /// <summary>
     /// An open object or list of a formatter, with what a format needs to separate its items.
     /// </summary>
     public class FormatFrame
     {
-        public FormatFrame(FrameType type, string name)
+        public FormatFrame(GenericFormatter.FrameType type, string name)
         {
             Type = type;
             Name = name;
         }
 
-        public FrameType Type { get; }
+        public GenericFormatter.FrameType Type { get; }
 
         public string Name { get; }
 

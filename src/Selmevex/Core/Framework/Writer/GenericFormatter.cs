@@ -12,6 +12,12 @@ namespace Selmevex.Core.Framework.Writer
     /// </summary>
     public abstract class GenericFormatter : IGenericFormatter
     {
+        public enum FrameType
+        {
+            Object,
+            List,
+        }
+
         protected readonly Stack<FormatFrame> stack = new Stack<FormatFrame>();
 
         public abstract bool SupportsLists { get; }
@@ -28,7 +34,7 @@ namespace Selmevex.Core.Framework.Writer
 
         protected FormatFrame PreviousStackFrame => stack.Skip(1).FirstOrDefault();
 
-        protected FrameType CurrentStackFrameType => CurrentStackFrame.Type;
+        public FrameType CurrentStackFrameType => CurrentStackFrame.Type;
 
         public void Start()
         {
@@ -70,14 +76,14 @@ namespace Selmevex.Core.Framework.Writer
             stack.Pop();
         }
 
-        public void AddObjectProperty(string propertyName, object nativeValue, string textValue)
+        public void AddObjectProperty(string name, object value, string displayValue)
         {
-            OnAddObjectProperty(propertyName, nativeValue, textValue);
+            OnAddObjectProperty(name, value, displayValue);
         }
 
-        public void AddObjectProperty(string propertyName, object value)
+        public void AddObjectProperty(string name, object value)
         {
-            OnAddObjectProperty(propertyName, value, Convert.ToString(value, CultureInfo.InvariantCulture));
+            OnAddObjectProperty(name, value, Convert.ToString(value, CultureInfo.InvariantCulture));
         }
 
         public void AddObjectValue(object nativeValue, string textValue)

@@ -38,9 +38,9 @@ namespace Selmevex.Core.Framework.Writer
 
         void EndList(string listName);
 
-        void AddObjectProperty(string propertyName, object nativeValue, string textValue);
+        void AddObjectProperty(string name, object value, string displayValue);
 
-        void AddObjectProperty(string propertyName, object value);
+        void AddObjectProperty(string name, object value);
 
         /// <summary>
         /// Adds the value of the current object itself, without a property name.

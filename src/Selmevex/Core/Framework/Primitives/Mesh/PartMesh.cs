@@ -41,6 +41,19 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
         public void AddFace(TriStripFace face) => TriStripFaceList.Add(face);
 
         /// <summary>
+        /// The box around the positions.
+        /// </summary>
+        public BBox GetBBox()
+        {
+            var box = new BBox();
+            foreach (var position in PositionList)
+            {
+                box.Add(new Vector3d(position.x, position.y, position.z));
+            }
+            return box;
+        }
+
+        /// <summary>
         /// Adds another mesh's positions, normals, vertices, faces and edge curves after this
         /// one's, its indices moved along.
         /// </summary>

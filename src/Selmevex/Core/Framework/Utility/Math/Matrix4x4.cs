@@ -38,6 +38,53 @@ namespace Selmevex.Core.Framework.Utility.Math
         /// </summary>
         public bool IsIdentity() => ToArray().Zip(new Matrix4x4().ToArray(), (a, b) => System.Math.Abs(a - b) <= 1e-9).All(equal => equal);
 
+        /// <summary>
+        /// Whether every value is exactly the identity's.
+        /// </summary>
+        public bool IsIdentityNoTolerance() => ToArray().SequenceEqual(new Matrix4x4().ToArray());
+
+        /// <summary>
+        /// The transform that applies this one, then other.
+        /// </summary>
+        public Matrix4x4 Multiply(Matrix4x4 other) => this * other;
+
+        /// <summary>
+        /// Takes the other matrix's values.
+        /// </summary>
+        public void Set(Matrix4x4 other)
+        {
+            var values = other.ToArray();
+            M11 = values[0]; M12 = values[1]; M13 = values[2]; M14 = values[3];
+            M21 = values[4]; M22 = values[5]; M23 = values[6]; M24 = values[7];
+            M31 = values[8]; M32 = values[9]; M33 = values[10]; M34 = values[11];
+            M41 = values[12]; M42 = values[13]; M43 = values[14]; M44 = values[15];
+        }
+
+        /// <summary>
+        /// The sixteen values row by row.
+        /// </summary>
+        public double[] ToDoubles() => ToArray();
+
+        /// <summary>
+        /// A point placed by this transform.
+        /// </summary>
+        public Vector3d TransformPosition(Vector3d point)
+        {
+            return new Vector3d(point.X * M11 + point.Y * M21 + point.Z * M31 + M41,
+                                point.X * M12 + point.Y * M22 + point.Z * M32 + M42,
+                                point.X * M13 + point.Y * M23 + point.Z * M33 + M43);
+        }
+
+        /// <summary>
+        /// A direction turned by this transform (the translation left out).
+        /// </summary>
+        public Vector3d TransformDirection(Vector3d direction)
+        {
+            return new Vector3d(direction.X * M11 + direction.Y * M21 + direction.Z * M31,
+                                direction.X * M12 + direction.Y * M22 + direction.Z * M32,
+                                direction.X * M13 + direction.Y * M23 + direction.Z * M33);
+        }
+
         public void SetTranslate(double x, double y, double z)
         {
             M41 = x;

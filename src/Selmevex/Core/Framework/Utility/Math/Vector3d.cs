@@ -13,6 +13,10 @@ namespace Selmevex.Core.Framework.Utility.Math
             Set(x, y, z);
         }
 
+        public Vector3d(Vector3d other) : this(other.X, other.Y, other.Z)
+        {
+        }
+
         public double X { get; set; }
 
         public double Y { get; set; }
@@ -39,6 +43,10 @@ namespace Selmevex.Core.Framework.Utility.Math
                 Set(X / length, Y / length, Z / length);
             }
         }
+
+        public Vector3d Scale(double factor) => new Vector3d(X * factor, Y * factor, Z * factor);
+
+        public double[] ToDoubles() => new[] { X, Y, Z };
 
         public Coords3f ToCoords3f() => new Coords3f((float)X, (float)Y, (float)Z);
     }

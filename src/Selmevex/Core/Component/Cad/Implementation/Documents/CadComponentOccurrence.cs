@@ -33,7 +33,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public Color4f OverrideColor { get; set; }
 
-        public Matrix4x4 InstanceTransform => Instance?.InstanceTransform ?? new Matrix4x4();
+        public Matrix4x4 InstanceTransform => Instance?.Transform ?? new Matrix4x4();
 
         public List<ICadGdtOccurrence> GdtOccurrences { get; } = new List<ICadGdtOccurrence>();
 
@@ -42,6 +42,15 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public IEnumerable<ICadGdtOccurrence> GdtNodes => GdtOccurrences;
 
         public IEnumerable<ICadSupplementalGeometryOccurrence> SupplementalGeometryNodes => SupplementalGeometryOccurrences;
+
+        public List<ICadViewOccurrence> ViewOccurrences { get; } = new List<ICadViewOccurrence>();
+
+        public IEnumerable<ICadViewOccurrence> ViewNodes => ViewOccurrences;
+
+        public virtual IEnumerable<ICadOccurrence> GetSubtreeOccurrences()
+        {
+            return GdtOccurrences.Cast<ICadOccurrence>().Concat(SupplementalGeometryOccurrences).Concat(ViewOccurrences);
+        }
 
         /// <summary>
         /// No import makes overlay text boxes, so there are none.
@@ -55,7 +64,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public Matrix4x4 GetFullyResolvedTransform()
         {
-            return Parent == null ? new Matrix4x4() : Instance.InstanceTransform * Parent.GetFullyResolvedTransform();
+            return Parent == null ? new Matrix4x4() : Instance.Transform * Parent.GetFullyResolvedTransform();
         }
 
         public override object GetAttributeValue(DynamicAttributeId attributeId)
@@ -96,6 +105,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public List<ICadComponentOccurrence> ChildOccurrences { get; } = new List<ICadComponentOccurrence>();
 
         public IEnumerable<ICadComponentOccurrence> Nodes => ChildOccurrences;
+
+        public override IEnumerable<ICadOccurrence> GetSubtreeOccurrences()
+        {
+            return base.GetSubtreeOccurrences().Concat(ChildOccurrences.SelectMany(c => new ICadOccurrence[] { c }.Concat(c.GetSubtreeOccurrences())));
+        }
     }
 
     public class CadPartOccurrence : CadComponentOccurrence, ICadPartOccurrence
@@ -114,6 +128,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public IEnumerable<ICadBodyOccurrence> BodyNodes => BodyOccurrences;
 
         public int BodyNodesCount => BodyOccurrences.Count;
+
+        public int BodyOccurrenceIdToSupportLegacyStylePartOccurrence => BodyOccurrences.Count == 0 ? Id + 100000000 : 0;
     }
 
     /// <summary>
@@ -121,17 +137,21 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
     /// </summary>
     public abstract class CadChildOccurrence : CadEntity, ICadChildOccurrence
     {
-        protected CadChildOccurrence(CadProduct product, ICadComponentOccurrence ownerOccurrence, ICadEntity referencedEntity)
+        protected CadChildOccurrence(CadProduct product, ICadComponentOccurrence parent, ICadEntity referencedEntity)
             : base(product, StandardDynamicObjectTypes.OccurrenceType)
         {
-            OwnerOccurrence = ownerOccurrence;
+            Parent = parent;
             ReferencedEntity = referencedEntity;
             ActionId = referencedEntity.ActionId;
         }
 
         public ICadEntity ReferencedEntity { get; }
 
-        public ICadComponentOccurrence OwnerOccurrence { get; }
+        public ICadComponentOccurrence Parent { get; }
+
+        public string Name => ReferencedEntity.Name;
+
+        public IEnumerable<ICadOccurrence> GetSubtreeOccurrences() => Enumerable.Empty<ICadOccurrence>();
 
         public override object GetAttributeValue(DynamicAttributeId attributeId)
         {
@@ -141,20 +161,22 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
     public class CadGdtOccurrence : CadChildOccurrence, ICadGdtOccurrence
     {
-        public CadGdtOccurrence(CadProduct product, ICadComponentOccurrence ownerOccurrence, ICadGdtAnnotation gdt)
-            : base(product, ownerOccurrence, gdt)
+        public CadGdtOccurrence(CadProduct product, ICadComponentOccurrence parent, ICadGdtAnnotation gdt)
+            : base(product, parent, gdt)
         {
         }
 
         public override EntityType TypeOfEntity => EntityType.GdtOccurrence;
 
         public ICadGdtAnnotation Gdt => (ICadGdtAnnotation)ReferencedEntity;
+
+        public bool IsBalloon => Gdt.GdtType == GdtType.GdtTypeBalloon;
     }
 
     public class CadSupplementalGeometryOccurrence : CadChildOccurrence, ICadSupplementalGeometryOccurrence
     {
-        public CadSupplementalGeometryOccurrence(CadProduct product, ICadComponentOccurrence ownerOccurrence, ICadSupplementalGeometry geometry)
-            : base(product, ownerOccurrence, geometry)
+        public CadSupplementalGeometryOccurrence(CadProduct product, ICadComponentOccurrence parent, ICadSupplementalGeometry geometry)
+            : base(product, parent, geometry)
         {
         }
 
@@ -165,13 +187,25 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
     public class CadBodyOccurrence : CadChildOccurrence, ICadBodyOccurrence
     {
-        public CadBodyOccurrence(CadProduct product, ICadComponentOccurrence ownerOccurrence, ICadBody body)
-            : base(product, ownerOccurrence, body)
+        public CadBodyOccurrence(CadProduct product, ICadComponentOccurrence parent, ICadBody body)
+            : base(product, parent, body)
         {
         }
 
         public override EntityType TypeOfEntity => EntityType.BodyOccurrence;
 
         public ICadBody Body => (ICadBody)ReferencedEntity;
+    }
+
+    public class CadViewOccurrence : CadChildOccurrence, ICadViewOccurrence
+    {
+        public CadViewOccurrence(CadProduct product, ICadComponentOccurrence parent, INamedView view)
+            : base(product, parent, view)
+        {
+        }
+
+        public override EntityType TypeOfEntity => EntityType.ViewOccurrence;
+
+        public INamedView View => (INamedView)ReferencedEntity;
     }
 }

@@ -45,6 +45,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public IEnumerable<ICadGdtAnnotation> GdtAnnotations => gdtAnnotations;
 
+        public int PostDeleteUseCount => Product.Occurrences.OfType<ICadComponentOccurrence>().Count(o => o.DagComponent == this && !o.IsDeleted);
+
         public IEnumerable<ICadSupplementalGeometry> SupplementalGeometry => supplementalGeometry;
 
         public ICadGdtAnnotation CreateCadGdtAnnotation(string persistentId, GdtType gdtType) => new CadGdtAnnotation(Product, this, persistentId, gdtType);
@@ -77,9 +79,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
     public class CadPart : CadDagComponent, ICadPart
     {
         /// <summary>
-        /// The colour of a part whose faces have none.
+        /// The colour of a part's faces that have none.
         /// </summary>
-        public static readonly Color4f DefaultColor = new Color4f(0.8f, 0.8f, 0.8f);
+        public static readonly Color4f StandardColor = new Color4f(0.8f, 0.8f, 0.8f);
 
         private readonly List<ICadBody> bodies = new List<ICadBody>();
 
@@ -90,6 +92,14 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public override EntityType TypeOfEntity => EntityType.Part;
 
         public IEnumerable<ICadBody> Bodies => bodies;
+
+        public int BodiesCount => bodies.Count;
+
+        public BBox BBox { get; set; } = new BBox();
+
+        public Color4f DefaultColor => StandardColor;
+
+        public IEnumerable<ICadPartOccurrence> Occurrences => Product.Occurrences.OfType<ICadPartOccurrence>().Where(o => o.ReferencedPart == this);
 
         public bool HasGeometry => bodies.Any(b => b.GetMesh().TriStripFaceList.Count > 0 || b.GetMesh().EdgeList.Count > 0);
 
@@ -155,8 +165,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public ICadDagComponent ReferencedEntity { get; set; }
 
-        public Matrix4x4 InstanceTransform { get; private set; } = new Matrix4x4();
+        public Matrix4x4 Transform { get; private set; } = new Matrix4x4();
 
-        public void SetTransform(Matrix4x4 transform) => InstanceTransform = transform;
+        public void SetTransform(Matrix4x4 transform) => Transform = transform;
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Selmevex.Core.Framework.Documents;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Documents
@@ -28,6 +29,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public ICadProduct GetProduct() => product ?? (product = new CadProduct(AllocateNewId));
 
         public Workspace Workspace => GetProduct().Workspace;
+
+        public bool Has3DData => product?.RootAssembly != null;
+
+        public bool HasNon3DData => documents.Count > 0 || files.Count > 0;
+
+        public IEnumerable<ICadDocDocumentPage> DocumentPages => documents.Where(d => !d.IsDeleted).SelectMany(d => d.Pages);
 
         public void ShelveTemporaryData(object data) => temporaryData = data;
 

@@ -22,6 +22,17 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
             Id = product.Register(this);
         }
 
+        /// <summary>
+        /// A transient copy of an entity, under the entity's id and not registered.
+        /// </summary>
+        protected CadEntity(CadEntity original)
+        {
+            Product = original.Product;
+            ObjectType = original.ObjectType;
+            Id = original.Id;
+            ActionId = original.ActionId;
+        }
+
         public CadProduct Product { get; }
 
         public int Id { get; }
@@ -34,6 +45,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public bool IsDeleted { get; set; }
 
+        string ICadEntity.Name => Convert.ToString(GetAttributeValue(StandardAttributeIds.Name), CultureInfo.InvariantCulture) ?? "";
+
+        public virtual string GetEntityName(Dictionary<string, bool> existingViewNames) => ((ICadEntity)this).Name;
+
         public virtual object GetAttributeValue(DynamicAttributeId attributeId)
         {
             return values.TryGetValue(attributeId, out object value) ? value : null;
@@ -45,6 +60,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         }
 
         public bool IsAttributeDeleted(DynamicAttributeId attributeId) => deletedAttributes.Contains(attributeId);
+
+        /// <summary>
+        /// The values set on this entity (not those it computes).
+        /// </summary>
+        public IReadOnlyDictionary<DynamicAttributeId, object> StoredValues => values;
 
         public void SetAttributeValue(DynamicAttributeId attributeId, object value)
         {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Primitives;
@@ -30,6 +31,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public bool IsClippable { get; set; } = true;
 
         public ICadDagComponent OwnerComponent { get; }
+
+        public List<CoreEntityId> Associations { get; } = new List<CoreEntityId>();
+
+        public IEnumerable<CoreEntityId> GdtAssociations => Associations;
+
+        public void AddGdtAssociation(CoreEntityId association) => Associations.Add(association);
 
         public override object GetAttributeValue(DynamicAttributeId attributeId)
         {

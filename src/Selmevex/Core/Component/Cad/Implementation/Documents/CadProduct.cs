@@ -13,6 +13,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         private readonly Dictionary<int, ICadEntity> entities = new Dictionary<int, ICadEntity>();
         private readonly List<ICadOccurrence> occurrences = new List<ICadOccurrence>();
         private readonly List<ICadOccurrence> bodyOccurrences = new List<ICadOccurrence>();
+        private readonly Dictionary<CadDocBreadCrumbPath, Dictionary<DynamicAttributeId, object>> preservedOccurrenceAttributes =
+            new Dictionary<CadDocBreadCrumbPath, Dictionary<DynamicAttributeId, object>>();
 
         /// <summary>
         /// Entity ids come from the document, so they are unique across it.
@@ -30,6 +32,56 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public ICadAssemblyOccurrence RootOccurrence { get; private set; }
 
         public ICadComponentOccurrence RootOccurrenceForExport => RootOccurrence;
+
+        public IEnumerable<ICadOccurrence> Occurrences => occurrences;
+
+        public IEnumerable<ICadOccurrence> AllNonComponentOccurrences => occurrences.OfType<ICadChildOccurrence>();
+
+        public IEnumerable<ICadDagComponent> ComponentsNotDeleted => entities.Values.OfType<ICadDagComponent>().Where(e => !e.IsDeleted).ToList();
+
+        public IEnumerable<ICadInstance> InstancesNotDeleted => entities.Values.OfType<ICadInstance>().Where(e => !e.IsDeleted).ToList();
+
+        public IEnumerable<ICadGdtAnnotation> GdtAnnotationsNotDeleted => entities.Values.OfType<ICadGdtAnnotation>().Where(e => !e.IsDeleted).ToList();
+
+        public IEnumerable<ICadSupplementalGeometry> SupplementalGeometryNotDeleted =>
+            entities.Values.OfType<ICadSupplementalGeometry>().Where(e => !e.IsDeleted && !e.IsGeneratedCap).ToList();
+
+        public IEnumerable<INamedView> UserDefinedViews => Views.Where(v => v.OwnerComponent == null);
+
+        public INamedView GetDefaultView() => Views.FirstOrDefault(v => v.IsDefault);
+
+        /// <summary>
+        /// No import here makes inspection plans.
+        /// </summary>
+        public InspectionPlanningInfo InspectionPlanning => null;
+
+        public ProcessPlanningInfo ProcessPlanning { get; } = new ProcessPlanningInfo();
+
+        public ICadComponentOccurrence OccurrenceByBreadcrumb(IList<int> breadcrumb)
+        {
+            return occurrences.OfType<ICadComponentOccurrence>().FirstOrDefault(o => o.BreadCrumbPath.Path.SequenceEqual(breadcrumb));
+        }
+
+        public ICadPart PartById(int id) => EntityById(id) as ICadPart;
+
+        public ICadEntity FindEntityByCoreEntityId(CoreEntityId id) => EntityById(id.EntityId);
+
+        public IEnumerable<ICadOccurrence> GetOccurrencesForEntity(int entityId)
+        {
+            return occurrences.Where(o => o is ICadComponentOccurrence c ? c.DagComponent.Id == entityId : ((ICadChildOccurrence)o).ReferencedEntity.Id == entityId);
+        }
+
+        public IEnumerable<ICadOccurrence> GetChildOccurrencesForEntity(int entityId)
+        {
+            return occurrences.OfType<ICadChildOccurrence>().Where(o => o.ReferencedEntity.Id == entityId);
+        }
+
+        public ICadViewOccurrence CreateViewOccurrence(INamedView view, ICadComponentOccurrence parent) => new CadViewOccurrence(this, parent, view);
+
+        public IEvaluatedNamedView GenerateEvaluatedNamedView(INamedView view, Dictionary<int, ICadOccurrence[]> occurrenceIdToSubtreeMap)
+        {
+            return new EvaluatedNamedView(this, view, occurrenceIdToSubtreeMap);
+        }
 
         public ICadDagComponent RootComponentForExport => RootAssembly;
 
@@ -72,6 +124,14 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public ICadInstance CreateCadInstance() => new CadInstance(this);
 
+        public void PreserveOccurrenceAttributesIfNeeded()
+        {
+            foreach (var occurrence in occurrences.OfType<CadComponentOccurrence>().Where(o => o.StoredValues.Count > 0))
+            {
+                preservedOccurrenceAttributes[occurrence.BreadCrumbPath] = occurrence.StoredValues.ToDictionary(p => p.Key, p => p.Value);
+            }
+        }
+
         public void RebuildOccurrenceTree()
         {
             foreach (var occurrence in occurrences.Concat(bodyOccurrences))
@@ -81,6 +141,16 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
             occurrences.Clear();
             bodyOccurrences.Clear();
             RootOccurrence = RootAssembly == null ? null : (ICadAssemblyOccurrence)AddOccurrence(null, null, RootAssembly);
+            foreach (var occurrence in occurrences.OfType<CadComponentOccurrence>())
+            {
+                if (preservedOccurrenceAttributes.TryGetValue(occurrence.BreadCrumbPath, out var values))
+                {
+                    foreach (var value in values)
+                    {
+                        occurrence.SetAttributeValue(value.Key, value.Value);
+                    }
+                }
+            }
         }
 
         public IEnumerable<IDynamicObject> GetDynamicObjectCollectionForExport(DynamicObjectTypeId objectTypeId)
@@ -146,6 +216,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
             foreach (var geometry in component.SupplementalGeometry)
             {
                 occurrence.SupplementalGeometryOccurrences.Add(AddChild(new CadSupplementalGeometryOccurrence(this, occurrence, geometry)));
+            }
+            foreach (var view in Views.Where(v => v.OwnerComponent == component))
+            {
+                occurrence.ViewOccurrences.Add(AddChild(new CadViewOccurrence(this, occurrence, view)));
             }
             if (occurrence is CadPartOccurrence partOccurrence)
             {

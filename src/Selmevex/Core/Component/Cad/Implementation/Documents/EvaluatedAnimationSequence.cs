@@ -11,6 +11,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         }
 
         public string Name { get; }
+
+        public WorkInstructionBinding WorkInstructionBinding { get; } = new WorkInstructionBinding();
+
+        public System.Data.DataRow WorkInstructionRow { get; set; }
+
+        public IEvaluatedAnimationFrame FirstValidFrame => System.Linq.Enumerable.FirstOrDefault(this, f => f.OriginalView != null);
     }
 
     public class EvaluatedAnimationFrame : IEvaluatedAnimationFrame
@@ -24,5 +30,17 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public INamedView OriginalView { get; }
 
         public double Time { get; }
+
+        public ICameraSettings CameraSettings => OriginalView;
+
+        public IList<int> EntityIdsToHide { get; } = new List<int>();
+
+        public IList<int> EntityIdsToShow { get; } = new List<int>();
+
+        public IList<FramePlacement> PlacementData { get; } = new List<FramePlacement>();
+
+        public IDictionary<ICadEntity, Framework.Utility.Math.Color4f> ColorData { get; } = new Dictionary<ICadEntity, Framework.Utility.Math.Color4f>();
+
+        public IList<ICadPartOccurrence> FlashingSet { get; } = new List<ICadPartOccurrence>();
     }
 }

@@ -12,6 +12,8 @@ using System.Reflection;
 using System.Windows;
 using System.Xml;
 using Selmevex.Core.Component.Cad.Interfaces.Writer;
+using Selmevex.Core.Component.Render.Implementation.Toolkits;
+using Selmevex.Core.Framework;
 using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.DynamicObjectModel;
@@ -37,6 +39,43 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         private readonly string shortWorkInstructionTableName;
         private readonly Dictionary<DynamicObjectTypeId, IDynamicAttributeType[]> attributesToExport;
         private readonly Dictionary<DynamicAttributeId, string> alternateAttributeNames;
+
+        /// <summary>
+        /// Writes a document's web content into targetDir. Every object type's attributes are
+        /// written; where names clash within a type, the later attributes are written under a
+        /// name with their source. The workspace's process plan table is the work instruction
+        /// table.
+        /// </summary>
+        public CadProductWriter(ICadDocument cadDocument, IViewImageGenerator viewImageGenerator, int imageQuality,
+            IEnumerable<KeyValuePair<string, object>> exportPreferenceValues, string targetDir)
+        {
+            this.cadDocument = cadDocument;
+            this.viewImageGenerator = viewImageGenerator;
+            this.imageQuality = imageQuality;
+            this.exportPreferenceValues = exportPreferenceValues;
+            this.targetDir = targetDir;
+            attributesToExport = StandardDynamicObjectTypes.All.ToDictionary(t => t.Id, t => t.Attributes.ToArray());
+            alternateAttributeNames = new Dictionary<DynamicAttributeId, string>();
+            foreach (var attributes in attributesToExport.Values)
+            {
+                var alternateNames = new Dictionary<string, bool>();
+                var nameToAttributeMap = new ListMap<string, IDynamicAttributeType>();
+                foreach (var attribute in attributes)
+                {
+                    nameToAttributeMap.Add(attribute.DisplayName, attribute);
+                }
+                foreach (var attribute in nameToAttributeMap.Where(p => p.Value.Count > 1).SelectMany(p => p.Value.Skip(1)))
+                {
+                    string name = GenerateUniqueAttributeName(attribute, attribute.DisplayName, alternateNames, nameToAttributeMap);
+                    alternateNames[name] = true;
+                    alternateAttributeNames[attribute.Id] = name;
+                }
+            }
+            var processPlan = StandardDynamicObjectTypes.WorkspaceType.Attributes.FirstOrDefault(a => a.Id == StandardAttributeIds.ProcessPlan);
+            workInstructionTable = cadDocument.Workspace.GetAttributeValue(StandardAttributeIds.ProcessPlan) as DataTable;
+            workInstructionTableName = processPlan?.DisplayName;
+            shortWorkInstructionTableName = processPlan?.ShortDisplayName;
+        }
 
         private Color ImageThumbnailBackground { get; set; }
         private int ImageThumbnailWidth { get; set; }
@@ -1349,7 +1388,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             formatter.StartObject("WorkInstructions");
             formatter.AddObjectProperty("__TYPE__", "table", "table");
             formatter.AddObjectProperty("TableName", workInstructionTableName, workInstructionTableName);
-            FormatTableHeader(formatter, table: workInstructionTable, forDataComponent: false);
+            FormatTableHeader(formatter, dataTable: workInstructionTable, forDataComponent: false);
             if (formatter.SupportsLists)
                 formatter.StartList("rows");
             

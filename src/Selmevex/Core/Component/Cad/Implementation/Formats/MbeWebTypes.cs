@@ -48,6 +48,17 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         void QueueDataComponentUpload(MbeWebContentItem contentItem, MbeWebComponent component, string fileName);
     }
 
+    /// <summary>
+    /// How published data is laid out: Hashed keys entities by id; Binary writes work steps as a
+    /// table; Efficient nests the occurrences.
+    /// </summary>
+    public enum PublishedDataOutputVersion
+    {
+        Efficient,
+        Hashed,
+        Binary,
+    }
+
     public enum MbeWebComponentType
     {
         PublishedData,

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using Selmevex.Core.Framework.Documents;
 
@@ -6,8 +7,17 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
     /// <summary>
     /// Makes pictures of a document's named views.
     /// </summary>
-    public interface IViewImageGenerator
+    public interface IViewImageGenerator : IDisposable
     {
+        Color BackgroundColor { get; set; }
+
         Bitmap GenerateImage(INamedView view);
+
+        /// <summary>
+        /// A picture of the whole model from the default camera.
+        /// </summary>
+        Bitmap GenerateImage();
+
+        void Resize(int width, int height);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using SceneRendering;
 using Selmevex.Core.Component.Cad.Prc;
 using Selmevex.Core.Framework.Documents;
@@ -10,16 +11,47 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
     /// Renders a document's named views and animations at the preferred size, through the
     /// renderer.
     /// </summary>
-    public class ViewImageGenerator : IViewImageGenerator, IDisposable
+    public class ViewImageGenerator : IViewImageGenerator
     {
         private readonly ICadDocument cadDocument;
-        private readonly OffscreenRenderer renderer;
+        private OffscreenRenderer renderer;
 
         public ViewImageGenerator(bool initializeObjectModel, int preferredImageWidth, int preferredImageHeight, Color sceneBackgroundColor,
                                   Color textureAtlasColor, bool commitToMesh, ICadDocument cadDocument)
         {
             this.cadDocument = cadDocument;
             renderer = new OffscreenRenderer(preferredImageWidth, preferredImageHeight, sceneBackgroundColor);
+        }
+
+        /// <summary>
+        /// Sizes and background as settings text: whole numbers, and an HTML colour (e.g.
+        /// "#d3d3d3") or colour name.
+        /// </summary>
+        public ViewImageGenerator(bool initializeObjectModel, string preferredImageWidth, string preferredImageHeight, string sceneBackgroundColor,
+                                  Color capColor, RenderMode renderMode, bool pmiInFront, Framework.Primitives.ReducedPointFont pointFont,
+                                  bool removeManifestoViewLineIfNeeded, ICadDocument cadDocument)
+            : this(initializeObjectModel, ParseInt(preferredImageWidth), ParseInt(preferredImageHeight), ParseColor(sceneBackgroundColor), capColor, false, cadDocument)
+        {
+        }
+
+        public static int ParseInt(string text) => int.Parse(text, NumberStyles.Integer, CultureInfo.InvariantCulture);
+
+        public static Color ParseColor(string text) => ColorTranslator.FromHtml(text);
+
+        public Color BackgroundColor
+        {
+            get => renderer.BackgroundColor;
+            set => renderer = new OffscreenRenderer(renderer.Width, renderer.Height, value);
+        }
+
+        public void Resize(int width, int height)
+        {
+            renderer = new OffscreenRenderer(width, height, renderer.BackgroundColor);
+        }
+
+        public Bitmap GenerateImage()
+        {
+            return renderer.Render(null);
         }
 
         public ViewImageGenerator(bool initializeObjectModel, int preferredImageWidth, int preferredImageHeight, Color sceneBackgroundColor,
