@@ -13,5 +13,10 @@ namespace LicenseServer
         /// Asks whether any advanced format is licensed; always refused.
         /// </summary>
         public static bool RequestAnyAdvancedFormat() => false;
+
+        /// <summary>
+        /// Asks whether the calling program is an authorized internal caller; always refused.
+        /// </summary>
+        public static bool RequestAuthorizedCaller() => false;
     }
 }

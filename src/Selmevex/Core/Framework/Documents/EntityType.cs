@@ -8,6 +8,8 @@ namespace Selmevex.Core.Framework.Documents
         Workspace,
         Assembly,
         Part,
+        AssemblyType = Assembly,
+        PartType = Part,
         Instance,
         Body,
         AssemblyOccurrence,

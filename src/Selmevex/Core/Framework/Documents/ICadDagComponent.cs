@@ -14,6 +14,21 @@ namespace Selmevex.Core.Framework.Documents
         /// </summary>
         int PostDeleteUseCount { get; }
 
+        /// <summary>
+        /// The component occurrences of the component.
+        /// </summary>
+        IEnumerable<ICadComponentOccurrence> Occurrences { get; }
+
+        IEnumerable<INamedView> Views { get; }
+
+        void AddView(INamedView view);
+
+        /// <summary>
+        /// The box around the component's geometry; with includeInstances, an assembly's
+        /// instances placed in it count.
+        /// </summary>
+        Utility.Math.BBox CalculateBoundingBox(bool includeInstances);
+
         IEnumerable<ICadSupplementalGeometry> SupplementalGeometry { get; }
 
         ICadGdtAnnotation CreateCadGdtAnnotation(string persistentId, GdtType gdtType);

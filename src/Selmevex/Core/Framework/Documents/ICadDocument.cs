@@ -32,6 +32,11 @@ namespace Selmevex.Core.Framework.Documents
         IEnumerable<ICadDocDocumentPage> DocumentPages { get; }
 
         /// <summary>
+        /// The report of the import or export action, made on first use.
+        /// </summary>
+        ImportExportReport GetOrCreateImportExportReport(int actionId);
+
+        /// <summary>
         /// The product's workspace, which holds the imported tables.
         /// </summary>
         Workspace Workspace { get; }

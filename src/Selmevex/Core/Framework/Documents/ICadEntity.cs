@@ -18,6 +18,16 @@ namespace Selmevex.Core.Framework.Documents
         string Name { get; }
 
         /// <summary>
+        /// The document the entity belongs to.
+        /// </summary>
+        ICadDocument OwnerCadDoc { get; }
+
+        /// <summary>
+        /// Sets the attribute of that name, adding it to the entity's type the first time.
+        /// </summary>
+        void AddImportedAttributeValue(string name, object value);
+
+        /// <summary>
         /// The name an export shows. While existingViewNames is given, view names are made
         /// unique among the views named so far.
         /// </summary>

@@ -1,4 +1,5 @@
 using Selmevex.Core.Framework.Primitives;
+using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Framework.Documents
 {
@@ -49,6 +50,23 @@ namespace Selmevex.Core.Framework.Documents
         Primitives.Primitives VisualRepresentation { get; set; }
 
         bool IsGeneratedCap { get; }
+
+        /// <summary>
+        /// Draws a datum axis from one point to another.
+        /// </summary>
+        void CreateDatumAxis(Vector3d start, Vector3d end);
+
+        /// <summary>
+        /// Draws a datum plane as its outline.
+        /// </summary>
+        void CreateDatumPlane(Vector3d[] outline);
+
+        void CreateDatumPoint(Vector3d point);
+
+        /// <summary>
+        /// Starts a reference geometry (sketch) drawing, which the caller fills.
+        /// </summary>
+        void CreateReferenceGeometry();
 
         /// <summary>
         /// The part occurrence a generated cap closes.

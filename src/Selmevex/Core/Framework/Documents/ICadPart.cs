@@ -23,7 +23,26 @@ namespace Selmevex.Core.Framework.Documents
         /// </summary>
         Color4f DefaultColor { get; }
 
-        IEnumerable<ICadPartOccurrence> Occurrences { get; }
+        int ModifiableBodiesCount { get; }
+
+        ICadBody BodyByName(string name);
+
+        /// <summary>
+        /// The face with that id in the part's bodies, or null.
+        /// </summary>
+        ICadFace FindFaceByPid(int facePid);
+
+        /// <summary>
+        /// What identifies the part's geometry, for telling identical parts apart.
+        /// </summary>
+        string PartSignature { get; }
+
+        void BuildPartSignatureFromBodies();
+
+        /// <summary>
+        /// Marks a part whose geometry could not be built: it gets a signature of its own.
+        /// </summary>
+        void QuarantineDudPart();
 
         bool HasGeometry { get; }
 

@@ -65,6 +65,21 @@ namespace Selmevex.Core.Framework.Documents
         INamedView GetDefaultView();
 
         /// <summary>
+        /// Makes the first view the default where none is.
+        /// </summary>
+        void AutoAssignDefaultView();
+
+        /// <summary>
+        /// The box around the whole product.
+        /// </summary>
+        BBox BoundingBox { get; }
+
+        /// <summary>
+        /// The entity the fingerprint stands for in the current occurrence tree, or null.
+        /// </summary>
+        ICadEntity FindEntityByFingerprint(Fingerprints.ICoreFingerprint fingerprint);
+
+        /// <summary>
         /// The product's inspection plan, or null.
         /// </summary>
         InspectionPlanningInfo InspectionPlanning { get; }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Framework.Documents
@@ -45,13 +46,23 @@ namespace Selmevex.Core.Framework.Documents
         /// <summary>
         /// The entities the view shows; empty shows everything.
         /// </summary>
-        IList<ICadEntity> EntitiesToShow { get; }
+        IList<ICoreFingerprint> EntitiesToShow { get; }
 
-        void AddEntityToShow(ICadEntity entity);
+        void AddEntityToShow(ICoreFingerprint entity);
 
-        IDictionary<ICadEntity, Color4f> ColorOverrides { get; }
+        IDictionary<ICoreFingerprint, Color4f> ColorOverrides { get; }
 
-        void AddColorOverride(ICadEntity entity, Color4f color);
+        void AddColorOverride(ICoreFingerprint entity, Color4f color);
+
+        /// <summary>
+        /// Places the camera to see all of the box, looking along its view direction.
+        /// </summary>
+        void CameraFitToBbox(BBox box);
+
+        /// <summary>
+        /// Moves the camera back along its view direction until it stands outside the box.
+        /// </summary>
+        void AdjustCameraToAvoidClipping(BBox box);
 
         /// <summary>
         /// The view as seen from the owner component's occurrence: its camera placed by the

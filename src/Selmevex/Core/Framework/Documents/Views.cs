@@ -1,11 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Data;
 using System.Drawing;
 using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Framework.Documents
 {
-    public enum CameraProjection
+    public enum EViewProjectionMode
     {
         Perspective,
         Orthographic,
@@ -27,7 +28,7 @@ namespace Selmevex.Core.Framework.Documents
         /// </summary>
         double FieldOfView { get; set; }
 
-        CameraProjection Projection { get; set; }
+        EViewProjectionMode Projection { get; set; }
 
         double TargetDistance { get; set; }
 
@@ -229,6 +230,42 @@ namespace Selmevex.Core.Framework.Documents
         public int ParentId { get; set; }
 
         public IList<int> OccurrenceBreadcrumb { get; set; }
+    }
+
+    /// <summary>
+    /// Makes the ids that associations and fingerprints record.
+    /// </summary>
+    public static class CoreEntityIdFactory
+    {
+        /// <summary>
+        /// The entity's id, kind and owning part or component.
+        /// </summary>
+        public static CoreEntityId CreateCoreEntityId(ICadEntity entity)
+        {
+            int parentId = entity is ICadFace face ? face.OwnerPartId
+                : entity is ICadBody body ? body.OwnerPart.Id
+                : entity is ICadGdtAnnotation gdt ? gdt.OwnerComponent.Id
+                : entity is ICadSupplementalGeometry geometry ? geometry.OwnerComponent?.Id ?? 0
+                : 0;
+            return new CoreEntityId { EntityType = entity.TypeOfEntity, EntityId = entity.Id, ParentId = parentId };
+        }
+
+        /// <summary>
+        /// The entity as seen in the occurrence: its id with the occurrence's path.
+        /// </summary>
+        public static CoreEntityId CreateCoreEntityId(ICadEntity entity, ICadComponentOccurrence occurrence)
+        {
+            var id = CreateCoreEntityId(entity);
+            id.OccurrenceBreadcrumb = occurrence?.BreadCrumbPath.Path.ToList();
+            return id;
+        }
+
+        public static CoreEntityId CreateCoreEntityId(ICadComponentOccurrence occurrence)
+        {
+            var id = CreateCoreEntityId((ICadEntity)occurrence);
+            id.OccurrenceBreadcrumb = occurrence.BreadCrumbPath.Path.ToList();
+            return id;
+        }
     }
 
     /// <summary>

@@ -20,6 +20,7 @@ namespace Selmevex.Core.Framework.Formats
         public static readonly FormatId ProEngineerFileFormat = new FormatId(nameof(ProEngineerFileFormat));
         public static readonly FormatId SolidWorksFileFormat = new FormatId(nameof(SolidWorksFileFormat));
         public static readonly FormatId InventorFileFormat = new FormatId(nameof(InventorFileFormat));
+        public static readonly FormatId InventorAdvancedFileFormat = new FormatId(nameof(InventorAdvancedFileFormat));
         public static readonly FormatId BmpExportFileFormat = new FormatId(nameof(BmpExportFileFormat));
         public static readonly FormatId GifExportFileFormat = new FormatId(nameof(GifExportFileFormat));
         public static readonly FormatId JpegExportFileFormat = new FormatId(nameof(JpegExportFileFormat));

@@ -15,6 +15,11 @@ namespace Selmevex.Core.Framework.Licensing
             return bits == 0 || LicenseServerConnection.RequestBits(bits);
         }
 
+        public static bool IsAuthorizedCaller()
+        {
+            return LicenseServerConnection.RequestAuthorizedCaller();
+        }
+
         public static bool AreAnyAdvancedFormatsEnabled()
         {
             return LicenseServerConnection.RequestAnyAdvancedFormat();

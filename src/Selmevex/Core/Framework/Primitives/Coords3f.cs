@@ -9,6 +9,10 @@ namespace Selmevex.Core.Framework.Primitives
         public float y;
         public float z;
 
+        public Coords3f(Utility.Math.Vector3d point) : this((float)point.X, (float)point.Y, (float)point.Z)
+        {
+        }
+
         public Coords3f(float x, float y, float z)
         {
             this.x = x;

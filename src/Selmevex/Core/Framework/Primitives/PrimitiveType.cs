@@ -25,6 +25,7 @@ namespace Selmevex.Core.Framework.Primitives
     public enum LineFont
     {
         Solid,
+        PlainLine = Solid,
         Dashed,
         Dotted,
         DashDot,

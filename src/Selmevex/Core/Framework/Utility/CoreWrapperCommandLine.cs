@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
 
 namespace Selmevex.Core.Framework.Utility
 {
@@ -18,6 +21,30 @@ namespace Selmevex.Core.Framework.Utility
         public string FormatName { get; private set; }
 
         public Dictionary<string, string> NamedOptions { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Whether the program was started by Inventor.
+        /// </summary>
+        public static bool IsParentProcessNamedInventor()
+        {
+            try
+            {
+                // On Linux the parent's id is the fourth field of /proc/self/stat.
+                string stat = File.ReadAllText("/proc/self/stat");
+                int parentId = int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1], CultureInfo.InvariantCulture);
+                return ProcessUtility.IsAutodeskInventorProcess(Process.GetProcessById(parentId));
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is FormatException || e is InvalidOperationException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Whether the licence server lets the caller use the handlers that only internal
+        /// programs may use.
+        /// </summary>
+        public static bool IsAuthorizedCaller() => Licensing.CoreLicenseManager.IsAuthorizedCaller();
 
         public static CoreWrapperCommandLine Parse(string[] args)
         {

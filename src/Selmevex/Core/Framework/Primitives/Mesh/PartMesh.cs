@@ -144,6 +144,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
         public TriStripFace(Color4f color)
         {
             Color = color;
+            HasColorAttribute = color != null;
         }
 
         public List<TriStrip> StripData { get; } = new List<TriStrip>();
@@ -152,7 +153,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 
         public Color4f Color { get; }
 
-        public bool HasColorAttribute => Color != null;
+        public bool HasColorAttribute { get; set; }
     }
 
     public class TriStrip

@@ -13,6 +13,19 @@ namespace Selmevex.Core.Framework.Utility.Math
             A = a;
         }
 
+        public Color4f(double r, double g, double b, double a = 1)
+            : this((float)r, (float)g, (float)b, (float)a)
+        {
+        }
+
+        /// <summary>
+        /// An opaque colour from 0xRRGGBB.
+        /// </summary>
+        public Color4f(uint rgb)
+            : this(((rgb >> 16) & 0xFF) / 255f, ((rgb >> 8) & 0xFF) / 255f, (rgb & 0xFF) / 255f)
+        {
+        }
+
         public float R { get; }
 
         public float G { get; }

@@ -85,6 +85,67 @@ namespace Selmevex.Core.Framework.Utility.Math
                                 direction.X * M13 + direction.Y * M23 + direction.Z * M33);
         }
 
+        /// <summary>
+        /// The transform that undoes this one.
+        /// </summary>
+        public Matrix4x4 Inverse()
+        {
+            var a = ToArray();
+            var inverse = new double[16];
+            for (int i = 0; i < 4; i++)
+            {
+                inverse[i * 4 + i] = 1;
+            }
+            for (int column = 0; column < 4; column++)
+            {
+                int pivot = Enumerable.Range(column, 4 - column).OrderByDescending(r => System.Math.Abs(a[r * 4 + column])).First();
+                if (System.Math.Abs(a[pivot * 4 + column]) < 1e-300)
+                {
+                    throw new System.InvalidOperationException("The matrix cannot be inverted.");
+                }
+                for (int k = 0; k < 4; k++)
+                {
+                    (a[column * 4 + k], a[pivot * 4 + k]) = (a[pivot * 4 + k], a[column * 4 + k]);
+                    (inverse[column * 4 + k], inverse[pivot * 4 + k]) = (inverse[pivot * 4 + k], inverse[column * 4 + k]);
+                }
+                double scale = a[column * 4 + column];
+                for (int k = 0; k < 4; k++)
+                {
+                    a[column * 4 + k] /= scale;
+                    inverse[column * 4 + k] /= scale;
+                }
+                for (int row = 0; row < 4; row++)
+                {
+                    double factor = a[row * 4 + column];
+                    if (row != column && factor != 0)
+                    {
+                        for (int k = 0; k < 4; k++)
+                        {
+                            a[row * 4 + k] -= factor * a[column * 4 + k];
+                            inverse[row * 4 + k] -= factor * inverse[column * 4 + k];
+                        }
+                    }
+                }
+            }
+            return FromArray(inverse);
+        }
+
+        /// <summary>
+        /// The rotation that takes the x and y axes to the given directions (z follows as x
+        /// cross y).
+        /// </summary>
+        public void SetRotations(Vector3d xAxis, Vector3d yAxis)
+        {
+            var x = xAxis.Normalize();
+            var y = yAxis.Normalize();
+            var z = new Vector3d(x.Y * y.Z - x.Z * y.Y, x.Z * y.X - x.X * y.Z, x.X * y.Y - x.Y * y.X);
+            M11 = x.X; M12 = x.Y; M13 = x.Z;
+            M21 = y.X; M22 = y.Y; M23 = y.Z;
+            M31 = z.X; M32 = z.Y; M33 = z.Z;
+        }
+
+        public void SetTranslate(Vector3d translation) => SetTranslate(translation.X, translation.Y, translation.Z);
+
         public void SetTranslate(double x, double y, double z)
         {
             M41 = x;

@@ -30,14 +30,37 @@ namespace Selmevex.Core.Framework.Utility.Math
             Z = z;
         }
 
-        public double Length => System.Math.Sqrt(X * X + Y * Y + Z * Z);
+        /// <summary>
+        /// The vector from one point to another.
+        /// </summary>
+        public Vector3d(Vector3d from, Vector3d to) : this(to.X - from.X, to.Y - from.Y, to.Z - from.Z)
+        {
+        }
+
+        public double Length() => System.Math.Sqrt(X * X + Y * Y + Z * Z);
+
+        /// <summary>
+        /// A vector of length 1 in this direction; a zero vector gives a zero vector.
+        /// </summary>
+        public Vector3d Normalize()
+        {
+            var normalized = new Vector3d(this);
+            normalized.NormalizeInPlace();
+            return normalized;
+        }
+
+        public Vector3d ScaleInPlace(double factor)
+        {
+            Set(X * factor, Y * factor, Z * factor);
+            return this;
+        }
 
         /// <summary>
         /// Scales the vector to length 1; a zero vector stays as it is.
         /// </summary>
         public void NormalizeInPlace()
         {
-            double length = Length;
+            double length = Length();
             if (length > 0)
             {
                 Set(X / length, Y / length, Z / length);

@@ -47,6 +47,22 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public int PostDeleteUseCount => Product.Occurrences.OfType<ICadComponentOccurrence>().Count(o => o.DagComponent == this && !o.IsDeleted);
 
+        public IEnumerable<ICadComponentOccurrence> Occurrences => Product.Occurrences.OfType<ICadComponentOccurrence>().Where(o => o.DagComponent == this).ToList();
+
+        private readonly List<INamedView> views = new List<INamedView>();
+
+        public IEnumerable<INamedView> Views => views;
+
+        public void AddView(INamedView view)
+        {
+            if (!views.Contains(view))
+            {
+                views.Add(view);
+            }
+        }
+
+        public abstract BBox CalculateBoundingBox(bool includeInstances);
+
         public IEnumerable<ICadSupplementalGeometry> SupplementalGeometry => supplementalGeometry;
 
         public ICadGdtAnnotation CreateCadGdtAnnotation(string persistentId, GdtType gdtType) => new CadGdtAnnotation(Product, this, persistentId, gdtType);
@@ -72,6 +88,34 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public override EntityType TypeOfEntity => EntityType.Assembly;
 
         public IEnumerable<ICadInstance> Instances => instances;
+
+        public override BBox CalculateBoundingBox(bool includeInstances)
+        {
+            var box = new BBox();
+            if (includeInstances)
+            {
+                foreach (var instance in instances)
+                {
+                    var inner = instance.ReferencedEntity.CalculateBoundingBox(true);
+                    if (!inner.IsEmpty())
+                    {
+                        foreach (var corner in Corners(inner))
+                        {
+                            box.Add(instance.Transform.TransformPosition(corner));
+                        }
+                    }
+                }
+            }
+            return box;
+        }
+
+        private static IEnumerable<Vector3d> Corners(BBox box)
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                yield return new Vector3d((i & 1) == 0 ? box.Min.X : box.Max.X, (i & 2) == 0 ? box.Min.Y : box.Max.Y, (i & 4) == 0 ? box.Min.Z : box.Max.Z);
+            }
+        }
 
         public void AddInstance(ICadInstance instance) => instances.Add(instance);
     }
@@ -99,7 +143,36 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public Color4f DefaultColor => StandardColor;
 
-        public IEnumerable<ICadPartOccurrence> Occurrences => Product.Occurrences.OfType<ICadPartOccurrence>().Where(o => o.ReferencedPart == this);
+        public int ModifiableBodiesCount => bodies.Count;
+
+        public string PartSignature { get; private set; }
+
+        public override BBox CalculateBoundingBox(bool includeInstances) => GetMesh().GetBBox();
+
+        public ICadBody BodyByName(string name) => bodies.FirstOrDefault(b => b.Name == name);
+
+        public ICadFace FindFaceByPid(int facePid)
+        {
+            if (!faces.TryGetValue(facePid, out ICadFace face) && bodies.Any(b => b.GetMesh().TriStripFaceList.Any(f => f.FacePid == facePid)))
+            {
+                faces[facePid] = face = new CadFace(Product, this, facePid);
+            }
+            return face;
+        }
+
+        private readonly Dictionary<int, ICadFace> faces = new Dictionary<int, ICadFace>();
+
+        /// <summary>
+        /// The body names with their vertex and face counts, and the rounded bounding box.
+        /// </summary>
+        public void BuildPartSignatureFromBodies()
+        {
+            var box = GetMesh().GetBBox();
+            PartSignature = string.Join(";", bodies.Select(b => b.Name + ":" + b.GetMesh().Vertex2PositionMap.Count + ":" + b.GetMesh().TriStripFaceList.Count))
+                + (box.IsEmpty() ? "" : ";" + string.Join(",", box.Min.ToDoubles().Concat(box.Max.ToDoubles()).Select(v => System.Math.Round(v, 3).ToString(System.Globalization.CultureInfo.InvariantCulture))));
+        }
+
+        public void QuarantineDudPart() => PartSignature = "dud:" + Id;
 
         public bool HasGeometry => bodies.Any(b => b.GetMesh().TriStripFaceList.Count > 0 || b.GetMesh().EdgeList.Count > 0);
 

@@ -26,7 +26,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public IEnumerable<ICadDocDocument> DocumentsNotDeleted => documents;
 
-        public ICadProduct GetProduct() => product ?? (product = new CadProduct(AllocateNewId));
+        public ICadProduct GetProduct() => product ?? (product = new CadProduct(this, AllocateNewId));
 
         public Workspace Workspace => GetProduct().Workspace;
 
@@ -35,6 +35,17 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public bool HasNon3DData => documents.Count > 0 || files.Count > 0;
 
         public IEnumerable<ICadDocDocumentPage> DocumentPages => documents.Where(d => !d.IsDeleted).SelectMany(d => d.Pages);
+
+        private readonly Dictionary<int, ImportExportReport> reports = new Dictionary<int, ImportExportReport>();
+
+        public ImportExportReport GetOrCreateImportExportReport(int actionId)
+        {
+            if (!reports.TryGetValue(actionId, out ImportExportReport report))
+            {
+                reports[actionId] = report = new ImportExportReport(actionId);
+            }
+            return report;
+        }
 
         public void ShelveTemporaryData(object data) => temporaryData = data;
 

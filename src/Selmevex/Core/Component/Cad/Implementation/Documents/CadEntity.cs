@@ -45,6 +45,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public bool IsDeleted { get; set; }
 
+        public ICadDocument OwnerCadDoc => Product.Document;
+
         string ICadEntity.Name => Convert.ToString(GetAttributeValue(StandardAttributeIds.Name), CultureInfo.InvariantCulture) ?? "";
 
         public virtual string GetEntityName(Dictionary<string, bool> existingViewNames) => ((ICadEntity)this).Name;

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using Selmevex.Core.Framework.Utility.Math;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Primitives;
@@ -70,6 +72,28 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public bool IsGeneratedCap => SupplementalGeometryType == SupplementalGeometryType.SupplementalGeometrySectionCap;
 
         public int SectionCapPartOccurrenceId { get; set; }
+
+        public void CreateDatumAxis(Vector3d start, Vector3d end) => Draw(PrimitiveType.Line, new[] { start, end });
+
+        public void CreateDatumPlane(Vector3d[] outline) => Draw(PrimitiveType.Polygon, outline);
+
+        public void CreateDatumPoint(Vector3d point) => Draw(PrimitiveType.Points, new[] { point });
+
+        public void CreateReferenceGeometry() => VisualRepresentation = new Primitives();
+
+        /// <summary>
+        /// The geometry as one index list of its points, in the datum colour.
+        /// </summary>
+        private void Draw(PrimitiveType type, Vector3d[] points)
+        {
+            var primitives = new Primitives();
+            var group = new PrimitiveGroup(type, DatumColor);
+            primitives.AddPrimitiveGroup(group);
+            primitives.AddVertexIndexList(group, points.Select(p => primitives.AddVertex(p.X, p.Y, p.Z)).ToList());
+            VisualRepresentation = primitives;
+        }
+
+        private static readonly Color4f DatumColor = new Color4f(1f, 0.65f, 0f);
 
         public ICadDagComponent OwnerComponent { get; }
 

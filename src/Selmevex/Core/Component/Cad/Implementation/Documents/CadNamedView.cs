@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.DynamicObjectModel;
+using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Documents
@@ -61,9 +62,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public ClippingPlaneInfo ClippingPlaneInfo { get; private set; }
 
-        public IList<ICadEntity> EntitiesToShow { get; } = new List<ICadEntity>();
+        public IList<ICoreFingerprint> EntitiesToShow { get; } = new List<ICoreFingerprint>();
 
-        public IDictionary<ICadEntity, Color4f> ColorOverrides { get; } = new Dictionary<ICadEntity, Color4f>();
+        public IDictionary<ICoreFingerprint, Color4f> ColorOverrides { get; } = new Dictionary<ICoreFingerprint, Color4f>();
 
         public Vector3d Position { get; set; } = new Vector3d(0, 0, 100);
 
@@ -73,7 +74,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
 
         public double FieldOfView { get; set; } = 45;
 
-        public CameraProjection Projection { get; set; }
+        public EViewProjectionMode Projection { get; set; }
 
         public double TargetDistance { get; set; } = 100;
 
@@ -91,9 +92,42 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
             ClippingPlaneInfo = ClippingPlaneInfo ?? new ClippingPlaneInfo();
         }
 
-        public void AddEntityToShow(ICadEntity entity) => EntitiesToShow.Add(entity);
+        public void AddEntityToShow(ICoreFingerprint entity) => EntitiesToShow.Add(entity);
 
-        public void AddColorOverride(ICadEntity entity, Color4f color) => ColorOverrides[entity] = color;
+        public void AddColorOverride(ICoreFingerprint entity, Color4f color) => ColorOverrides[entity] = color;
+
+        public void CameraFitToBbox(BBox box)
+        {
+            if (box.IsEmpty())
+            {
+                return;
+            }
+            var center = new Vector3d((box.Min.X + box.Max.X) / 2, (box.Min.Y + box.Max.Y) / 2, (box.Min.Z + box.Max.Z) / 2);
+            double radius = System.Math.Max(new Vector3d(box.Min, box.Max).Length() / 2, 1e-6);
+            double distance = radius / System.Math.Tan(FieldOfView * System.Math.PI / 360);
+            var direction = ViewDirection.Normalize();
+            Position = new Vector3d(center.X - direction.X * distance, center.Y - direction.Y * distance, center.Z - direction.Z * distance);
+            TargetDistance = distance;
+            WindowSize = 2 * radius;
+        }
+
+        public void AdjustCameraToAvoidClipping(BBox box)
+        {
+            if (box.IsEmpty())
+            {
+                return;
+            }
+            var center = new Vector3d((box.Min.X + box.Max.X) / 2, (box.Min.Y + box.Max.Y) / 2, (box.Min.Z + box.Max.Z) / 2);
+            double radius = new Vector3d(box.Min, box.Max).Length() / 2;
+            var direction = ViewDirection.Normalize();
+            double along = (center.X - Position.X) * direction.X + (center.Y - Position.Y) * direction.Y + (center.Z - Position.Z) * direction.Z;
+            if (along < radius)
+            {
+                double back = radius - along;
+                Position = new Vector3d(Position.X - direction.X * back, Position.Y - direction.Y * back, Position.Z - direction.Z * back);
+                TargetDistance += back;
+            }
+        }
 
         public INamedView TransformWithRespectToOwnerOccurrence(ICadComponentOccurrence parent, ICadProduct product)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Utility.Math;
 
@@ -19,11 +20,14 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         /// <summary>
         /// Entity ids come from the document, so they are unique across it.
         /// </summary>
-        public CadProduct(Func<int> allocateId)
+        public CadProduct(ICadDocument document, Func<int> allocateId)
         {
+            Document = document;
             this.allocateId = allocateId;
             Workspace = new Workspace(this);
         }
+
+        public ICadDocument Document { get; }
 
         public Workspace Workspace { get; }
 
@@ -49,6 +53,41 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         public IEnumerable<INamedView> UserDefinedViews => Views.Where(v => v.OwnerComponent == null);
 
         public INamedView GetDefaultView() => Views.FirstOrDefault(v => v.IsDefault);
+
+        public BBox BoundingBox => RootAssembly?.CalculateBoundingBox(true) ?? new BBox();
+
+        public void AutoAssignDefaultView()
+        {
+            if (GetDefaultView() == null && Views.Count > 0)
+            {
+                Views[0].IsDefault = true;
+            }
+        }
+
+        /// <summary>
+        /// An entity-id fingerprint with an occurrence path stands for the occurrence at that path
+        /// (or, for an entity of the occurrence's component, its child occurrence there); without
+        /// a path, for the entity of that id.
+        /// </summary>
+        public ICadEntity FindEntityByFingerprint(ICoreFingerprint fingerprint)
+        {
+            if (!(fingerprint is EntityIdFingerprint idFingerprint))
+            {
+                return null;
+            }
+            var id = idFingerprint.EntityId;
+            if (id.OccurrenceBreadcrumb == null)
+            {
+                return EntityById(id.EntityId);
+            }
+            var occurrence = OccurrenceByBreadcrumb(id.OccurrenceBreadcrumb);
+            if (occurrence == null || occurrence.Id == id.EntityId || id.EntityType == EntityType.AssemblyOccurrence || id.EntityType == EntityType.PartOccurrence)
+            {
+                return occurrence;
+            }
+            return GetChildOccurrencesForEntity(id.EntityId).Cast<ICadChildOccurrence>().FirstOrDefault(c => c.Parent == occurrence)
+                ?? (occurrence as ICadPartOccurrence)?.BodyNodes.FirstOrDefault(b => b.Body.Id == id.EntityId);
+        }
 
         /// <summary>
         /// No import here makes inspection plans.

@@ -6,7 +6,8 @@ using Selmevex.Core.Framework.Utility.Math;
 namespace Selmevex.Core.Component.Cad.Implementation.Documents
 {
     /// <summary>
-    /// What a view shows: the part occurrences (all, or those under the entities the view lists)
+    /// What a view shows: the part occurrences (all, or those at and under the entities the view
+    /// lists)
     /// and its colour overrides. The views here move nothing, set no opacity and flash nothing.
     /// </summary>
     public class EvaluatedNamedView : IEvaluatedNamedView
@@ -26,14 +27,19 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         {
             IEnumerable<ICadOccurrence> shown = view.EntitiesToShow.Count == 0
                 ? product.Occurrences
-                : view.EntitiesToShow.SelectMany(entity => new[] { entity }.OfType<ICadOccurrence>().Concat(Subtree(entity)));
+                : view.EntitiesToShow.Select(product.FindEntityByFingerprint).Where(entity => entity != null)
+                    .SelectMany(entity => new[] { entity }.OfType<ICadOccurrence>().Concat(Subtree(entity)));
             return shown.OfType<ICadPartOccurrence>().Where(o => !o.IsDeleted).Distinct()
                 .Select(o => new KeyValuePair<ICadEntity, bool>(o, true)).ToList();
         }
 
         public IEnumerable<KeyValuePair<ICadEntity, PlacementInfo>> GetPlacement() => Enumerable.Empty<KeyValuePair<ICadEntity, PlacementInfo>>();
 
-        public IEnumerable<KeyValuePair<ICadEntity, Color4f>> GetAllColorOverrides() => view.ColorOverrides.ToList();
+        public IEnumerable<KeyValuePair<ICadEntity, Color4f>> GetAllColorOverrides()
+        {
+            return view.ColorOverrides.Select(p => new KeyValuePair<ICadEntity, Color4f>(product.FindEntityByFingerprint(p.Key), p.Value))
+                .Where(p => p.Key != null).ToList();
+        }
 
         public IEnumerable<KeyValuePair<ICadEntity, float>> GetAllOpacityOverrides() => Enumerable.Empty<KeyValuePair<ICadEntity, float>>();
 

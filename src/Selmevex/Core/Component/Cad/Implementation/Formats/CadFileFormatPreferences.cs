@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Configuration;
 using Selmevex.Core.Framework.Preferences;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Formats
@@ -7,6 +9,20 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     /// </summary>
     public class CadFileFormatImportPreferences : CoreApplicationSettings
     {
+        /// <summary>
+        /// 0xRRGGBB.
+        /// </summary>
+        [PreferenceKey("ImportDefaultPartColor")]
+        [Category("Import Preferences")]
+        [DisplayName("Default part color")]
+        [Description("The color of parts and faces that the file gives no color, as 0xRRGGBB.")]
+        [DefaultSettingValue("13421772")]
+        [UserScopedSetting]
+        public uint ImportDefaultPartColor
+        {
+            get { return (uint)this["ImportDefaultPartColor"]; }
+            set { this["ImportDefaultPartColor"] = value; }
+        }
     }
 
     /// <summary>
