@@ -29,19 +29,13 @@ namespace Selmevex.Core.Tests
             public override bool ReadLicensed => true;
         }
 
-        private static DataTable WorkspaceTable(ICadDocument document, string name)
-        {
-            var attribute = StandardDynamicObjectTypes.WorkspaceType.Attributes.Single(a => a.DisplayName == name);
-            return (DataTable)document.Workspace.GetAttributeValue(attribute.Id);
-        }
-
         private (IOutputArgs Result, DataTable Table) Import(string content, Dictionary<string, string> options)
         {
             string name = "Table " + Guid.NewGuid().ToString("N");
             options["CSV.AttributeName"] = name;
             var document = (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
             var result = new LicensedCsvFileFormat().ReadDocument(files.Text(name + ".csv", content), document, 7, options);
-            return (result, WorkspaceTable(document, name));
+            return (result, ProductBuilder.WorkspaceTable(document, name));
         }
 
         private static List<string[]> Export(ICadDocument document, Dictionary<string, string> options, out IOutputArgs result, string fileName)

@@ -70,8 +70,7 @@ namespace Selmevex.Core.Tests
             options["AttributeName"] = name;
             var document = (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
             var result = new LicensedExcelFormat().ReadDocument(file, document, 3, options);
-            var attribute = StandardDynamicObjectTypes.WorkspaceType.Attributes.Single(a => a.DisplayName == name);
-            return (result, (DataTable)document.Workspace.GetAttributeValue(attribute.Id));
+            return (result, ProductBuilder.WorkspaceTable(document, name));
         }
 
         [Fact]

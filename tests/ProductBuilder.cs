@@ -1,3 +1,4 @@
+using System.Linq;
 using Selmevex.Core.Component.Cad.Implementation.Documents;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Factory;
@@ -69,6 +70,15 @@ namespace Selmevex.Core.Tests
                 mesh.AddFace(face);
             }
             return mesh;
+        }
+
+        /// <summary>
+        /// The table an import added to the workspace under that name.
+        /// </summary>
+        public static System.Data.DataTable WorkspaceTable(ICadDocument document, string name)
+        {
+            var attribute = Framework.DynamicObjectModel.StandardDynamicObjectTypes.WorkspaceType.Attributes.Single(a => a.DisplayName == name);
+            return (System.Data.DataTable)document.Workspace.GetAttributeValue(attribute.Id);
         }
 
         public static ICadPart Part(ICadProduct product, string name, string layer)
