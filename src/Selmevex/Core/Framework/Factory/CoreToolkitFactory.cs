@@ -43,12 +43,17 @@ namespace Selmevex.Core.Framework.Factory
         /// </summary>
         public IList<CadFileFormat> GetFileFormats()
         {
-            return LoadableTypes()
-                .Where(t => IsHandlerType(t) && IsAutoLoaded(t))
-                .OrderBy(t => t.FullName, StringComparer.Ordinal)
+            return HandlerTypes.Value
+                .Where(IsAutoLoaded)
                 .Select(t => (CadFileFormat)Activator.CreateInstance(t))
                 .ToList();
         }
+
+        /// <summary>
+        /// The library's handler types, found once.
+        /// </summary>
+        private static readonly Lazy<List<Type>> HandlerTypes = new Lazy<List<Type>>(
+            () => LoadableTypes().Where(IsHandlerType).OrderBy(t => t.FullName, StringComparer.Ordinal).ToList());
 
         /// <summary>
         /// The ready handlers that take the file, best first: the wildcard ".*" handler comes last,

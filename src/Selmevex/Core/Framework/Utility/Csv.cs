@@ -61,12 +61,7 @@ namespace Selmevex.Core.Framework.Utility
             }
             foreach (string name in names)
             {
-                string column = name.Length == 0 ? "Column" + (table.Columns.Count + 1) : name;
-                for (int n = 2; table.Columns.Contains(column); n++)
-                {
-                    column = name + "_" + n;
-                }
-                table.Columns.Add(column, typeof(string));
+                AddTextColumn(table, name);
             }
 
             foreach (var record in records)
@@ -79,6 +74,21 @@ namespace Selmevex.Core.Framework.Utility
                 table.Rows.Add(record.Values.Concat(Enumerable.Repeat("", table.Columns.Count - record.Values.Count)).ToArray<object>());
             }
             return table;
+        }
+
+        /// <summary>
+        /// Adds a text column under the name (ColumnN, N its number, where the name is empty), with
+        /// _2, _3, ... after it where the table has that name already.
+        /// </summary>
+        public static void AddTextColumn(DataTable table, string name)
+        {
+            string column = name.Length == 0 ? "Column" + (table.Columns.Count + 1) : name;
+            string unique = column;
+            for (int n = 2; table.Columns.Contains(unique); n++)
+            {
+                unique = column + "_" + n;
+            }
+            table.Columns.Add(unique, typeof(string));
         }
 
         private static List<string> ReadRecord(string text, char delimiter, ref int position, ref int line, out string error)

@@ -28,12 +28,7 @@ namespace Selmevex.Core.Framework.Utility
         {
             message = null;
             var table = new DataTable(worksheetName);
-            IWorkbook workbook;
-            using (var stream = File.OpenRead(fileName))
-            {
-                workbook = WorkbookFactory.Create(stream);
-            }
-            var sheet = workbook.GetSheet(worksheetName);
+            var sheet = OpenWorkbook(fileName).GetSheet(worksheetName);
             if (sheet == null)
             {
                 message = $"Worksheet '{worksheetName}' was not found in '{fileName}'.";
@@ -58,13 +53,7 @@ namespace Selmevex.Core.Framework.Utility
             var names = firstRowContainsColumnNames && rows.Count > 0 ? rows[0] : new string[0];
             for (int c = 0; c < columnCount; c++)
             {
-                string name = c < names.Length && names[c].Length > 0 ? names[c] : "Column" + (c + 1);
-                string unique = name;
-                for (int n = 2; table.Columns.Contains(unique); n++)
-                {
-                    unique = name + "_" + n;
-                }
-                table.Columns.Add(unique, typeof(string));
+                Csv.AddTextColumn(table, c < names.Length ? names[c] : "");
             }
             foreach (var row in rows.Skip(firstRowContainsColumnNames ? 1 : 0))
             {

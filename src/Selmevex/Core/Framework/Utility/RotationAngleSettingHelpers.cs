@@ -5,7 +5,7 @@ namespace Selmevex.Core.Framework.Utility
     public static class RotationAngleSettingHelpers
     {
         /// <summary>
-        /// The clockwise turn that a rotation setting asks for.
+        /// The clockwise turn that a rotation setting asks for; any other angle value leaves the image unrotated.
         /// </summary>
         public static RotateFlipType GetRotateFlipType(RotationAngleSetting angle)
         {

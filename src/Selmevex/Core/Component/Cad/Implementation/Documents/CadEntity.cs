@@ -13,7 +13,6 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
     public abstract class CadEntity : ICadEntity
     {
         private readonly Dictionary<DynamicAttributeId, object> values = new Dictionary<DynamicAttributeId, object>();
-        private readonly HashSet<DynamicAttributeId> deletedAttributes = new HashSet<DynamicAttributeId>();
 
         protected CadEntity(CadProduct product, DynamicObjectType objectType)
         {
@@ -61,20 +60,17 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
             return Convert.ToString(GetAttributeValue(attributeId), CultureInfo.InvariantCulture) ?? "";
         }
 
-        public bool IsAttributeDeleted(DynamicAttributeId attributeId) => deletedAttributes.Contains(attributeId);
+        /// <summary>
+        /// Nothing in this model deletes an attribute.
+        /// </summary>
+        public bool IsAttributeDeleted(DynamicAttributeId attributeId) => false;
 
         /// <summary>
         /// The values set on this entity (not those it computes).
         /// </summary>
         public IReadOnlyDictionary<DynamicAttributeId, object> StoredValues => values;
 
-        public void SetAttributeValue(DynamicAttributeId attributeId, object value)
-        {
-            values[attributeId] = value;
-            deletedAttributes.Remove(attributeId);
-        }
-
-        public void DeleteAttribute(DynamicAttributeId attributeId) => deletedAttributes.Add(attributeId);
+        public void SetAttributeValue(DynamicAttributeId attributeId, object value) => values[attributeId] = value;
 
         /// <summary>
         /// Sets the attribute of that name, adding it to the entity's type the first time, with

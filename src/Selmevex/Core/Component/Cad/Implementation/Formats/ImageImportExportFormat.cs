@@ -239,22 +239,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
         private RotateFlipType GetRotateFlipType(ImageImportPreferences imageImportPreferences)
         {
-            // Any other angle value leaves the image unrotated.
-            switch (imageImportPreferences.RotateAngle)
-            {
-                case RotationAngleSetting.Ninty:
-                    return RotateFlipType.Rotate90FlipNone;
-
-                case RotationAngleSetting.OneEighty:
-                    return RotateFlipType.Rotate180FlipNone;
-
-                case RotationAngleSetting.TwoSeventy:
-                    return RotateFlipType.Rotate270FlipNone;
-
-                default:
-                    return RotateFlipType.RotateNoneFlipNone;
-            }
-
+            return RotationAngleSettingHelpers.GetRotateFlipType(imageImportPreferences.RotateAngle);
         }
     }
 }
