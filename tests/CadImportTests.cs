@@ -19,8 +19,6 @@ namespace Selmevex.Core.Tests
             this.files = files;
         }
 
-        private static ICadDocument NewDocument() => (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
-
         private static string[] OccurrenceNames(ICadDocument document)
         {
             return document.GetProduct().AllOccurrencesExceptRoot.Select(o => (string)o.GetAttributeValue(StandardAttributeIds.OccurrenceName)).ToArray();
@@ -38,7 +36,7 @@ namespace Selmevex.Core.Tests
         public void ACadFileBecomesAPartUnderTheRootAndItsOccurrenceIsExported(string name, string popularName)
         {
             string file = files.Text(name, "ISO-10303-21;");
-            var document = NewDocument();
+            var document = ProductBuilder.NewDocument();
             var format = CoreToolkitFactory.Instance.GetImportFormat(file);
 
             Assert.Equal(popularName, format.GetPopularName());
@@ -57,7 +55,7 @@ namespace Selmevex.Core.Tests
         [Fact]
         public void TwoImportsShareOneRootAssembly()
         {
-            var document = NewDocument();
+            var document = ProductBuilder.NewDocument();
             foreach (string name in new[] { "first.step", "second.igs" })
             {
                 string file = files.Text(name, "x");
@@ -85,7 +83,7 @@ namespace Selmevex.Core.Tests
         public void CatiaWithManualDetailAndNoChordHeightFailsBeforeReading()
         {
             string file = files.Text("cover.CATPart", "x");
-            var document = NewDocument();
+            var document = ProductBuilder.NewDocument();
             var options = new Dictionary<string, string> { ["LevelOfDetail"] = "Custom", ["UseExactChordHeight"] = "true", ["MaxChordHeight"] = "0" };
 
             var result = CoreToolkitFactory.Instance.GetImportFormat(file).ReadDocument(file, document, 1, options);
@@ -102,7 +100,7 @@ namespace Selmevex.Core.Tests
         {
             string missing = files.Path("gone.step");
 
-            var result = CoreToolkitFactory.Instance.GetImportFormat(missing).ReadDocument(missing, NewDocument(), 1);
+            var result = CoreToolkitFactory.Instance.GetImportFormat(missing).ReadDocument(missing, ProductBuilder.NewDocument(), 1);
 
             Assert.False(result.Success);
             Assert.StartsWith("Cannot open STEPFileFormat file '" + missing + "'", result.ErrorMessage);

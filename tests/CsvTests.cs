@@ -33,7 +33,7 @@ namespace Selmevex.Core.Tests
         {
             string name = "Table " + Guid.NewGuid().ToString("N");
             options["CSV.AttributeName"] = name;
-            var document = (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
+            var document = ProductBuilder.NewDocument();
             var result = new LicensedCsvFileFormat().ReadDocument(files.Text(name + ".csv", content), document, 7, options);
             return (result, ProductBuilder.WorkspaceTable(document, name));
         }

@@ -68,7 +68,7 @@ namespace Selmevex.Core.Tests
         {
             string name = "Sheet table " + Path.GetFileName(file) + options.Count;
             options["AttributeName"] = name;
-            var document = (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
+            var document = ProductBuilder.NewDocument();
             var result = new LicensedExcelFormat().ReadDocument(file, document, 3, options);
             return (result, ProductBuilder.WorkspaceTable(document, name));
         }
@@ -79,7 +79,7 @@ namespace Selmevex.Core.Tests
             string file = Workbook("closed.xlsx", new XSSFWorkbook(), "Sheet1", new[] { "Name" });
             var format = CoreToolkitFactory.Instance.GetImportFormat(file);
 
-            var result = format.ReadDocument(file, (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument), 1);
+            var result = format.ReadDocument(file, ProductBuilder.NewDocument(), 1);
 
             Assert.IsType<ExcelFormat>(format);
             Assert.Equal("Required license to read Excel files could not be obtained.", result.ErrorMessage);

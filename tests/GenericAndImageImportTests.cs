@@ -19,8 +19,6 @@ namespace Selmevex.Core.Tests
             this.files = files;
         }
 
-        private static ICadDocument NewDocument() => (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
-
         private static IOutputArgs Read(string fileName, ICadDocument document, int actionId = 1, Dictionary<string, string> options = null)
         {
             return CoreToolkitFactory.Instance.GetImportFormat(fileName).ReadDocument(fileName, document, actionId, options);
@@ -29,7 +27,7 @@ namespace Selmevex.Core.Tests
         [Fact]
         public void GenericImportAddsFilesThatNoOtherHandlerTakes()
         {
-            var document = NewDocument();
+            var document = ProductBuilder.NewDocument();
             string text = files.Text("notes.txt", "notes");
             string pdf = files.Text("drawing.pdf", "%PDF-1.4");
 
@@ -44,7 +42,7 @@ namespace Selmevex.Core.Tests
         [Fact]
         public void GenericImportRejectsExecutablesAndMissingFilesButKeepsTheOthers()
         {
-            var document = NewDocument();
+            var document = ProductBuilder.NewDocument();
             string exe = files.Text("tool.Exe", "MZ");
             string script = files.Text("run.js", "x");
             string good = files.Text("keep.txt", "keep");
@@ -63,7 +61,7 @@ namespace Selmevex.Core.Tests
         [Fact]
         public void ImageImportMakesOnePagePerImage()
         {
-            var document = NewDocument();
+            var document = ProductBuilder.NewDocument();
             string png = files.Image("front.png", 40, 20, ImageFormat.Png);
             string jpeg = files.Image("back.jpg", 30, 10, ImageFormat.Jpeg);
 
@@ -85,13 +83,13 @@ namespace Selmevex.Core.Tests
         {
             string both = string.Join("|", files.Image("one.png", 8, 8, ImageFormat.Png), files.Image("two.png", 8, 8, ImageFormat.Png));
 
-            var grouped = NewDocument();
+            var grouped = ProductBuilder.NewDocument();
             Assert.True(Read(both, grouped, 1, new Dictionary<string, string> { ["GroupImages"] = "true" }).Success);
             var document = Assert.Single(grouped.DocumentsNotDeleted);
             Assert.Equal("one", document.Name);
             Assert.Equal(2, document.Pages.Count);
 
-            var separate = NewDocument();
+            var separate = ProductBuilder.NewDocument();
             Assert.True(Read(both, separate, 1, new Dictionary<string, string> { ["GroupImages"] = "false" }).Success);
             Assert.Equal(new[] { "one", "two" }, separate.DocumentsNotDeleted.Select(d => d.Name));
         }
@@ -102,7 +100,7 @@ namespace Selmevex.Core.Tests
         [InlineData("rotateangle", "OneEighty", 40, 20)]
         public void RotateAngleTurnsTheStoredPageImage(string key, string value, int width, int height)
         {
-            var document = NewDocument();
+            var document = ProductBuilder.NewDocument();
             string png = files.Image("turn.png", 40, 20, ImageFormat.Png);
 
             Assert.True(Read(png, document, 1, new Dictionary<string, string> { [key] = value }).Success);
@@ -116,7 +114,7 @@ namespace Selmevex.Core.Tests
         [Fact]
         public void AnUnreadableImageKeepsAPlaceholderPage()
         {
-            var document = NewDocument();
+            var document = ProductBuilder.NewDocument();
             string broken = files.Text("broken.png", "not an image");
 
             Assert.True(Read(broken, document).Success);
@@ -128,7 +126,7 @@ namespace Selmevex.Core.Tests
         [Fact]
         public void AnInvalidOptionValueFailsTheReadWithItsKey()
         {
-            var result = Read(files.Image("bad.png", 4, 4, ImageFormat.Png), NewDocument(), 1, new Dictionary<string, string> { ["GroupImages"] = "maybe" });
+            var result = Read(files.Image("bad.png", 4, 4, ImageFormat.Png), ProductBuilder.NewDocument(), 1, new Dictionary<string, string> { ["GroupImages"] = "maybe" });
 
             Assert.False(result.Success);
             Assert.Equal("Invalid value 'maybe' for option 'GroupImages'.", result.ErrorMessage);

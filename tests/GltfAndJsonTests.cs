@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using Selmevex.Core.Component.Cad.Implementation.Formats;
 using Selmevex.Core.Component.Cad.Interfaces.Writer;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Factory;
 using Xunit;
 
 namespace Selmevex.Core.Tests
@@ -38,7 +37,7 @@ namespace Selmevex.Core.Tests
         /// </summary>
         private static ICadDocument TwoCubes()
         {
-            var document = (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
+            var document = ProductBuilder.NewDocument();
             var product = document.GetProduct();
             var root = product.CreateRootAssembly();
             var part = product.CreateCadPart();

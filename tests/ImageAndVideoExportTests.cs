@@ -146,7 +146,7 @@ namespace Selmevex.Core.Tests
         public void TheOlderImageHandlersReadAPageWithinMaxSizeAndTurned(CadFileFormat format, ImageFormat imageFormat, string extension)
         {
             string image = files.Image("old" + extension, 40, 20, imageFormat);
-            var document = (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
+            var document = ProductBuilder.NewDocument();
 
             var result = format.ReadDocument(image, document, 5, new Dictionary<string, string> { ["MaxSize"] = "10", ["RotateAngle"] = "Ninty" });
 

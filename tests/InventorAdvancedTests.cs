@@ -27,8 +27,6 @@ namespace Selmevex.Core.Tests
             public override bool ReadLicensed => true;
         }
 
-        private static ICadDocument NewDocument() => (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
-
         /// <summary>
         /// The import keeps its machine-wide lock until its thread ends (it never releases it), so
         /// each licensed read runs on a thread of its own.
@@ -49,7 +47,7 @@ namespace Selmevex.Core.Tests
 
             Assert.False(new InventorAdvancedFileFormat().IsReadyForUse());
             Assert.IsType<InventorFileFormat>(CoreToolkitFactory.Instance.GetImportFormat(part));
-            var result = new InventorAdvancedFileFormat().ReadDocument(part, NewDocument(), 1);
+            var result = new InventorAdvancedFileFormat().ReadDocument(part, ProductBuilder.NewDocument(), 1);
             Assert.False(result.Success);
             Assert.Equal("Required license to read Inventor files could not be obtained.", result.ErrorMessage);
         }
@@ -58,12 +56,12 @@ namespace Selmevex.Core.Tests
         public void BehindTheLicenceAMissingFileFailsAndAnExistingOneFindsNoInventorToStart()
         {
             string missing = files.Path("missing.iam");
-            var result = ReadOnOwnThread(missing, NewDocument(), 1);
+            var result = ReadOnOwnThread(missing, ProductBuilder.NewDocument(), 1);
             Assert.False(result.Success);
             Assert.Equal("File does not exist: " + Path.GetFullPath(missing), result.ErrorMessage);
 
             string part = files.Text("bracket.ipt", "Inventor part");
-            var document = NewDocument();
+            var document = ProductBuilder.NewDocument();
             result = ReadOnOwnThread(part, document, 4, new Dictionary<string, string> { ["Selmevex.Core.CadAdapter.Import.Inventor.ModelState"] = "Short" });
             Assert.False(result.Success);
             Assert.EndsWith("Unable to get or start Inventor", result.ErrorMessage);
@@ -98,7 +96,7 @@ namespace Selmevex.Core.Tests
                 held.Wait();
                 try
                 {
-                    var result = ReadOnOwnThread(part, NewDocument(), 1);
+                    var result = ReadOnOwnThread(part, ProductBuilder.NewDocument(), 1);
 
                     Assert.False(result.Success);
                     Assert.Equal("Advanced Format instance already running. Could not obtain license.", result.ErrorMessage);

@@ -14,12 +14,17 @@ namespace Selmevex.Core.Tests
     public static class ProductBuilder
     {
         /// <summary>
+        /// A new, empty document, made by the factory as the start makes it.
+        /// </summary>
+        public static ICadDocument NewDocument() => (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
+
+        /// <summary>
         /// Root: a "Frame" assembly holding two bolts (at x = 10 and x = 20, the frame itself at
         /// y = 5), and a nut at the root. The bolt part is on layer "Steel", the nut part on "Brass".
         /// </summary>
         public static ICadDocument FrameWithBoltsAndNut()
         {
-            var document = (ICadDocument)CoreToolkitFactory.Instance.GetDocument(EFactoryTypes.CadDocument);
+            var document = NewDocument();
             var product = document.GetProduct();
             var root = product.CreateRootAssembly();
             var frame = product.CreateCadAssembly();
