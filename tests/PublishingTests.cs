@@ -146,6 +146,7 @@ namespace Selmevex.Core.Tests
             }
 
             Assert.Equal(1, exitCode);
+            Assert.Contains("read " + model + ": STEP: Failed: Required license to read STEP files could not be obtained.", output.ToString());
             Assert.Contains("write " + files.Path("model.html") + ": Selmevex Collaborate: Failed: Required license to write HTML files could not be obtained.", output.ToString());
             Assert.Contains(server.ContentItems.Values, c => c.Name == "Bracket");
         }

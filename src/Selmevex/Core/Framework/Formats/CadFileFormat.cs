@@ -147,10 +147,15 @@ namespace Selmevex.Core.Framework.Formats
         /// Reads a CAD file through the translation library with the import options, and adds its
         /// model under the product's root assembly (made if there is none): each node becomes an
         /// assembly or part placed by an instance of the same name. Override colours that the
-        /// library hands back are shelved on the document by occurrence path.
+        /// library hands back are shelved on the document by occurrence path. The handler's read
+        /// licence is asked first.
         /// </summary>
         protected IOutputArgs ReadHoopsFile(string fileName, EInteropFormats format, ICadDocument cadDocument, int importActionId)
         {
+            if (!ReadLicensed)
+            {
+                return new CoreOutputArgs { Success = false, ErrorMessage = "Required license to read " + GetPopularName() + " files could not be obtained." };
+            }
             var options = GetImportOptions();
             var model = ModelReader.Read(fileName, format.ToString(),
                 typeof(ImportOptions).GetProperties().ToDictionary(p => p.Name, p => p.GetValue(options)), out string error);

@@ -74,6 +74,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
             }
             string prefix = Path.GetFileName(withoutVersion) + ".";
             var latest = Directory.GetFiles(directory, prefix + "*")
+                .Where(f => Path.GetFileName(f).Length > prefix.Length)
                 .Select(f => (File: f, Version: int.TryParse(Path.GetFileName(f).Substring(prefix.Length), out int n) ? n : -1))
                 .Where(v => v.Version >= 0)
                 .OrderByDescending(v => v.Version)
