@@ -138,6 +138,11 @@ namespace CollaborateServerReplacement
                     }
                     Reply(response, 201, component);
                 }
+                else if (method == "PUT" && path.Length > 4 && path[3] == "files")
+                {
+                    Store(request, item.Files, path.Skip(4));
+                    Reply(response, 204, null);
+                }
                 else if (method == "PUT" && path.Length > 6 && path[3] == "components" && path[5] == "files")
                 {
                     var component = item.Components.FirstOrDefault(c => c.Id == path[4]);
@@ -146,11 +151,7 @@ namespace CollaborateServerReplacement
                         Reply(response, 404, new Message { Text = $"Component '{path[4]}' not found." });
                         return;
                     }
-                    using (var memory = new MemoryStream())
-                    {
-                        request.InputStream.CopyTo(memory);
-                        component.Files[string.Join("/", path.Skip(6))] = memory.ToArray();
-                    }
+                    Store(request, component.Files, path.Skip(6));
                     Reply(response, 204, null);
                 }
                 else
@@ -161,6 +162,15 @@ namespace CollaborateServerReplacement
             else
             {
                 Reply(response, 404, new Message { Text = "No such call." });
+            }
+        }
+
+        private static void Store(HttpListenerRequest request, ConcurrentDictionary<string, byte[]> files, IEnumerable<string> path)
+        {
+            using (var memory = new MemoryStream())
+            {
+                request.InputStream.CopyTo(memory);
+                files[string.Join("/", path)] = memory.ToArray();
             }
         }
 
@@ -220,10 +230,22 @@ namespace CollaborateServerReplacement
             [DataMember(Name = "properties", EmitDefaultValue = false)]
             public Property[] Properties { get; set; }
 
+            [DataMember(Name = "templateId", EmitDefaultValue = false)]
+            public string TemplateId { get; set; }
+
             public List<Component> Components { get; private set; } = new List<Component>();
 
+            /// <summary>
+            /// The files uploaded to the content item itself (the page and what it loads).
+            /// </summary>
+            public ConcurrentDictionary<string, byte[]> Files { get; private set; } = new ConcurrentDictionary<string, byte[]>();
+
             [OnDeserializing]
-            private void OnDeserializing(StreamingContext context) => Components = new List<Component>();
+            private void OnDeserializing(StreamingContext context)
+            {
+                Components = new List<Component>();
+                Files = new ConcurrentDictionary<string, byte[]>();
+            }
         }
 
         [DataContract]

@@ -44,11 +44,31 @@ namespace Selmevex.Core.Tests
         }
 
         /// <summary>
-        /// Writes behind the licence check, as a licensed installation would.
+        /// Publishes through an HtmlFormat that writes behind the licence check, as a licensed
+        /// installation would.
         /// </summary>
-        private class LicensedHtmlFormat : HtmlFormat
+        private class LicensedMBEWebFormat : MBEWebFormat
         {
-            public override bool WriteLicensed => true;
+            private class LicensedHtmlFormat : HtmlFormat
+            {
+                public override bool WriteLicensed => true;
+            }
+
+            protected override HtmlFormat CreateHtmlFormat() => new LicensedHtmlFormat();
+        }
+
+        /// <summary>
+        /// Publishes the document as model.html to the server replacement with the options, and
+        /// gives back the content item the server holds.
+        /// </summary>
+        private CollaborateServer.ContentItem Publish(ICadDocument document, Dictionary<string, string> options)
+        {
+            options["ServerBaseUrl"] = server.BaseUrl;
+            options["ServerUsername"] = User;
+            options["ServerPassword"] = Connection().EncryptedServerPassword;
+            var result = new LicensedMBEWebFormat().WriteDocument(files.Path("model.html"), document, 9, out string documentId, options);
+            Assert.True(result.Success, result.ErrorMessage);
+            return server.ContentItems[documentId];
         }
 
         [Fact]
@@ -75,7 +95,27 @@ namespace Selmevex.Core.Tests
         }
 
         [Fact]
-        public void BehindTheLicenceThePackageIsPublishedComponentByComponent()
+        public void BehindTheLicenceTheContentItemIsCreatedOnTheServersTemplateWithItsThumbnail()
+        {
+            var published = Publish(ProductBuilder.FrameWithBoltsAndNut(), new Dictionary<string, string>
+            {
+                ["TemplateId"] = "t1",
+                ["ContentName"] = "Bracket",
+                ["ThumbnailWidth"] = "64",
+                ["ThumbnailHeight"] = "48",
+            });
+
+            Assert.Equal("Bracket", published.Name);
+            Assert.Equal("t1", published.TemplateId);
+            Assert.Equal("content_thumbnail.png", string.Join(",", published.Files.Keys));
+            using (var thumbnail = new System.Drawing.Bitmap(new MemoryStream(published.Files["content_thumbnail.png"])))
+            {
+                Assert.Equal(new System.Drawing.Size(64, 48), thumbnail.Size);
+            }
+        }
+
+        [Fact]
+        public void BehindTheLicenceThePackageIsPublishedComponentByComponentWithTheLocalTemplate()
         {
             var document = ProductBuilder.FrameWithBoltsAndNut();
             var product = document.GetProduct();
@@ -93,25 +133,15 @@ namespace Selmevex.Core.Tests
             File.WriteAllText(Path.Combine(templateDirectory, "viewer.html"), "<html>viewer</html>");
             File.WriteAllText(Path.Combine(templateDirectory, "scripts", "viewer.js"), "// viewer");
             string attachment = files.Text("datasheet.txt", "attached");
-            string work = Path.Combine(files.Directory, "work");
-            Directory.CreateDirectory(work);
 
-            var preferences = Connection();
-            var services = new MBEWebFormat.MBEWebServices();
-            IOutputArgs result = new CoreOutputArgs { Success = true };
-            var contentItem = services.GetOrCreateContentItem(preferences, "model", result);
-            var html = new LicensedHtmlFormat { Services = services, ContentItem = contentItem, Preferences = preferences };
-            result = html.WriteDocument(Path.Combine(work, "model.html"), document, 9, out _, new Dictionary<string, string>
+            var published = Publish(document, new Dictionary<string, string>
             {
-                ["Selmevex.Core.Component.Cad.Implementation.Formats.HtmlFormat.TemplateFile"] = Path.Combine(templateDirectory, "viewer.html"),
+                ["Selmevex.Core.Component.Cad.Implementation.Formats.MBEWebFormat.TemplateFile"] = Path.Combine(templateDirectory, "viewer.html"),
                 ["Selmevex.Core.Component.Cad.Implementation.Formats.HtmlFormat.Attachments"] = attachment,
             });
-            Assert.True(result.Success, result.ErrorMessage);
-            services.UploadComponents(preferences, contentItem, work, result);
-            Assert.True(result.Success, result.ErrorMessage);
 
-            var published = server.ContentItems[contentItem.Id];
             Assert.Equal("model", published.Name);
+            Assert.Null(published.TemplateId);
             string Files(string name) => string.Join(",", published.Components.Single(c => c.Name == name).Files.Keys.OrderBy(k => k));
             Assert.Equal("selmevex_workspace_attributes.json", Files("selmevex_workspace_attributes"));
             Assert.Contains("gltf/scene.gltf", Files("My Assembly"));
@@ -119,9 +149,8 @@ namespace Selmevex.Core.Tests
             Assert.Contains("published_data.json", Files("sheet"));
             Assert.Contains("primaryFiles/manual.txt", Files("manual.txt"));
             Assert.Contains("primaryFiles/datasheet.txt", Files("datasheet.txt"));
-            Assert.Equal("<html>viewer</html>", File.ReadAllText(Path.Combine(work, "model.html")));
-            Assert.True(File.Exists(Path.Combine(work, "scripts", "viewer.js")));
-            Assert.Single(Directory.GetFiles(work, "content_thumbnail.*"));
+            Assert.Equal("content_thumbnail.png,model.html,scripts/viewer.js", string.Join(",", published.Files.Keys.OrderBy(k => k)));
+            Assert.Equal("<html>viewer</html>", System.Text.Encoding.UTF8.GetString(published.Files["model.html"]));
         }
 
         [Fact]

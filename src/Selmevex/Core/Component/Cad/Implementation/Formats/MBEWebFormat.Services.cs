@@ -29,7 +29,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
             /// <summary>
             /// The content item DocumentId names (its components removed unless
-            /// AppendWhenRepublishing), or a new one named DocumentName, else defaultName.
+            /// AppendWhenRepublishing), or a new one named DocumentName, else defaultName, on the
+            /// template TemplateId names.
             /// </summary>
             public MbeWebContentItem GetOrCreateContentItem(MBEWebExportPreferences preferences, string defaultName, IOutputArgs args)
             {
@@ -48,6 +49,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     {
                         Name = string.IsNullOrEmpty(preferences.DocumentName) ? defaultName : preferences.DocumentName,
                         Description = preferences.DocumentDescription,
+                        TemplateId = string.IsNullOrEmpty(preferences.TemplateId) ? null : preferences.TemplateId,
                         Properties = (preferences.DocumentProperties ?? new NameValuePairs()).Select(p => new PropertyData { Name = p.Key, Value = p.Value }).ToArray(),
                     }, args);
                 }
@@ -72,39 +74,42 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
             /// <summary>
             /// Uploads the files of each component's folder in the working folder, then the queued
-            /// data components; the first failure stops the upload.
+            /// data components, then the working folder's other files to the content item itself;
+            /// the first failure stops the upload.
             /// </summary>
             public void UploadComponents(IMBEWebExportPreferences preferences, MbeWebContentItem contentItem, string workingDirectory, IOutputArgs args)
             {
+                string contentPath = "api/content/" + Uri.EscapeDataString(contentItem.Id) + "/";
                 foreach (string componentId in contentItem.ComponentIds)
                 {
-                    string componentDirectory = Path.Combine(workingDirectory, componentId);
-                    var files = Directory.Exists(componentDirectory) ? Directory.GetFiles(componentDirectory, "*", SearchOption.AllDirectories) : new string[0];
-                    foreach (string file in files)
-                    {
-                        string relativePath = file.Substring(componentDirectory.Length + 1).Replace(Path.DirectorySeparatorChar, '/');
-                        Upload(preferences, contentItem, componentId, relativePath, File.ReadAllBytes(file), args);
-                        if (!args.Success)
-                        {
-                            return;
-                        }
-                    }
+                    UploadFiles(preferences, Path.Combine(workingDirectory, componentId), contentPath + "components/" + Uri.EscapeDataString(componentId) + "/files/", file => true, args);
                 }
                 foreach (var queued in contentItem.QueuedDataComponents)
                 {
-                    Upload(preferences, contentItem, queued.Key, queued.Value.FileName, Encoding.UTF8.GetBytes(queued.Value.Json), args);
-                    if (!args.Success)
+                    Upload(preferences, contentPath + "components/" + Uri.EscapeDataString(queued.Key) + "/files/", queued.Value.FileName, Encoding.UTF8.GetBytes(queued.Value.Json), args);
+                }
+                UploadFiles(preferences, workingDirectory, contentPath + "files/", file => !contentItem.ComponentIds.Contains(file.Split('/')[0]), args);
+            }
+
+            /// <summary>
+            /// Uploads the files under directory that take, by their path relative to it, to filesPath.
+            /// </summary>
+            private void UploadFiles(IMBEWebExportPreferences preferences, string directory, string filesPath, Func<string, bool> take, IOutputArgs args)
+            {
+                var files = Directory.Exists(directory) ? Directory.GetFiles(directory, "*", SearchOption.AllDirectories) : new string[0];
+                foreach (string file in files)
+                {
+                    string relativePath = file.Substring(directory.Length + 1).Replace(Path.DirectorySeparatorChar, '/');
+                    if (args.Success && take(relativePath))
                     {
-                        return;
+                        Upload(preferences, filesPath, relativePath, File.ReadAllBytes(file), args);
                     }
                 }
             }
 
-            private void Upload(IMBEWebExportPreferences preferences, MbeWebContentItem contentItem, string componentId, string relativePath, byte[] bytes, IOutputArgs args)
+            private void Upload(IMBEWebExportPreferences preferences, string filesPath, string relativePath, byte[] bytes, IOutputArgs args)
             {
-                string path = "api/content/" + Uri.EscapeDataString(contentItem.Id) + "/components/" + Uri.EscapeDataString(componentId) + "/files/"
-                    + string.Join("/", relativePath.Split('/').Select(Uri.EscapeDataString));
-                Send(preferences, "PUT", path, bytes, "application/octet-stream", args);
+                Send(preferences, "PUT", filesPath + string.Join("/", relativePath.Split('/').Select(Uri.EscapeDataString)), bytes, "application/octet-stream", args);
             }
 
             /// <summary>
@@ -216,6 +221,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
             [DataMember(Name = "properties", EmitDefaultValue = false)]
             public PropertyData[] Properties { get; set; }
+
+            [DataMember(Name = "templateId", EmitDefaultValue = false)]
+            public string TemplateId { get; set; }
         }
 
         [DataContract]

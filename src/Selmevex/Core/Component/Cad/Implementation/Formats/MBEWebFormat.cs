@@ -10,7 +10,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     /// <summary>
     /// Publishes a document to a Collaborate server: gets or creates the content item, has
     /// HtmlFormat write the web package into a working folder (creating the components on the
-    /// server as it goes), then uploads each component's files.
+    /// server as it goes) from the server's template (TemplateId) or else the local TemplateFile,
+    /// then uploads each component's files and the working folder's own files.
     /// </summary>
     public partial class MBEWebFormat : CadFileFormat
     {
@@ -47,7 +48,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             Directory.CreateDirectory(workingDirectory);
             try
             {
-                var html = new HtmlFormat { Services = services, ContentItem = contentItem, Preferences = preferences };
+                var html = CreateHtmlFormat();
+                html.Services = services;
+                html.ContentItem = contentItem;
+                html.Preferences = preferences;
+                ((HtmlExportPreferences)html.ExportPreferences).TemplateFile = string.IsNullOrEmpty(preferences.TemplateId) ? preferences.TemplateFile : null;
                 result = html.WriteDocument(Path.Combine(workingDirectory, Path.GetFileName(fileName)), cadDocument, exportActionId, out _, namedOptions, progressTracker);
                 if (result.Success)
                 {
@@ -61,5 +66,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             documentId = result.Success ? contentItem.Id : null;
             return result;
         }
+
+        /// <summary>
+        /// The writer of the web package.
+        /// </summary>
+        protected virtual HtmlFormat CreateHtmlFormat() => new HtmlFormat();
     }
 }
