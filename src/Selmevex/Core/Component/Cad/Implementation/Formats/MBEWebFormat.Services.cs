@@ -92,7 +92,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             }
 
             /// <summary>
-            /// Uploads the files under directory that take, by their path relative to it, to filesPath.
+            /// Uploads to filesPath the files under directory whose paths relative to it pass take.
             /// </summary>
             private void UploadFiles(IMBEWebExportPreferences preferences, string directory, string filesPath, Func<string, bool> take, IOutputArgs args)
             {
