@@ -7,6 +7,9 @@ using System.Xml.Linq;
 using Selmevex.Core.Component.Cad.Implementation.Formats;
 using Selmevex.Core.Component.Cad.Interfaces.Writer;
 using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Primitives;
+using Selmevex.Core.Framework.Primitives.Mesh;
+using Selmevex.Core.Framework.Utility.Math;
 using Xunit;
 
 namespace Selmevex.Core.Tests
@@ -58,6 +61,8 @@ namespace Selmevex.Core.Tests
             Directory.CreateDirectory(directory);
             var memory = new MemoryStream();
 
+            // The second export into the same folder replaces the shared buffer file of the first.
+            new GltfWriter(TwoCubes(), 1000.0).Write(new GltfFormatter(new MemoryStream(), false), directory, new MBEWebExportPreferences());
             new GltfWriter(TwoCubes(), 1000.0).Write(new GltfFormatter(memory, false), directory, new MBEWebExportPreferences());
 
             var gltf = Parse(Encoding.UTF8.GetString(memory.ToArray()));
@@ -90,6 +95,87 @@ namespace Selmevex.Core.Tests
             var faceMaterials = Ints(gltf.Element("meshes").Element("item").Element("primitives").Element("item").Element("extras").Element("faceMaterials"));
             Assert.Equal(new[] { -1, 1, -1, -1, -1, -1 }, faceMaterials);
             Assert.Equal("1 0 0 1", string.Join(" ", materials[1].Element("pbrMetallicRoughness").Element("baseColorFactor").Elements("item").Select(e => e.Value)));
+        }
+
+        /// <summary>
+        /// A closed tetrahedron in one face (so no boundary edges), with a strip of two vertices
+        /// beside its four triangles and two edge curves, and an annotation with two polylines
+        /// and a triangle fan.
+        /// </summary>
+        [Fact]
+        public void GltfAccessorsAndModesMatchWhatEachPrimitiveHolds()
+        {
+            var document = ProductBuilder.NewDocument();
+            var product = document.GetProduct();
+            var root = product.CreateRootAssembly();
+            var part = product.CreateCadPart();
+            part.Name = "Tetra";
+            var mesh = new PartMesh { PartMeshType = PartMeshType.Solid };
+            mesh.NormalList.Add(new Coords3f(0, 0, 1));
+            foreach (var corner in new[] { (0, 0, 0), (1, 0, 0), (0, 1, 0), (0, 0, 1) })
+            {
+                mesh.PositionList.Add(new Coords3f(corner.Item1, corner.Item2, corner.Item3));
+                mesh.Vertex2NormalMap.Add(0);
+                mesh.Vertex2PositionMap.Add(mesh.Vertex2PositionMap.Count);
+            }
+            var face = new TriStripFace { FacePid = 1 };
+            foreach (var corners in new[] { new[] { 0, 2, 1 }, new[] { 0, 1, 3 }, new[] { 1, 2, 3 }, new[] { 2, 0, 3 }, new[] { 0, 1 } })
+            {
+                var strip = new TriStrip();
+                strip.vertexList.AddRange(corners);
+                face.StripData.Add(strip);
+            }
+            mesh.AddFace(face);
+            foreach (var points in new[] { new[] { 0, 1, 2 }, new[] { 2, 3 } })
+            {
+                var curve = new EdgeCurve { EdgePid = mesh.EdgeList.Count + 1 };
+                curve.EdgePositionIndices.AddRange(points);
+                mesh.EdgeList.Add(curve);
+            }
+            part.AddNamedBodyWithoutFacePidOffsets(mesh, "Solid1");
+            var note = part.CreateCadGdtAnnotation("note-1", GdtType.GdtTypeDimension);
+            note.Name = note.PublishedName = "Note";
+            var primitives = note.VisualRepresentation;
+            foreach (var corner in new[] { (0, 0), (1, 0), (1, 1), (0, 1), (2, 2) })
+            {
+                primitives.AddVertex(corner.Item1, corner.Item2, 0);
+            }
+            var lines = new PrimitiveGroup(PrimitiveType.Polyline, new Color4f(1, 0, 0));
+            primitives.AddPrimitiveGroup(lines);
+            primitives.AddVertexIndexList(lines, new[] { 0, 1, 2 });
+            primitives.AddVertexIndexList(lines, new[] { 3, 4 });
+            var fan = new PrimitiveGroup(PrimitiveType.TriangleFan, new Color4f(0, 0, 1));
+            primitives.AddPrimitiveGroup(fan);
+            primitives.AddVertexIndexList(fan, new[] { 0, 1, 2, 3 });
+            part.AddGdt(note);
+            ProductBuilder.Place(product, root, part, "Tetra", ProductBuilder.Translation(0, 0, 0));
+            product.RebuildOccurrenceTree();
+            string directory = files.Path("gltf-tetra");
+            Directory.CreateDirectory(directory);
+            var memory = new MemoryStream();
+
+            new GltfWriter(document, 1000.0).Write(new GltfFormatter(memory, false), directory, new MBEWebExportPreferences());
+
+            var gltf = Parse(Encoding.UTF8.GetString(memory.ToArray()));
+            var accessors = gltf.Element("accessors").Elements("item").ToList();
+            var views = gltf.Element("bufferViews").Elements("item").ToList();
+            foreach (var accessor in accessors)
+            {
+                int view = int.Parse(accessor.Element("bufferView").Value);
+                int size = accessor.Element("type").Value == "VEC3" ? 12 : 4;
+                Assert.True(view < views.Count);
+                Assert.Equal(int.Parse(accessor.Element("count").Value) * size, int.Parse(views[view].Element("byteLength").Value));
+            }
+            var meshes = gltf.Element("meshes").Elements("item").ToList();
+            var body = meshes.Single(m => m.Element("name").Value == "Solid1").Element("primitives").Elements("item").ToList();
+            Assert.Equal(new[] { 12 }, Ints(body[0].Element("extras").Element("faceIndicesStride")));
+            var edgeCurves = body.Single(p => p.Element("extras")?.Element("edgeCurveIds") != null);
+            var edgePositions = accessors[int.Parse(edgeCurves.Element("attributes").Element("POSITION").Value)];
+            Assert.Equal("VEC3 4", edgePositions.Element("type").Value + " " + edgePositions.Element("count").Value);
+            Assert.Equal("6", accessors[int.Parse(edgeCurves.Element("indices").Value)].Element("count").Value);
+            var annotation = meshes.Single(m => m.Element("name").Value == "Note").Element("primitives").Elements("item").ToList();
+            Assert.Equal(new[] { "TriangleFan 6 4", "WireframeMesh 1 6" }, annotation.Select(p =>
+                p.Element("extras").Element("type").Value + " " + p.Element("mode").Value + " " + accessors[int.Parse(p.Element("indices").Value)].Element("count").Value));
         }
 
         [Fact]
@@ -133,7 +219,7 @@ namespace Selmevex.Core.Tests
         }
 
         [Fact]
-        public void JsonFormatterRefusesNaNAndNamesWhereItStood()
+        public void JsonFormatterRefusesNaNAndInfinityAndNamesWhereItStood()
         {
             var formatter = new JsonFormatter(false);
             formatter.Start();
@@ -143,6 +229,8 @@ namespace Selmevex.Core.Tests
             var fault = Assert.Throws<Selmevex.Core.Framework.Writer.NaNInJsonException>(() => formatter.AddObjectProperty("length", double.NaN));
 
             Assert.Equal("Error when creating published data, could not write NaN value for identifier: \n.[1].part\n\n", fault.Message);
+            fault = Assert.Throws<Selmevex.Core.Framework.Writer.NaNInJsonException>(() => formatter.AddObjectProperty("width", float.NegativeInfinity));
+            Assert.Equal("Error when creating published data, could not write -Infinity value for identifier: \n.[1].part\n\n", fault.Message);
         }
     }
 }

@@ -95,6 +95,19 @@ namespace Selmevex.Core.Tests
         }
 
         [Fact]
+        public void BehindTheLicenceALargeGifInOneColourKeepsThatColour()
+        {
+            var result = new LicensedGif().WriteDocument(files.Path("large.gif"), DocumentWithViews("Front"), 2, out _,
+                new Dictionary<string, string> { ["Width"] = "3100", ["Height"] = "3000" });
+
+            Assert.True(result.Success, result.ErrorMessage);
+            using (var image = new Bitmap(files.Path("large-Front.gif")))
+            {
+                Assert.Equal(new ImageExportPreferences().SceneBackgroundColor.ToArgb(), image.GetPixel(1550, 1500).ToArgb());
+            }
+        }
+
+        [Fact]
         public void JpegQualityChangesTheEncoding()
         {
             using (var image = new Bitmap(64, 64))

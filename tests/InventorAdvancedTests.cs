@@ -28,8 +28,7 @@ namespace Selmevex.Core.Tests
         }
 
         /// <summary>
-        /// The import keeps its machine-wide lock until its thread ends (it never releases it), so
-        /// each licensed read runs on a thread of its own.
+        /// A licensed read on a thread of its own, not the test's.
         /// </summary>
         private static IOutputArgs ReadOnOwnThread(string fileName, ICadDocument document, int actionId, Dictionary<string, string> options = null)
         {
@@ -56,7 +55,9 @@ namespace Selmevex.Core.Tests
         public void BehindTheLicenceAMissingFileFailsAndAnExistingOneFindsNoInventorToStart()
         {
             string missing = files.Path("missing.iam");
-            var result = ReadOnOwnThread(missing, ProductBuilder.NewDocument(), 1);
+            // Read on the test's thread, whose machine-wide lock the read on another thread below
+            // must find released.
+            var result = new LicensedInventorAdvancedFileFormat().ReadDocument(missing, ProductBuilder.NewDocument(), 1);
             Assert.False(result.Success);
             Assert.Equal("File does not exist: " + Path.GetFullPath(missing), result.ErrorMessage);
 

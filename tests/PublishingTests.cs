@@ -44,16 +44,18 @@ namespace Selmevex.Core.Tests
         }
 
         /// <summary>
-        /// Publishes through an HtmlFormat that writes behind the licence check, as a licensed
-        /// installation would.
+        /// Writes behind the licence check, as a licensed installation would.
+        /// </summary>
+        private class LicensedHtmlFormat : HtmlFormat
+        {
+            public override bool WriteLicensed => true;
+        }
+
+        /// <summary>
+        /// Publishes through an HtmlFormat that writes behind the licence check.
         /// </summary>
         private class LicensedMBEWebFormat : MBEWebFormat
         {
-            private class LicensedHtmlFormat : HtmlFormat
-            {
-                public override bool WriteLicensed => true;
-            }
-
             protected override HtmlFormat CreateHtmlFormat() => new LicensedHtmlFormat();
         }
 
@@ -151,6 +153,37 @@ namespace Selmevex.Core.Tests
             Assert.Contains("primaryFiles/datasheet.txt", Files("datasheet.txt"));
             Assert.Equal("content_thumbnail.png,model.html,scripts/viewer.js", string.Join(",", published.Files.Keys.OrderBy(k => k)));
             Assert.Equal("<html>viewer</html>", System.Text.Encoding.UTF8.GetString(published.Files["model.html"]));
+        }
+
+        [Fact]
+        public void BehindTheLicenceAnEmptyTemplateFileMeansNoneAndTheCutViewsCapsGoAfterEveryWrite()
+        {
+            var document = ProductBuilder.NewDocument();
+            var product = document.GetProduct();
+            var part = product.CreateCadPart();
+            part.Name = "Cube";
+            part.AddNamedBodyWithoutFacePidOffsets(ProductBuilder.Cube(), "Solid1");
+            ProductBuilder.Place(product, product.CreateRootAssembly(), part, "Cube", ProductBuilder.Translation(0, 0, 0));
+            var view = (Selmevex.Core.Component.Cad.Implementation.Documents.CadNamedView)product.CreateNamedView("Cut", RenderMode.Shaded, 1, product.RootAssembly);
+            view.AddClippingPlane(new Selmevex.Core.Framework.Utility.Math.Plane3d(new Selmevex.Core.Framework.Utility.Math.Vector3d(0, 0, 1), new Selmevex.Core.Framework.Utility.Math.Vector3d(0, 0, 1)));
+            product.RebuildOccurrenceTree();
+            const string templateKey = "Selmevex.Core.Component.Cad.Implementation.Formats.MBEWebFormat.TemplateFile";
+
+            var published = Publish(document, new Dictionary<string, string> { [templateKey] = "" });
+
+            var json = published.Components.SelectMany(c => c.Files.Values).Select(System.Text.Encoding.UTF8.GetString);
+            Assert.Contains(json, text => text.Contains("Section cap of Cube"));
+            Assert.Empty(view.SectionCapGeometry);
+
+            var options = new Dictionary<string, string>
+            {
+                [templateKey] = files.Path("missing/viewer.html"),
+                ["ServerBaseUrl"] = server.BaseUrl,
+                ["ServerUsername"] = User,
+                ["ServerPassword"] = Connection().EncryptedServerPassword,
+            };
+            Assert.False(new LicensedMBEWebFormat().WriteDocument(files.Path("model.html"), document, 9, out _, options).Success);
+            Assert.Empty(view.SectionCapGeometry);
         }
 
         [Fact]

@@ -14,9 +14,10 @@ namespace Inventor
     {
         /// <summary>
         /// All cells come back in one SAFEARRAY of doubles, which is cheaper than reading them one
-        /// by one through the Cell indexer.
+        /// by one through the Cell indexer. It has no DispId here, so the call is bound by its name:
+        /// DispId 0 would be the default member.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall | MethodImplOptions.PreserveSig), DispId(0)]
+        [MethodImpl(MethodImplOptions.InternalCall | MethodImplOptions.PreserveSig)]
         void GetMatrixData([In, Out, MarshalAs(UnmanagedType.SafeArray, SafeArraySubType=VarEnum.VT_R8)] ref double[] Cells);
         /// <summary>
         /// IndexerName makes the property appear to COM as Cell, and each read or write costs one

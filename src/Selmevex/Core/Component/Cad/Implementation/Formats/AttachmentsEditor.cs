@@ -100,8 +100,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             };
             window.Content = new AttachmentsControl { DataContext = viewModel };
 
-            // This validates only the items loaded from the original value. Later items are
-            // checked through their PropertyChanged handler.
+            // Every item is validated as it is added and again whenever it changes; this checks
+            // the loaded items once more before the dialog shows.
             ValidateAttachments(attachments);
 
             var result = window.ShowDialog();
@@ -139,6 +139,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             {
                 ValidateAttachment(item, preprocessor);
             };
+            ValidateAttachment(item, preprocessor);
             attachments.Add(item);
         }
 

@@ -756,6 +756,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                             // below are cut from the full page image instead.
                             var imageAtLargestResolution = LargestResolutionsImage(page);
                             var imageResolutions = SaveDocumentPageImage(mbeWebComponent, page, imageAtLargestResolution, pageNumber);
+                            if (imageAtLargestResolution != page.LazyLoadPageImage())
+                            {
+                                imageAtLargestResolution.Dispose();
+                            }
                             formatter.StartObject("page", page.Id);
                             formatter.AddObjectProperty("id", page.Id, page.Id.ToString(provider: CultureInfo.InvariantCulture));
                             if (imageResolutions != null)
@@ -823,6 +827,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                                     formatter.EndList("mipmapsList");
                                     formatter.EndObject("mipmaps");
                                 }
+                                if (image != page.LazyLoadPageImage())
+                                {
+                                    image.Dispose();
+                                }
 
                                 // This reads the same last entry that the loop above skipped.
                                 // SaveDocumentPageImage always returns at least two entries, so
@@ -832,7 +840,6 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                             AddEntityAttributes(formatter, page, forDataComponent: false);
                             formatter.EndObject("page");
                         }
-                        pageNumber++;
                         formatter.EndList("pages");
                         AddEntityAttributes(formatter, document, forDataComponent: false);
                         formatter.EndObject("document");
@@ -840,6 +847,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                         EndMBEWebComponent(mbeWebComponent, formatter, services, contentItem, preferences);
                         Write2DDocumentComponentThumbnail(page, mbeWebComponent);
                     }
+                    pageNumber++;
                 }
             }
         }
@@ -2796,6 +2804,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 var thumb = ImageHelpers.Resize(image, ImageThumbnailWidth, ImageThumbnailHeight, ImageThumbnailBackground);
                 var thumbFormat = thumb.GetOptimalImageFormat();
                 SaveAsImageFormat(thumbFormat, thumb, imageThumbnailExportPath);
+                thumb.Dispose();
             }
 
             result.Add(new ImageResolution(imageName, width, height));
@@ -2914,11 +2923,19 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                         {
                             SaveAsImageFormat(imageFormat, croppedTile, tilePath);
                         }
+                        croppedTile.Dispose();
                     }
                 }
+                bitmapSource.Dispose();
 
+                // The previous level is no longer needed once the next one is cut into tiles.
+                if (scaledImage != newScaledImage)
+                {
+                    scaledImage.Dispose();
+                }
                 scaledImage = newScaledImage;
             }
+            scaledImage.Dispose();
         }
 
         private Int32Rect GetCropAreaForMipmapTile(System.Drawing.Image image, int mipmapSize, int tileIndexX, int tileIndexY, int tileSize)

@@ -139,6 +139,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 				// that QuantizePixel returns. Bitmap.Palette hands back a copy, which is why the
 				// edited palette is assigned back above.
 				SecondPass(sourceData, output, width, height, bounds);
+				sourceData.Dispose();
 				return output;
 			}
 
@@ -424,9 +425,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 				{
 					private bool leaf;
 					private int pixelCount;
-					private int red;
-					private int green;
-					private int blue;
+					// The sums are long: millions of bright pixels overflow an int.
+					private long red;
+					private long green;
+					private long blue;
 					private readonly OctreeNode[] children;
 					private int paletteIndex;
 
@@ -476,10 +478,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 							// Go to the next level down in the tree
 							int shift = 7 - level;
 							// The child index packs one bit from each channel in R, G, B order.
-							// For (200, 100, 50) at level 0, only R has 0x80 set, giving 0x80 >> 5
-							// = 4.
-							int index = ((pixel.R & Mask[level]) >> (shift - 2)) |
-										((pixel.G & Mask[level]) >> (shift - 1)) |
+							// For (200, 100, 50) at level 0, only R has 0x80 set, giving
+							// (0x80 >> 7) << 2 = 4.
+							int index = (((pixel.R & Mask[level]) >> shift) << 2) |
+										(((pixel.G & Mask[level]) >> shift) << 1) |
 										((pixel.B & Mask[level]) >> shift);
 
 							OctreeNode child = children[index];
@@ -540,7 +542,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 							paletteIndex = currentPaletteIndex++;
 
 							// And set the color of the palette entry
-							palette.Add(Color.FromArgb(red / pixelCount, green / pixelCount, blue / pixelCount));
+							palette.Add(Color.FromArgb((int)(red / pixelCount), (int)(green / pixelCount), (int)(blue / pixelCount)));
 						}
 						else
 						{
@@ -563,8 +565,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 						if (!leaf)
 						{
 							var shift = 7 - level;
-							int index = ((pixel.R & Mask[level]) >> (shift - 2)) |
-										((pixel.G & Mask[level]) >> (shift - 1)) |
+							int index = (((pixel.R & Mask[level]) >> shift) << 2) |
+										(((pixel.G & Mask[level]) >> shift) << 1) |
 										((pixel.B & Mask[level]) >> shift);
 
 							if (null != children[index])

@@ -129,7 +129,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
             FormatFrame previousStackFrame = this.TakeCareOfCommaFromPreviousStackFrame();
             this.CurrentStackFrame.FirstObjectProperty = true;
 
-            if (previousStackFrame.Type == FrameType.List) {
+            if (previousStackFrame != null && previousStackFrame.Type == FrameType.List) {
                 this.WriteToJsonStream("{");
             }
             else {

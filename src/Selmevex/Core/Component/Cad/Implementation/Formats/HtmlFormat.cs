@@ -31,7 +31,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         #region OnWriteDocument
         /// <summary>
         /// Writes the web package next to fileName. Caps are added before the write and removed
-        /// after it, so the document is left as it was on the success path. Failures come back in
+        /// after it, also when it fails, so the document is left as it was. Failures come back in
         /// the returned args instead of being thrown.
         /// </summary>
         protected override IOutputArgs OnWriteDocument(string fileName, ICadDocument cadDocument, ICoreApplicationSettings exportPreferences, int exportActionId, ProgressTracker progressTracker, out string documentId)
@@ -69,11 +69,14 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     // preserve occurrence attributes before writing Html
                     cadDocument.GetProduct().PreserveOccurrenceAttributesIfNeeded();
 
-                    re = this.WriteHtml(fileName, cadDocument, (HtmlExportPreferences)exportPreferences, progressTracker.CreateSubtracker(), exportActionId);
-
-                    // This is skipped when WriteHtml throws, so temporary caps added above stay in
-                    // the document on that path.
-                    capToolTemporary.DeleteTemporaryLightWeightViewCaps(cadDocument);
+                    try
+                    {
+                        re = this.WriteHtml(fileName, cadDocument, (HtmlExportPreferences)exportPreferences, progressTracker.CreateSubtracker(), exportActionId);
+                    }
+                    finally
+                    {
+                        capToolTemporary.DeleteTemporaryLightWeightViewCaps(cadDocument);
+                    }
                     progressTracker.FinishedItem();
                 }
                 catch (CoreException ce)
@@ -163,9 +166,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             progressTracker.FinishedItem();
 
             progressTracker.SetStatus("Creating Javascript and images");
-            // This only checks for null, so an empty TemplateFile still counts as present here
-            // even though the copy above was skipped.
-            var copyAndEditFile = preferences.TemplateFile != null;
+            // An empty TemplateFile counts as absent, as for the copy above.
+            var copyAndEditFile = !string.IsNullOrEmpty(preferences.TemplateFile);
 
             InjectJson(cadDocument, copyAndEditFile, workingDirectory, preferences.ImageQuality, preferences, actionId);
 

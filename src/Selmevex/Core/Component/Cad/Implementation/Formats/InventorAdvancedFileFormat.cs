@@ -111,267 +111,283 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         {
         }
 
-        // Decides both whether the application may be force-killed below and whether an existing
-        // in-process instance is looked up in the running object table first.
-        bool calledFromInventor = CoreWrapperCommandLine.IsParentProcessNamedInventor();
-
-        // If our wrapper is running silently to execute a publish, we need to forcefully kill Inventor which ignores the SIGKILL sent on shutdown.
-        // Do not do this if Core is being used directly by a user, or being run on Inventor's process space.
-        if (!calledFromInventor && ApplicationInfo.IsInstall() && ApplicationInfo.IsServer())
+        // The lock is owned by this thread until it is released: disposing the mutex does not
+        // release it.
+        try
         {
-          // Runs before the design application is started or attached, so a leftover instance from
-          // an earlier silent publish cannot be picked up by StartInventor.
-          KillAllInventorProcesses();
-        }
+          // Decides both whether the application may be force-killed below and whether an existing
+          // in-process instance is looked up in the running object table first.
+          bool calledFromInventor = CoreWrapperCommandLine.IsParentProcessNamedInventor();
 
-        // Four steps in all: start or attach, open the file, process the document, and complete
-        // the import.
-        progressTracker.Init(4);
-        progressTracker.SetStatus("Initializing...");
-
-        string outputFileName_ = System.IO.Path.GetFullPath(inFileName);
-
-        if (!System.IO.File.Exists(outputFileName_))
-        {
-          return new CoreCommandOutputArgs
+          // If our wrapper is running silently to execute a publish, we need to forcefully kill Inventor which ignores the SIGKILL sent on shutdown.
+          // Do not do this if Core is being used directly by a user, or being run on Inventor's process space.
+          if (!calledFromInventor && ApplicationInfo.IsInstall() && ApplicationInfo.IsServer())
           {
-            Success = false,
-            ErrorMessage = "File does not exist: " + outputFileName_,
-          };
-        }
-
-        this.preferences = (InventorAdvancedFileFormatImportPreferences)importPreferences;
-
-        ImportExportReport importReport = cadDocument.GetOrCreateImportExportReport(importActionId);
-
-        using (IDisposableLogger translationLogger = new TranslationLoggerBuilder()
-        .Debug(LogLevel.Debug)
-        .Report(LogLevel.Information, importReport)
-        .Build())
-        {
-          logger = translationLogger;
-
-          logger.Log(LogLevel.Information, "Advanced MBD translation started");
-
-          IOutputArgs outputArgs;
-          outputArgs = StartInventor(calledFromInventor, out this.inventorApp, out bool bStartedHere);
-
-          if (!outputArgs.Success)
-          {
-            return outputArgs;
+            // Runs before the design application is started or attached, so a leftover instance from
+            // an earlier silent publish cannot be picked up by StartInventor.
+            KillAllInventorProcesses();
           }
 
-          if (!String.IsNullOrWhiteSpace(preferences.ModelState))
+          // Four steps in all: start or attach, open the file, process the document, and complete
+          // the import.
+          progressTracker.Init(4);
+          progressTracker.SetStatus("Initializing...");
+
+          string outputFileName_ = System.IO.Path.GetFullPath(inFileName);
+
+          if (!System.IO.File.Exists(outputFileName_))
           {
-            // A non-empty model state is sent to the open call as a suffix in angle brackets, for
-            // example "C:\\p\\Bolt.ipt" with state "Short" becomes "C:\\p\\Bolt.ipt<Short>".
-            // GetComponentName removes the same suffix again.
-            outputFileName_ = outputFileName_ + "<" + preferences.ModelState + ">";
-          }
-
-          progressTracker.FinishedItem();
-
-          progressTracker.SetStatus("Reading " + outputFileName_);
-
-          string strVersion = this.inventorApp.SoftwareVersion.DisplayVersion;
-
-          logger.Log(LogLevel.Information, "Using Inventor " + strVersion);
-
-          // Only the first four characters of the display version are parsed as the year, so
-          // "2022.1" gives 2022. Any version text that does not start with four digits throws
-          // here.
-          this.InventorVersion = int.Parse(strVersion.Substring(0, 4));
-
-          // Direct color value API
-          this.useNewFaceColorApi = (this.InventorVersion >= 2018);
-          this.useOccurrencePropertySetApi = (this.InventorVersion >= 2022);
-          this.useOccurrenceGraphics = (this.InventorVersion >= 2022);
-
-          FileOptions fileOptions = this.inventorApp.FileOptions;
-          FileOpenOptions fileOpenOptions = fileOptions.FileOpenOptions;
-          Inventor.Documents invDocs = this.inventorApp.Documents;
-
-          SkipUnresolvedFilesSettings skipSettings = null;
-
-          object o;  // Document
-          try
-          {
-            // All three skip flags are forced on so unresolved references do not open dialogs. The
-            // previous values are kept so they can be put back on every exit path below.
-            skipSettings = SetSkipUnresolvedFiles(fileOpenOptions, new SkipUnresolvedFilesSettings(true, true, true));
-
-            bool openInventorApp =
-            false; // Not used at all by Inventor API. InventorApp is referenced in some documentation, forcing a visible Inventor instance can be unpredictable.
-
-            o = invDocs.Open(outputFileName_, openInventorApp);
-          }
-          catch (Exception ex)
-          {
-            // If Open throws, the skip settings are restored before the early return, because the
-            // later restore at the end is never reached.
-            if (skipSettings != null)
-            {
-              SetSkipUnresolvedFiles(fileOpenOptions, skipSettings);
-            }
-
             return new CoreCommandOutputArgs
             {
               Success = false,
-              ErrorMessage = ex.Message + "\n" + this.inventorApp.Caption + " cannot open file: " + outputFileName_,
+              ErrorMessage = "File does not exist: " + outputFileName_,
             };
           }
 
-          progressTracker.FinishedItem();
+          this.preferences = (InventorAdvancedFileFormatImportPreferences)importPreferences;
 
-          progressTracker.SetStatus("Processing document...");
+          ImportExportReport importReport = cadDocument.GetOrCreateImportExportReport(importActionId);
 
-          if (cadDocument.GetProduct().RootAssembly == null)
+          using (IDisposableLogger translationLogger = new TranslationLoggerBuilder()
+          .Debug(LogLevel.Debug)
+          .Report(LogLevel.Information, importReport)
+          .Build())
           {
-            cadDocument.GetProduct().CreateRootAssembly();
-          }
+            logger = translationLogger;
 
-          // The part and assembly caches are static and shared by every instance. They are cleared
-          // here so keys from an earlier import cannot match entities in this document.
-          importedParts.Clear();
-          importedAssemblies.Clear();
+            logger.Log(LogLevel.Information, "Advanced MBD translation started");
 
-          // This records whether screen updating was on at the start. Updating is only switched
-          // off and back on when it started on, so an off state set by the caller is left as
-          // found.
-          bool startedScreenUpdatesDisabled = this.inventorApp.ScreenUpdating;
+            IOutputArgs outputArgs;
+            outputArgs = StartInventor(calledFromInventor, out this.inventorApp, out bool bStartedHere);
 
-          // Everything done to the document during the import, such as activating design views,
-          // runs inside this transaction. The transaction is always aborted in the finally block
-          // so the document is not left changed.
-          Transaction invTx = this.inventorApp.TransactionManager.StartTransaction((_Document)o, "3D PDF Export");
-          try
-          {
-            // The active view camera is read before any design view is activated, so RestoreCamera
-            // can put the user's viewpoint back afterwards.
-            Camera camera = this.inventorApp.ActiveView?.Camera;
-
-            // Makes FindOccurrenceByKey much faster on larger models (over 30 seconds to under 4 seconds on a large model)
-            // NOTE: Also causes iMate Inventor window to be pushed behind the data exchange window.
-            if (startedScreenUpdatesDisabled)
+            if (!outputArgs.Success)
             {
-              this.inventorApp.ScreenUpdating = false;
+              return outputArgs;
             }
 
-            this.assemblyDocument = o as AssemblyDocument;
-            if (this.assemblyDocument != null)
+            if (!String.IsNullOrWhiteSpace(preferences.ModelState))
             {
-              SaveDocumentViewsCurrentCameraAndValidDesignViewRepresentations(
-              camera,
-              this.assemblyDocument.Views,
-              this.assemblyDocument.ComponentDefinition.RepresentationsManager);
-
-              BuildFromAssemblyDocument(this.assemblyDocument, cadDocument, importActionId);
-
-              ReleaseComObject(this.assemblyDocument);
+              // A non-empty model state is sent to the open call as a suffix in angle brackets, for
+              // example "C:\\p\\Bolt.ipt" with state "Short" becomes "C:\\p\\Bolt.ipt<Short>".
+              // GetComponentName removes the same suffix again.
+              outputFileName_ = outputFileName_ + "<" + preferences.ModelState + ">";
             }
-            else
-            {
-              PartDocument partDoc = o as PartDocument;
 
-              if (partDoc != null)
+            progressTracker.FinishedItem();
+
+            progressTracker.SetStatus("Reading " + outputFileName_);
+
+            string strVersion = this.inventorApp.SoftwareVersion.DisplayVersion;
+
+            logger.Log(LogLevel.Information, "Using Inventor " + strVersion);
+
+            // Only the first four characters of the display version are parsed as the year, so
+            // "2022.1" gives 2022. Any version text that does not start with four digits throws
+            // here.
+            this.InventorVersion = int.Parse(strVersion.Substring(0, 4));
+
+            // Direct color value API
+            this.useNewFaceColorApi = (this.InventorVersion >= 2018);
+            this.useOccurrencePropertySetApi = (this.InventorVersion >= 2022);
+            this.useOccurrenceGraphics = (this.InventorVersion >= 2022);
+
+            FileOptions fileOptions = this.inventorApp.FileOptions;
+            FileOpenOptions fileOpenOptions = fileOptions.FileOpenOptions;
+            Inventor.Documents invDocs = this.inventorApp.Documents;
+
+            SkipUnresolvedFilesSettings skipSettings = null;
+
+            object o;  // Document
+            try
+            {
+              // All three skip flags are forced on so unresolved references do not open dialogs. The
+              // previous values are kept so they can be put back on every exit path below.
+              skipSettings = SetSkipUnresolvedFiles(fileOpenOptions, new SkipUnresolvedFilesSettings(true, true, true));
+
+              bool openInventorApp =
+              false; // Not used at all by Inventor API. InventorApp is referenced in some documentation, forcing a visible Inventor instance can be unpredictable.
+
+              o = invDocs.Open(outputFileName_, openInventorApp);
+            }
+            catch (Exception ex)
+            {
+              // If Open throws, the skip settings are restored before the early return, because the
+              // later restore at the end is never reached.
+              if (skipSettings != null)
+              {
+                SetSkipUnresolvedFiles(fileOpenOptions, skipSettings);
+              }
+
+              var openFailed = new CoreCommandOutputArgs
+              {
+                Success = false,
+                ErrorMessage = ex.Message + "\n" + this.inventorApp.Caption + " cannot open file: " + outputFileName_,
+              };
+              // An application this import started is quit, as at the end of a read.
+              if (bStartedHere)
+              {
+                this.inventorApp.Quit();
+              }
+              ReleaseComObject(this.inventorApp);
+              return openFailed;
+            }
+
+            progressTracker.FinishedItem();
+
+            progressTracker.SetStatus("Processing document...");
+
+            if (cadDocument.GetProduct().RootAssembly == null)
+            {
+              cadDocument.GetProduct().CreateRootAssembly();
+            }
+
+            // The part and assembly caches are static and shared by every instance. They are cleared
+            // here so keys from an earlier import cannot match entities in this document.
+            importedParts.Clear();
+            importedAssemblies.Clear();
+
+            // This records whether screen updating was on at the start. Updating is only switched
+            // off and back on when it started on, so an off state set by the caller is left as
+            // found.
+            bool startedScreenUpdatesDisabled = this.inventorApp.ScreenUpdating;
+
+            // Everything done to the document during the import, such as activating design views,
+            // runs inside this transaction. The transaction is always aborted in the finally block
+            // so the document is not left changed.
+            Transaction invTx = this.inventorApp.TransactionManager.StartTransaction((_Document)o, "3D PDF Export");
+            try
+            {
+              // The active view camera is read before any design view is activated, so RestoreCamera
+              // can put the user's viewpoint back afterwards.
+              Camera camera = this.inventorApp.ActiveView?.Camera;
+
+              // Makes FindOccurrenceByKey much faster on larger models (over 30 seconds to under 4 seconds on a large model)
+              // NOTE: Also causes iMate Inventor window to be pushed behind the data exchange window.
+              if (startedScreenUpdatesDisabled)
+              {
+                this.inventorApp.ScreenUpdating = false;
+              }
+
+              this.assemblyDocument = o as AssemblyDocument;
+              if (this.assemblyDocument != null)
               {
                 SaveDocumentViewsCurrentCameraAndValidDesignViewRepresentations(
                 camera,
-                partDoc.Views,
-                partDoc.ComponentDefinition.RepresentationsManager);
+                this.assemblyDocument.Views,
+                this.assemblyDocument.ComponentDefinition.RepresentationsManager);
 
-                BuildFromPartDocument(partDoc, cadDocument, importActionId);
+                BuildFromAssemblyDocument(this.assemblyDocument, cadDocument, importActionId);
 
-                ReleaseComObject(partDoc);
+                ReleaseComObject(this.assemblyDocument);
               }
               else
               {
-                // For an unknown document type the skip settings are restored before throwing,
-                // because the finally block does not restore them.
-                SetSkipUnresolvedFiles(fileOpenOptions, skipSettings);
+                PartDocument partDoc = o as PartDocument;
 
-                throw new Exception("Unexpected Inventor document type");
+                if (partDoc != null)
+                {
+                  SaveDocumentViewsCurrentCameraAndValidDesignViewRepresentations(
+                  camera,
+                  partDoc.Views,
+                  partDoc.ComponentDefinition.RepresentationsManager);
+
+                  BuildFromPartDocument(partDoc, cadDocument, importActionId);
+
+                  ReleaseComObject(partDoc);
+                }
+                else
+                {
+                  // For an unknown document type the skip settings are restored before throwing,
+                  // because the finally block does not restore them.
+                  SetSkipUnresolvedFiles(fileOpenOptions, skipSettings);
+
+                  throw new Exception("Unexpected Inventor document type");
+                }
+              }
+
+              RestoreCamera(ref camera);
+            }
+            finally
+            {
+              if (startedScreenUpdatesDisabled)
+              {
+                this.inventorApp.ScreenUpdating = true;
+              }
+
+              // Abort, not commit, on every path, including after an exception. The import must
+              // never save changes back into the design document.
+              invTx.Abort();
+              ReleaseComObject(invTx);
+            }
+
+            // The three unresolved-file skip settings are put back to the values captured before
+            // Open.
+            SetSkipUnresolvedFiles(fileOpenOptions, skipSettings);
+
+            ReleaseComObject(invDocs);
+            ReleaseComObject(fileOpenOptions);
+            ReleaseComObject(fileOptions);
+
+            // The top-level definitions are released and set to null so IsTopLevel cannot match a
+            // stale definition on the next import.
+            if (this.topLevelPartDefn != null)
+            {
+              ReleaseComObject(this.topLevelPartDefn);
+              this.topLevelPartDefn = null;
+            }
+
+            if (this.topLevelAssyDefn != null)
+            {
+              ReleaseComObject(this.topLevelAssyDefn);
+              this.topLevelAssyDefn = null;
+            }
+
+            // Annotation keys are COM objects held by the static dictionary. They are released
+            // before the dictionary is cleared so the references are not lost while still live.
+            foreach (KeyValuePair<ModelAnnotation, List<ICadGdtAnnotation>> kvpair in annotationsDictionary)
+            {
+              ReleaseComObject(kvpair.Key);
+            }
+
+            annotationsDictionary.Clear();
+            this.ClearDictionaries();
+            ReleaseComObject(o);
+
+            // Program can crash, perhaps due to RX implementing some event hooks when Inventor is started. Killing Inventor here is much cleaner.
+            if (bStartedHere)
+            {
+              this.inventorApp.Quit();
+
+              // We need Inventor to fully exit before .Net object instances continue being released to avoid random crashes.
+              if (!ProcessUtility.WaitForProcessesToExit(ProcessUtility.IsAutodeskInventorProcess, 30000))
+              {
+                logger.Log(LogLevel.Warning, "Timeout exceeded while waiting for inventor process to exit");
               }
             }
 
-            RestoreCamera(ref camera);
+            // The application wrapper is released only after the process has exited or the wait
+            // timed out.
+            ReleaseComObject(this.inventorApp);
+
+            progressTracker.FinishedItem();
+
+            progressTracker.SetStatus("Completing import...");
+
+            // The occurrence tree is rebuilt after all instances exist, so the default view is
+            // assigned against the final structure.
+            cadDocument.GetProduct().RebuildOccurrenceTree();
+            cadDocument.GetProduct().AutoAssignDefaultView();
+
+            logger.Log(LogLevel.Information, "Advanced MBD translation ended");
+
+            progressTracker.FinishedItem();
+
+            return outputArgs;
           }
-          finally
-          {
-            if (startedScreenUpdatesDisabled)
-            {
-              this.inventorApp.ScreenUpdating = true;
-            }
-
-            // Abort, not commit, on every path, including after an exception. The import must
-            // never save changes back into the design document.
-            invTx.Abort();
-            ReleaseComObject(invTx);
-          }
-
-          // The three unresolved-file skip settings are put back to the values captured before
-          // Open.
-          SetSkipUnresolvedFiles(fileOpenOptions, skipSettings);
-
-          ReleaseComObject(invDocs);
-          ReleaseComObject(fileOpenOptions);
-          ReleaseComObject(fileOptions);
-
-          // The top-level definitions are released and set to null so IsTopLevel cannot match a
-          // stale definition on the next import.
-          if (this.topLevelPartDefn != null)
-          {
-            ReleaseComObject(this.topLevelPartDefn);
-            this.topLevelPartDefn = null;
-          }
-
-          if (this.topLevelAssyDefn != null)
-          {
-            ReleaseComObject(this.topLevelAssyDefn);
-            this.topLevelAssyDefn = null;
-          }
-
-          // Annotation keys are COM objects held by the static dictionary. They are released
-          // before the dictionary is cleared so the references are not lost while still live.
-          foreach (KeyValuePair<ModelAnnotation, List<ICadGdtAnnotation>> kvpair in annotationsDictionary)
-          {
-            ReleaseComObject(kvpair.Key);
-          }
-
-          annotationsDictionary.Clear();
-          this.ClearDictionaries();
-          ReleaseComObject(o);
-
-          // Program can crash, perhaps due to RX implementing some event hooks when Inventor is started. Killing Inventor here is much cleaner.
-          if (bStartedHere)
-          {
-            this.inventorApp.Quit();
-
-            // We need Inventor to fully exit before .Net object instances continue being released to avoid random crashes.
-            if (!ProcessUtility.WaitForProcessesToExit(ProcessUtility.IsAutodeskInventorProcess, 30000))
-            {
-              logger.Log(LogLevel.Warning, "Timeout exceeded while waiting for inventor process to exit");
-            }
-          }
-
-          // The application wrapper is released only after the process has exited or the wait
-          // timed out.
-          ReleaseComObject(this.inventorApp);
-
-          progressTracker.FinishedItem();
-
-          progressTracker.SetStatus("Completing import...");
-
-          // The occurrence tree is rebuilt after all instances exist, so the default view is
-          // assigned against the final structure.
-          cadDocument.GetProduct().RebuildOccurrenceTree();
-          cadDocument.GetProduct().AutoAssignDefaultView();
-
-          logger.Log(LogLevel.Information, "Advanced MBD translation ended");
-
-          progressTracker.FinishedItem();
-
-          return outputArgs;
+        }
+        finally
+        {
+          mutex.ReleaseMutex();
         }
       }
     }

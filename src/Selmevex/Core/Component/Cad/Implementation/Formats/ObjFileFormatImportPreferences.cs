@@ -31,14 +31,14 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       set
       {
         this["WeldVerticesOption"] = value;
-        // The threshold is only browsable while welding is on; it starts hidden to match the
-        // default state.
+        // The threshold is only browsable while welding is on; it starts shown, as welding is on
+        // by default.
         ChangeBrowsableState("WeldVerticesThresholdInMm", value);
       }
     }
 
     /// <summary>
-    /// Hidden by default and revealed through WeldVerticesOption's setter.
+    /// Shown by default, as welding is on, and hidden or shown through WeldVerticesOption's setter.
     /// </summary>
     [PreferenceKey("Selmevex.Core.CadAdapter.Import.WeldVerticesThresholdInMm")]
     [Category("Import Preferences")]
@@ -46,7 +46,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     [Description("Vertices that lie within a tolerance threshold (in millimeters) are welded together to help form a watertight model.")]
     [DefaultSettingValue("0.001")]
     [UserScopedSetting]
-    [Browsable(false)]
+    [Browsable(true)]
     public float WeldVerticesThresholdInMm
     {
       get
@@ -86,7 +86,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     }
 
     /// <summary>
-    /// Hidden by default and revealed through FaceBreakAngleOption's setter.
+    /// Shown by default, as face healing is on, and hidden or shown through FaceBreakAngleOption's
+    /// setter.
     /// </summary>
     [PreferenceKey("Selmevex.Core.CadAdapter.Import.FaceBreakAngleInDegrees")]
     [Category("Import Preferences")]
@@ -94,7 +95,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     [Description("An angle threshold (in degrees) at which the neighboring face normals will break into a hard edge.")]
     [DefaultSettingValue("30.0")]
     [UserScopedSetting]
-    [Browsable(false)]
+    [Browsable(true)]
     public float FaceBreakAngleInDegrees
     {
       get

@@ -151,7 +151,8 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
 
             public override int GetHashCode()
             {
-                return color.R.GetHashCode() ^ color.G.GetHashCode() ^ color.B.GetHashCode() ^ color.A.GetHashCode();
+                // Colors within the tolerance must hash alike, so only the flag is hashed.
+                return doubleSided.GetHashCode();
             }
         }
 
@@ -327,9 +328,8 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
                     case PrimitiveType.Triangle:
                         mode = TRIANGLES;
                         break;
-                    // TriangleFan is drawn as TRIANGLE_STRIP.
                     case PrimitiveType.TriangleFan:
-                        mode = TRIANGLE_STRIP;
+                        mode = TRIANGLE_FAN;
                         break;
                     case PrimitiveType.WireframeMesh:
                         mode = LINES;
@@ -512,6 +512,13 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
                     bufferData.multiBufferDataView = new BufferDataView(bufferData);
                     bufferData.multiBufferDataView.multiBufferDataViewIndex = bufferData.bufferCount;
                     bufferData.multiBufferDataView.bufferName = "buffer_" + bufferData.multiBufferDataView.multiBufferDataViewIndex + ".bin";
+                    // The streams are appended, so a file of the same name that a previous export
+                    // left is deleted first.
+                    var staleFilePath = Path.Combine(BufferData.gltfTargetPath, bufferData.multiBufferDataView.bufferName);
+                    if (File.Exists(staleFilePath))
+                    {
+                        File.Delete(staleFilePath);
+                    }
                     // The byteLength here is the offset at creation, which is 0. Flush overwrites
                     // it once the shared file is closed.
                     var buffer = new Buffer(bufferData.multiBufferDataView.bufferName, bufferData.multiBufferDataView.multiBufferDataViewOffset);
@@ -1025,9 +1032,10 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
                         {
                             primitiveType = PrimitiveType.Triangle;
                         }
-                        // Lines and wireframe meshes both go into a WireframeMesh bucket, which is
-                        // drawn as LINES.
+                        // Lines, polylines and wireframe meshes all go into a WireframeMesh bucket,
+                        // which is drawn as LINES.
                         if (primitiveGroup.GroupPrimitiveType == PrimitiveType.Line ||
+                            primitiveGroup.GroupPrimitiveType == PrimitiveType.Polyline ||
                             primitiveGroup.GroupPrimitiveType == PrimitiveType.WireframeMesh)
                         {
                             primitiveType = PrimitiveType.WireframeMesh;
@@ -1218,6 +1226,7 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
         private const uint LINE_STRIP = 3;
         private const uint TRIANGLES = 4;
         private const uint TRIANGLE_STRIP = 5;
+        private const uint TRIANGLE_FAN = 6;
 
         /// <summary>
         /// Sizes of one 32-bit index and one float3 vector. Every byte offset and length in this
@@ -1540,13 +1549,12 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
                 var normalAccessorIndex = accessorIndexStart + 1;
                 var verticesAccessorIndex = accessorIndexStart + 2;
 
-                // These indices assume that every optional accessor is present. When the boundary
-                // edge accessor is missing, the actual edge curve accessors sit one lower than
-                // computed here.
+                // The edge curve accessors follow the boundary edge accessor, or take its place
+                // when it is missing.
                 var edgeIndicesAccessorIndex = accessorIndexStart + 3;
 
-                var edgeCurvesVerticesAccessorIndex = accessorIndexStart + 4;
-                var edgeCurvesIndicesAccessorIndex = accessorIndexStart + 5;
+                var edgeCurvesVerticesAccessorIndex = partBuffer.edgeElementArrayBufferCount > 0 ? accessorIndexStart + 4 : accessorIndexStart + 3;
+                var edgeCurvesIndicesAccessorIndex = edgeCurvesVerticesAccessorIndex + 1;
 
                 // Up to six accessors, in the order that AddPart writes the data. The two edge
                 // curve accessors are dropped when there are no edge curve indices, and the
@@ -1703,8 +1711,8 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
 
                 var bodyEdgeIndicesAccessorIndex = accessorIndexStart + 3;
 
-                var edgeCurvesVerticesAccessorIndex = accessorIndexStart + 4;
-                var edgeCurvesIndicesAccessorIndex = accessorIndexStart + 5;
+                var edgeCurvesVerticesAccessorIndex = partBuffer.edgeElementArrayBufferCount > 0 ? accessorIndexStart + 4 : accessorIndexStart + 3;
+                var edgeCurvesIndicesAccessorIndex = edgeCurvesVerticesAccessorIndex + 1;
 
                 int accessorCount = 6;
                 if (partBuffer.edgeCurvesElementArrayBufferCount == 0)
@@ -2245,8 +2253,11 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
 
             if (partBuffer.edgeCurvesElementArrayBufferCount > 0)
             {
+                // The edge curve views follow the boundary edge view, or take its place when it
+                // is missing, as in WritePartBufferView.
+                var edgeCurvesViewIndex = partBuffer.edgeElementArrayBufferCount > 0 ? bufferViewsIndex + 4 : bufferViewsIndex + 3;
                 formatter.StartObject("accessor");
-                formatter.AddObjectProperty("bufferView", bufferViewsIndex + 4);
+                formatter.AddObjectProperty("bufferView", edgeCurvesViewIndex);
                 formatter.AddObjectProperty("componentType", FLOAT);
                 formatter.AddObjectProperty("count", partBuffer.edgeCurvesArrayBufferPositionCount);
                 formatter.AddObjectProperty("type", "VEC3", "VEC3");
@@ -2263,7 +2274,7 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
                 formatter.EndObject("accessor");
 
                 formatter.StartObject("accessor");
-                formatter.AddObjectProperty("bufferView", bufferViewsIndex + 5);
+                formatter.AddObjectProperty("bufferView", edgeCurvesViewIndex + 1);
                 formatter.AddObjectProperty("componentType", UNSIGNED_INT);
                 formatter.AddObjectProperty("count", partBuffer.edgeCurvesElementArrayBufferCount);
                 formatter.AddObjectProperty("type", "SCALAR", "SCALAR");
@@ -2361,12 +2372,12 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
 
         /// <summary>
         /// The number of triangle indices a strip of n vertices expands to. For n &gt; 3 this is n
-        /// + 2(n-3), which equals 3(n-2); for example, 5 vertices give 9 indices. For n of 3 or
-        /// fewer, n is returned as is.
+        /// + 2(n-3), which equals 3(n-2); for example, 5 vertices give 9 indices. 3 vertices give
+        /// 3, and fewer than 3 give 0, as AddPart writes no triangle for them.
         /// </summary>
         private int TriStrip2TrianglesLength(int triStripLength)
         {
-            int facesLength = triStripLength;
+            int facesLength = triStripLength < 3 ? 0 : triStripLength;
             if (triStripLength > 3)
             {
                 facesLength = facesLength + (triStripLength - 3) * 2;

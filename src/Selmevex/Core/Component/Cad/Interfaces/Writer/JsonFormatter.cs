@@ -129,11 +129,9 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
             FormatFrame previousFrame = this.TakeCareOfCommaFromPreviousStackFrame();
 
             this.CurrentStackFrame.FirstObjectProperty = true;
-            // Inside a list an object has no key and is written as a bare brace. Anywhere else it
-            // is written as a quoted name followed by a colon. This branch reads
-            // previousFrame.Type without a null check, so starting an object with no enclosing
-            // frame fails.
-            if (previousFrame.Type == FrameType.List)
+            // Inside a list an object has no key and is written as a bare brace. Anywhere else,
+            // the root included, it is written as a quoted name followed by a colon.
+            if (previousFrame != null && previousFrame.Type == FrameType.List)
             {
                 this.WriteToJsonStream("{");
             }
@@ -255,18 +253,17 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
             {
                 nativeValueType = nativeValue.GetType();
             }
-            // JSON has no representation for NaN, so a NaN float or double stops the write. The
-            // exception carries the stack path to the offending value.
-            if ((nativeValueType == typeof(float) && float.IsNaN((float)nativeValue)) ||
-                (nativeValueType == typeof(double) && double.IsNaN((double)nativeValue)))
+            // JSON has no representation for NaN or infinity, so such a float or double stops the
+            // write. The exception carries the value and the stack path to it.
+            if ((nativeValueType == typeof(float) && (float.IsNaN((float)nativeValue) || float.IsInfinity((float)nativeValue))) ||
+                (nativeValueType == typeof(double) && (double.IsNaN((double)nativeValue) || double.IsInfinity((double)nativeValue))))
             {
                 string propertyName = DescribeStack();
-                throw new NaNInJsonException("Error when creating published data, could not write NaN value for identifier: \n" + propertyName + "\n\n");
+                throw new NaNInJsonException("Error when creating published data, could not write " + Convert.ToString(nativeValue, CultureInfo.InvariantCulture) + " value for identifier: \n" + propertyName + "\n\n");
             }
 
             // Numeric primitives are written unquoted through the serializer, so the output does
-            // not depend on the current culture's decimal separator. Boxed infinities are not
-            // caught above and also go through the serializer.
+            // not depend on the current culture's decimal separator.
             if (nativeValueType != null && (nativeValueType == typeof(float) || 
                                             nativeValueType == typeof(double) || 
                                             nativeValueType == typeof(sbyte) || 

@@ -16,8 +16,15 @@ namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>
+        /// Tells of a change only: a handler that sets the same value again is not called back.
+        /// </summary>
         protected void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+            {
+                return;
+            }
             field = value;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
