@@ -223,12 +223,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 			//
 			// Build groups of cells.
 			//
-			List<CellGroup> watm_cellGroups = BuildGroups(parsedCells);
+			List<CellGroup> cellGroups = BuildGroups(parsedCells);
 
-            progressTracker.Init( watm_cellGroups.Count );
+            progressTracker.Init( cellGroups.Count );
             progressTracker.SetStatus( "Populating worksheet '" + worksheet.Name + "'..." );
 
-            foreach ( CellGroup group in watm_cellGroups )
+            foreach ( CellGroup group in cellGroups )
             {
 				DynamicObjectTypeId objectType = group.ObjectTypeId;
                 int rowsInserted = 0;
@@ -242,7 +242,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
                 // Only get (and update) those cells which are in a column >= the dataset used by the current group, and are not
                 // part of the group we're populating, AND are below us (they will have a higher row index).
-                var cellsBelow = watm_cellGroups
+                var cellsBelow = cellGroups
                         .Where( cg => cg.Cells.Any( c => c.Cell.Row > thisCellGroupStartingRow && c.Cell.Column >= thisCellGroupStartingColumn && c.Cell.Column <= thisCellGroupEndingColumn ) )
                         .SelectMany( cg => cg.Cells )
                         .ToArray();

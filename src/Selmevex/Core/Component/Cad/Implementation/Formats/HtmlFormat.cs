@@ -230,12 +230,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                                                         ? null
                                                         : new ViewImageGenerator(true, imageWidth, imageHeight, imageBackground,
                                                                                  preferences.CrossSectionCapColor, RenderMode.Default, false,
-                                                                                 preferences.PointFont, removeManifestoViewLineIfNeeded: preferences.RemoveUndesiredIllustrationLines, cadDocument))
+                                                                                 preferences.PointFont, removeUndesiredIllustrationLines: preferences.RemoveUndesiredIllustrationLines, cadDocument))
             using (ViewImageGenerator illustrationGenerator = (illustrationWidth == null)
                                                         ? null
                                                         : new ViewImageGenerator(true, illustrationWidth, illustrationHeight, "#ffffff", Color.Black,
                                                                                  RenderMode.Illustration, pmiInFront, preferences.PointFont,
-                                                                                 removeManifestoViewLineIfNeeded: preferences.RemoveUndesiredIllustrationLines, cadDocument))
+                                                                                 removeUndesiredIllustrationLines: preferences.RemoveUndesiredIllustrationLines, cadDocument))
             {
                 var originalPreferencesKeyValuePairsForJson =
                     ExportSettingsForJson ?? PreferenceOptionMapper.GetKeyValuePairs(preferences);

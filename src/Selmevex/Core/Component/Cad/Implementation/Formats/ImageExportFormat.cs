@@ -64,13 +64,13 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             try
             {
                 progressTracker.SetStatus("Preparing view image export...");
-                using (var artManifestoViewImageGenerator = new ViewImageGenerator(true, preferences.Width, preferences.Height, 
+                using (var viewImageGenerator = new ViewImageGenerator(true, preferences.Width, preferences.Height, 
                                                 preferences.SceneBackgroundColor, Color.LightSkyBlue, false, cadDocument))
                 {
                     foreach (var view in namedViews)
                     {
                         progressTracker.SetStatus($"Exporting view image for view {view.PublishedName}");
-                        using (var viewImage = artManifestoViewImageGenerator.GenerateImage(view))
+                        using (var viewImage = viewImageGenerator.GenerateImage(view))
                         {
                             if (viewImage == null)
                             {

@@ -3834,9 +3834,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             outputArgs.ErrorMessage = "";
             started = true;
           }
-          catch (Exception exsafe)
+          catch (Exception startException)
           {
-            outputArgs.ErrorMessage = exsafe + "\nUnable to get or start Inventor";
+            outputArgs.ErrorMessage = startException + "\nUnable to get or start Inventor";
 
           }
         }

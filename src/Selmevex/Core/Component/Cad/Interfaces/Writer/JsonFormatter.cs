@@ -229,16 +229,16 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
             // with dots between segments.
             for (int i = stackArray.Reverse().Count() - 1; i >= 0; i--)
             {
-                var sentry = stackArray[i];
-                if (sentry.Type == FrameType.List)
+                var frame = stackArray[i];
+                if (frame.Type == FrameType.List)
                 {
-                    strProperty += "[" + sentry.CurrentListCount + "]";
+                    strProperty += "[" + frame.CurrentListCount + "]";
                 }
                 else
                 {
-                    strProperty += sentry.Name;
+                    strProperty += frame.Name;
                 }
-                if (sentry != stackArray[0])
+                if (frame != stackArray[0])
                 {
                     strProperty += ".";
                 }
@@ -303,9 +303,9 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
             var safe = Encode(textValue);
             for (int i = 0; i < safe.Length; i++)
             {
-                char sentry = safe[i];
-                string safeSentryString = sentry > 127 ? string.Format(CultureInfo.InvariantCulture, "\\u{0:x4}", (ushort)sentry) : sentry.ToString(CultureInfo.InvariantCulture);
-                this.WriteToJsonStream(safeSentryString);
+                char character = safe[i];
+                string escapedCharacter = character > 127 ? string.Format(CultureInfo.InvariantCulture, "\\u{0:x4}", (ushort)character) : character.ToString(CultureInfo.InvariantCulture);
+                this.WriteToJsonStream(escapedCharacter);
             }
         }
 

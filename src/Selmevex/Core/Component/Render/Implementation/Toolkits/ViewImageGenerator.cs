@@ -29,7 +29,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         /// </summary>
         public ViewImageGenerator(bool initializeObjectModel, string preferredImageWidth, string preferredImageHeight, string sceneBackgroundColor,
                                   Color capColor, RenderMode renderMode, bool pmiInFront, Framework.Primitives.ReducedPointFont pointFont,
-                                  bool removeManifestoViewLineIfNeeded, ICadDocument cadDocument)
+                                  bool removeUndesiredIllustrationLines, ICadDocument cadDocument)
             : this(initializeObjectModel, ParseInt(preferredImageWidth), ParseInt(preferredImageHeight), ParseColor(sceneBackgroundColor), capColor, false, cadDocument)
         {
         }
