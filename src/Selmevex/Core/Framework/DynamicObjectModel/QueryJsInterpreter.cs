@@ -125,7 +125,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
         private object Unary(QueryJsUnaryNode node)
         {
             object value = Evaluate(node.Operand);
-            return node.Operator == "!" ? (object)!AsBool(value, node) : -AsNumber(value, node);
+            return node.Operator == "!" ? !AsBool(value, node) : -AsNumber(value, node);
         }
 
         private object Binary(QueryJsBinaryNode node)
@@ -146,7 +146,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
                     return !AreEqual(left, right);
                 case "+":
                     return left is string || right is string
-                        ? (object)(AsText(left) + AsText(right))
+                        ? AsText(left) + AsText(right)
                         : AsNumber(left, node) + AsNumber(right, node);
                 case "-":
                     return AsNumber(left, node) - AsNumber(right, node);

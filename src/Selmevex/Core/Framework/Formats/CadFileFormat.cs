@@ -187,7 +187,7 @@ namespace Selmevex.Core.Framework.Formats
         private static void AddModelNode(ICadProduct product, ICadAssembly owner, ModelNode node, int importActionId,
                                          int[] ownerPath, Dictionary<CadDocBreadCrumbPath, Color4f> colours)
         {
-            ICadDagComponent component = node.Children.Count > 0 ? (ICadDagComponent)product.CreateCadAssembly() : product.CreateCadPart();
+            ICadDagComponent component = node.Children.Count > 0 ? product.CreateCadAssembly() : product.CreateCadPart();
             component.Name = node.Name;
             component.ActionId = importActionId;
             var instance = product.CreateCadInstance();

@@ -245,7 +245,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Documents
         {
             CadComponentOccurrence occurrence = component is ICadAssembly assembly
                 ? new CadAssemblyOccurrence(this, parent, instance, assembly)
-                : (CadComponentOccurrence)new CadPartOccurrence(this, parent, instance, (ICadPart)component);
+                : new CadPartOccurrence(this, parent, instance, (ICadPart)component);
             occurrences.Add(occurrence);
             parent?.ChildOccurrences.Add(occurrence);
             foreach (var gdt in component.GdtAnnotations)

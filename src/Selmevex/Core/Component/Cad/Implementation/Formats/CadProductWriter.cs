@@ -276,7 +276,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
         private void GetActionIds3DDataComponent(HashSet<int> actionIdList)
         {
-            actionIdList.Add(((ICadEntity)cadDocument.GetProduct().RootComponentForExport).ActionId);
+            actionIdList.Add(cadDocument.GetProduct().RootComponentForExport.ActionId);
         }
 
         private void GetActionIds2DDocumentComponents(HashSet<int> actionIdList)
@@ -285,7 +285,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             {
                 foreach (var page in document.Pages)
                 {
-                    actionIdList.Add(((ICadEntity)page).ActionId);
+                    actionIdList.Add(page.ActionId);
                 }
             }
         }
@@ -687,16 +687,16 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         {
             float scale;
 
-            if (((float)image.Width / (float)image.Height) > 1)
+            if ((float)image.Width / image.Height > 1)
             {
                 // Scaling the longer side to 16383 keeps the aspect ratio and brings both sides
                 // within MaxMipmapSize. Example: 20000x10000 gives a scale of 0.81915, which
                 // yields 16383x8191.
-                scale = 16383f / (float)image.Width;
+                scale = 16383f / image.Width;
             }
             else
             {
-                scale = 16383f / (float)image.Height;
+                scale = 16383f / image.Height;
             }
 
             // The floor keeps each side at or below the limit despite float rounding.
@@ -720,7 +720,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     var componentType = document.PathToPdfFile != null
                         ? MbeWebComponentType.Document
                         : GetImageMbeWebComponentType(page);
-                    int actionId = ((ICadEntity)page).ActionId;
+                    int actionId = page.ActionId;
                     if (actionId == writeActionId)
                     {
                         var mbeWebComponent = StartMBEWebComponent(formatter, services, contentItem, name, componentType,

@@ -1913,7 +1913,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
       if (occColor != null)
       {
-        EntityIdFingerprint f = new EntityIdFingerprint(CoreEntityIdFactory.CreateCoreEntityId((ICadComponentOccurrence)partOccurrence));
+        EntityIdFingerprint f = new EntityIdFingerprint(CoreEntityIdFactory.CreateCoreEntityId(partOccurrence));
         view.AddColorOverride(f, occColor);
       }
     }
@@ -2637,7 +2637,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             RadiusModelDimension emd = annot as RadiusModelDimension;
             gdt.AddImportedAttributeValue("Text", emd.Definition.Text.Text);
 
-            RadiusModelDimensionDefinition def = (RadiusModelDimensionDefinition)emd.Definition;
+            RadiusModelDimensionDefinition def = emd.Definition;
             this.AddGdtAssociations(annot, gdt, def.Intent, part);
             break;
           }
@@ -2647,7 +2647,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             DiameterModelDimension emd = annot as DiameterModelDimension;
             gdt.AddImportedAttributeValue("Text", emd.Definition.Text.Text);
 
-            DiameterModelDimensionDefinition def = (DiameterModelDimensionDefinition)emd.Definition;
+            DiameterModelDimensionDefinition def = emd.Definition;
             this.AddGdtAssociations(annot, gdt, def.Intent, part);
             break;
           }
@@ -4220,7 +4220,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       value.GetColor(out r, out g, out b);
 
       // Packs the channels as 0xRRGGBB. For example r=255, g=128, b=0 gives 0xFF8000.
-      return new Color4f(((uint)r << 16) + ((uint)g << 8) + (uint)b);
+      return new Color4f(((uint)r << 16) + ((uint)g << 8) + b);
     }
 
     private Color4f GetColorFromInventorColor(Inventor.Color invColor)

@@ -198,8 +198,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             // The plain password is never kept in a field. Each read decrypts the stored value,
             // and each write encrypts before storing, so only EncryptedServerPassword is saved
             // under a preference key.
-            get { return Decrypt((string)EncryptedServerPassword); }
-            set { EncryptedServerPassword = Encrypt((string)value); }
+            get { return Decrypt(EncryptedServerPassword); }
+            set { EncryptedServerPassword = Encrypt(value); }
         }
 
         /// <summary>

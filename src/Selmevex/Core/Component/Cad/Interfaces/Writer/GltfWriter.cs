@@ -663,7 +663,7 @@ namespace Selmevex.Core.Component.Cad.Interfaces.Writer
                 for (int i = 0; i < mesh.Vertex2NormalMap.Count; i++)
                 {
                     int normalIndex = mesh.Vertex2NormalMap[i];
-                    tempVec.Set((double)mesh.NormalList[normalIndex].x, (double)mesh.NormalList[normalIndex].y, (double)mesh.NormalList[normalIndex].z);
+                    tempVec.Set(mesh.NormalList[normalIndex].x, mesh.NormalList[normalIndex].y, mesh.NormalList[normalIndex].z);
                     // Source normals are normalized here because glTF expects NORMAL attributes to
                     // have unit length. The conversion goes through a double-precision vector and
                     // back to float.
