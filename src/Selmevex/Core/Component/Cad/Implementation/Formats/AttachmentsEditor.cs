@@ -56,9 +56,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 ResizeMode = ResizeMode.CanResizeWithGrip,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner
             };
-            var hwndWire = new WindowInteropHelper(window);
+            var helper = new WindowInteropHelper(window);
             // The owner is the process main window, so CenterOwner has a window to centre on.
-            hwndWire.Owner = Process.GetCurrentProcess().MainWindowHandle;
+            helper.Owner = Process.GetCurrentProcess().MainWindowHandle;
 
             var fileDialog = new Forms.OpenFileDialog
             {

@@ -2348,8 +2348,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     private Matrix GetFullyResolvedTransform(ComponentOccurrence partOcc)
     {
       // A copy is used so the Invert below does not change the occurrence's own transformation.
-      Matrix occTf = partOcc.Transformation.Copy();
-      return occTf;
+      return partOcc.Transformation.Copy();
     }
 
     /// <summary>
@@ -3965,12 +3964,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         try
         {
           // This is generally a more efficient way of getting per face colors because the API to get each face color individually is terrible.
-          ObjectCollection xys = body.GetFaceColors(faces);
+          ObjectCollection faceColorCollection = body.GetFaceColors(faces);
 
           // One colour per face, in the same order as faces, so faceIndex0 below indexes it
           // directly.
-          faceColors = xys.Cast<Inventor.Color>().ToArray();
-          ReleaseComObject(xys);
+          faceColors = faceColorCollection.Cast<Inventor.Color>().ToArray();
+          ReleaseComObject(faceColorCollection);
         }
         catch (Exception)
         {
